@@ -1,0 +1,10 @@
+using System;
+
+namespace CaldeZa
+{
+    [Serializable]
+    public class Me
+    {
+        public string username;
+    }
+}
