@@ -1104,7 +1104,7 @@ public class AccountManager : MonoBehaviour
             /* success */ (string id) => {
              
             PhoenixDebug.Log("[" + typeof(AccountManager).Name + "] _OnLoginSuccessful() - GetUserID_New() - userId=" + id + " - userRole=" + mPhoenixSDK.UserRole);
-            mAnalyticsManager.UpdateUserProperties(userId: id);
+            mAnalyticsManager.UpdateUserProperties(userID: id);
             mPhoenixSDK.GetGameCellList_New(
             /* success */ (IList<GameCellDownloadDTO> cellList) =>
             {

@@ -321,6 +321,10 @@ public class AdsManager : MonoBehaviour
 		this.isInterstitialAvailable = false;
 		skipShowingAdOnResume = true;
 		onActionInterstitialLoadedEvent = null;	
+		if (onActionInterstitialShownEvent != null)
+		{
+			onActionInterstitialShownEvent("interstitial_show");
+		}
 	}
 
 	public bool IsInterstitialLoading;

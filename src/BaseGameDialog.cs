@@ -65,7 +65,7 @@ public abstract class BaseGameDialog : BaseGameScene
 		}
 	}
 
-	public virtual void OnDoneClicked(string data)
+	public virtual void OnDoneClicked(string data = "")
 	{
         // The scene closes this only if it is the top dialog. The select sound plays either way.
         sceneController.CurrentGameScene.CloseDialog(this, data);

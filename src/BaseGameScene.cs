@@ -290,7 +290,7 @@ public abstract class BaseGameScene : MonoBehaviour {
         }
     }
 
-	public void CloseDialog(BaseGameDialog dialog, string data)
+	public void CloseDialog(BaseGameDialog dialog, string data = "")
 	{
 		// Only the top dialog can be closed this way. Any other dialog, or a missing canvas, makes
 		// this call do nothing.

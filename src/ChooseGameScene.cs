@@ -4,7 +4,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Zenject;
 using MyClasses;
-using PhoenixDebug = ProtoSerializer.PhoenixDebug;
 
 using OnePF;
 
@@ -459,7 +458,7 @@ public class ChooseGameScene : BaseGameScene {
         lockAllButtons = true;
 
         GameConfigs.indexGame = indexGame;
-        string rom = "ROMS/R_{0}EN";
+        string rom = "ROMS/R_{0}" + GameConfigs.ROMLanguageCode;
         rom = string.Format(rom, indexGame + 1);
         GameConfigs.selectedRomName = rom;
         GameObject.FindObjectOfType<SceneOpener>().OpenScene("MainMenu");

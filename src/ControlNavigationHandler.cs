@@ -5,6 +5,7 @@ using Zenject;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using InControl;
+using MyClasses;
 
 /// <summary>
 /// Draws a highlight on the selected button when navigating with a gamepad and picks the starting

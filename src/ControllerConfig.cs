@@ -361,22 +361,22 @@ public class ControllerConfig
 		}
 
 		/// <summary>
-		/// Buttons are written as plain ints and an empty or null Name as "". InvertY is the key
-		/// for IsReverseY.
+		/// Buttons are written as "&lt;int&gt;,&lt;label&gt;", the form LoadJSON and the presets use, and an
+		/// empty or null Name as "". InvertY is the key for IsReverseY.
 		/// </summary>
 		public Dictionary<string, object> SaveJSON()
 		{
 			return new Dictionary<string, object>()
 			{
 				{"Name", (!string.IsNullOrEmpty(Name)) ? Name : string.Empty},
-				{"A", (int)A},
-				{"B", (int)B},
-				{"X", (int)X},
-				{"Y", (int)Y},
-				{"L1", (int)L1},
-				{"L2", (int)L2},
-				{"R1", (int)R1},
-				{"R2", (int)R2},
+				{"A", (int)A + "," + ActiveController.GetButtonNameFromID((int)A)},
+				{"B", (int)B + "," + ActiveController.GetButtonNameFromID((int)B)},
+				{"X", (int)X + "," + ActiveController.GetButtonNameFromID((int)X)},
+				{"Y", (int)Y + "," + ActiveController.GetButtonNameFromID((int)Y)},
+				{"L1", (int)L1 + "," + ActiveController.GetButtonNameFromID((int)L1)},
+				{"L2", (int)L2 + "," + ActiveController.GetButtonNameFromID((int)L2)},
+				{"R1", (int)R1 + "," + ActiveController.GetButtonNameFromID((int)R1)},
+				{"R2", (int)R2 + "," + ActiveController.GetButtonNameFromID((int)R2)},
 				{"InvertY", IsReverseY}
 			};
 		}

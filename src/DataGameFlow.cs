@@ -1,6 +1,5 @@
-using CaldeZa.PhoenixSDK.AccountCenter;
 using MyClasses;
-using CaldeZa.PhoenixSDK;
+using static CaldeZa.PhoenixSDK;
 using Zenject;
 using UnityEngine;
 

@@ -1,5 +1,6 @@
 using System;
 using DragonU3DSDK;
+using MyClasses;
 using CaldeZa;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using AOT;
 
 /// <summary>
 /// Moves string callbacks from native code onto Unity's main thread by queueing them here and

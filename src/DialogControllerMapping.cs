@@ -129,8 +129,10 @@ public class DialogControllerMapping : BaseGameDialog
 		name = name == "REWIND" ? "_REWIND_HEADER" : "_CONTROLS_FUNCTION_" + name;
 		dialogBtnRecognition = (DialogButtonRecognition)GameManager.DIALOG_OPENER.OpenDialog(prefabDialogBtnReconition, "showbuttondelay=10");
 		dialogBtnRecognition.txtTitle.text = string.Format(MyLocalizationManager.LoadKey("_CONTROL_REMAP_BIND_KEY"), "\n<color=yellow>\"" + MyLocalizationManager.LoadKey(name) + "\"</color>");
-		// Closing the recognition dialog without a press turns key binding off.
+		// Closing the recognition dialog or pressing its cancel button without a press turns key
+		// binding off.
 		dialogBtnRecognition.closeAction = DisableMappingMode;
+		dialogBtnRecognition.loadingCancelAction = DisableMappingMode;
 		dialogBtnRecognition.CanBeClosedIndirectly = true;
 
 		GameInputController.Instance.isEnableUpdate = false;

@@ -139,7 +139,7 @@ public class DialogDorbetorForever : BaseGameDialog
 		if (!NetworkManager.Instance.IsConnect)
 		{
 			NetworkManager.Instance.onRetryCallback = this.OnButtonBuyPremiumClicked;
-			gameManager.CreateNoInternetSignInRequiredDialog(new Action<string>(NetworkManager.Instance.OnConnectionRetry), null, null, this);
+			gameManager.CreateNoInternetSignInRequiredDialog(new Action<string>(NetworkManager.Instance.OnConnectionRetry), null, null, true);
 		}
 		else
 		{

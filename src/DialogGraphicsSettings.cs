@@ -69,7 +69,8 @@ public class DialogGraphicsSettings : BaseGameDialog
     {
         Debug.Log("PixelPerfect Pressed");
 
-        // The flag lives in a static field, so the change is shared by everything that reads it.
+        // The flag is a static setting kept in PlayerPrefs, so the change is shared by everything
+        // that reads it and survives a restart.
         GraphicFilterS.isUsePixelPerfect = !GraphicFilterS.isUsePixelPerfect;
         mTxtPixelPerfect.text = MyLocalizationManager.LoadKey(GraphicFilterS.isUsePixelPerfect ? "_SETTINGS_PIXEL_PERFECT_ON" : "_SETTINGS_PIXEL_PERFECT_OFF");
 

@@ -34,7 +34,7 @@ public class DialogLoading : BaseGameDialog {
         OnCloseClicked("true");
     }
 
-    public void FinishedLoading(string data) {
+    public void FinishedLoading(string data = null) {
         OnCloseClicked("true");
     }
 }

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Zenject;
+using MyClasses;
 
 public class DialogOpener : MonoBehaviour
 {
@@ -38,7 +39,7 @@ public class DialogOpener : MonoBehaviour
         return baseDialog;
     }
 
-    public virtual BaseGameDialog OpenDialog(BaseGameDialog customPrefab, string customData)
+    public virtual BaseGameDialog OpenDialog(BaseGameDialog customPrefab, string customData = null)
     {
         // Overwrites the serialized prefab and data. A later parameterless call reopens the last
         // custom dialog.

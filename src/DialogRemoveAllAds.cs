@@ -37,7 +37,7 @@ public class DialogRemoveAllAds : BaseGameDialog
             {
                 listProductItem[i].setRemoveAdsAction(RemoveAdsSkuItem);
             }
-            listProductItem[i].setData(content, listProductItem[i].indexSKUItem, isRemove: true);
+            listProductItem[i].setData(content, listProductItem[i].indexSKUItem, isShowRomAlias: true);
         }
     }
 
@@ -69,7 +69,7 @@ public class DialogRemoveAllAds : BaseGameDialog
         for (int i = 0; i < IAPManager.SKU_REMOVEADS_ITEM.Length; i++)
         {
             ProductItem component = UnityEngine.Object.Instantiate(prefabRemoveAdsItem).GetComponent<ProductItem>();
-            component.setData(content, i, isRemove: true);
+            component.setData(content, i, isShowRomAlias: true);
             // coverRomWith[i] must parse as an int, and must have at least as many entries as
             // SKU_REMOVEADS_ITEM, or int.Parse or the index throws.
             num += int.Parse(GameConfigs.coverRomWith[i]);

@@ -52,6 +52,6 @@ public class DialogRewards : BaseGameDialog
 
     public void OnGetInfoClick()
     {
-        GameManager.CreateConfirmationDialog(string.Empty, MyLocalizationManager.LoadKey("_DIALOG_REWARDS_NOTES_CONTENT"), isHorizontal: false);
+        GameManager.CreateConfirmationDialog(string.Empty, MyLocalizationManager.LoadKey("_DIALOG_REWARDS_NOTES_CONTENT"), showHeader: false);
     }
 }

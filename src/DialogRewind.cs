@@ -133,7 +133,7 @@ public class DialogRewind : BaseGameDialog
 				else if (!NetworkManager.Instance.IsConnect)
 				{
 					gameManager.CreateNoInternetDialog(string.Empty, new Action<string>(this.OnRewindButtonClicked), new Action<string>(this.OnRewindNo),
-					this);
+					true);
 				}
 				else
 				{
@@ -214,7 +214,7 @@ public class DialogRewind : BaseGameDialog
 	{
 		if (!NetworkManager.Instance.IsConnect)
 		{
-			gameManager.CreateNoInternetSignInRequiredDialog(new Action<string>(this.OnRewindButtonClicked), null, null, this);
+			gameManager.CreateNoInternetSignInRequiredDialog(new Action<string>(this.OnRewindButtonClicked), null, null, true);
 		}
 		else
 		{

@@ -1,4 +1,4 @@
-using EnumCollection;
+using static EnumCollection;
 using CaldeZa;
 using MyClasses;
 using System.Collections.Generic;
@@ -365,9 +365,9 @@ public class DialogSettings : BaseGameDialog
 
     public void OnClickControl()
     {
-        // Keyboard and mouse players get the controls dialog; every other input mode gets the
-        // controller mapping dialog.
-        if (GameInputController.currentInputMode == InputMode.KEYBOARD_MOUSE)
+        // Touch players get the controls dialog; a physical controller gets the controller
+        // mapping dialog.
+        if (GameInputController.currentInputMode == GameInputController.InputMode.TOUCH)
         {
             gameManager.DIALOG_OPENER.OpenDialog(mPrefabDialogControl,null);
         }

@@ -143,7 +143,7 @@ public class DialogStartGame : BaseGameDialog {
         }
         else
         {
-            this.GameManager.CreateConfirmationDialog(string.Empty, MyLocalizationManager.LoadKey("_DIALOG_CREATEJOIN_CONTENT_NO_INTERNET"));
+            this.GameManager.CreateConfirmationDialog(string.Empty, MyLocalizationManager.LoadKey("_DIALOG_CREATEJOIN_CONTENT_NO_INTERNET"), false);
         }
     }
 

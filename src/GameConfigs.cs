@@ -16,7 +16,7 @@ public static class GameConfigs {
     public static bool gdpr_UnderAge = false;
     public static bool configLoaded = false;
     public static int USER_AGE {
-        get { return PlayerPrefs.GetInt(KEY_USER_AGE, 0); }
+        get { return PlayerPrefs.GetInt(KEY_USER_AGE, -1); }
         set { PlayerPrefs.SetInt(KEY_USER_AGE, value); }
     }
     #endregion
@@ -519,6 +519,7 @@ public static class GameConfigs {
             gameAlias = GetValue("gameAlias", dict);
             isDecimal = GetValue("hiscoreDecimal", dict) == "1";
             isShort = GetValue("hiscoreIsShort", dict) == "1";
+            uint.TryParse(GetValue("hiscoreAddress", dict), out hiScoreAddress[0]);
             string languages = GetValue("selectedRomLanguages", dict);
             romLanguages = languages.Split(new char[] { ',' });
             romNames = GetValue("selectedRomName", dict).Split(new char[] { ',' });

@@ -1,4 +1,5 @@
 using Firebase.Analytics;
+using DragonU3DSDK;
 using MyClasses;
 using System;
 using System.Linq;
@@ -666,7 +667,7 @@ public class GameManager : MonoBehaviour
     /// Unlike the other factories, this uses the cached opener without looking it up, so one must
     /// already have been found. The shown count rises on every call.
     /// </summary>
-    public DialogSubscribeNews CreateSubscribeDialog(string customData, System.Action<string> onSubscribeButtonClicked, System.Action<string> onCloseAction)
+    public DialogSubscribeNews CreateSubscribeDialog(string customData, System.Action<string> onSubscribeButtonClicked, System.Action<string> onCloseAction = null)
     {
         var dialog = (DialogSubscribeNews)mDialogOpener.OpenDialog(mSubscribeNewsDialog, null);
         if (onSubscribeButtonClicked != null)

@@ -16,7 +16,7 @@ public class IngameHandler : MessageGroupHandler {
 		this.multiManager = multiManager;
 	}
 
-	public void procMessage(int cmd, byte[] buffer) {
+	public override void procMessage(int cmd, byte[] buffer) {
 		switch (cmd) {
 		case COMMAND_FRAME_UPDATE:
 			doFrameUpdate (buffer);

@@ -1,5 +1,5 @@
 using MyClasses;
-using CaldeZa.PhoenixSDK;
+using static CaldeZa.PhoenixSDK;
 
 
 /// <summary>

@@ -1,4 +1,4 @@
-using CaldeZa.PhoenixSDK;
+using static CaldeZa.PhoenixSDK;
 using MyClasses;
 using OnePF;
 using System;
@@ -19,7 +19,7 @@ public class MainMenuScene : BaseGameScene
     #region Constants
     private const string key_game_loaded = "key_game_loaded";
     private const string key_age_avaliable = "key_age_avaliable";
-    private const string key_email_filled = "key_email_filled";
+    private const string key_email_filled = GameConfigs.KEY_EMAIL_FILLED;
     #endregion
 
     #region Variables
@@ -258,7 +258,7 @@ public class MainMenuScene : BaseGameScene
         if (romCode != "none")
         {
             PlayerPrefs.SetString("key_rom_language", romCode);
-            GameConfigs.selectedRomName = "ROMs/R_" + romCode;
+            GameConfigs.selectedRomName = "ROMS/R_" + (GameConfigs.indexGame + 1) + romCode;
             GameSave.Instance.CurrentSaveLanguage = romCode;
             PhoenixDebug.LogError("ROM", "ChangeRomLanguage ROM: " + GameConfigs.selectedRomName + "-romCode=" + romCode);
         }
@@ -530,7 +530,7 @@ public class MainMenuScene : BaseGameScene
 
         _analyticsManager.EmulationBoot();
 
-        if (GameInputController.currentInputMode == ControllerKeys.INPUT_MODE.KEYBOARD)
+        if (GameInputController.currentInputMode == GameInputController.InputMode.TOUCH)
         {
             gameManager.DIALOG_OPENER.OpenDialog(prefabDialogControl);
         }
@@ -643,7 +643,7 @@ public class MainMenuScene : BaseGameScene
         else
         {
             PhoenixDebug.Log("ADS", "MainMenu INTERSTITIAL NOT LOADED, START CALLING IN FOREGROUND");
-            _adManager.LoadInterstitial(isWaitThenShow: true, isShowLoadingDialog: true);
+            _adManager.LoadInterstitial(showLoadingDialog: true);
         }
     }
 

@@ -214,7 +214,7 @@ public class MultiplayerManager : MonoBehaviour {
 		cloudState.status = proto.msg_system.MachineStatusCode.MACHINE_STATUS_PREPARING;
 	}
 
-	public void Disconnect (bool fireEvent) {
+	public void Disconnect (bool fireEvent = false) {
 		_connectionManager.Disconnect (fireEvent);
 		maxFrame = -1;
 		needResetState = false;

@@ -16,6 +16,15 @@ public static class PhoenixDebug
     }
 
     /// <summary>
+    /// Tags for Log(string tag, object message), the same texts other callers pass as literals.
+    /// </summary>
+    public static class LogTag
+    {
+        public const string IAP = "IAP";
+        public const string CONTROL = "CONTROL";
+    }
+
+    /// <summary>
     /// Requires a TextAsset at Resources/Configs/debugTags, because the loaded result is used
     /// without a null check.
     /// </summary>

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using CaldeZa;
+using MyClasses;
 using Zenject;
 
 public class PhoenixInstaller : MonoInstaller<PhoenixInstaller>

@@ -398,12 +398,12 @@ public class PhoenixManager : MonoBehaviour
 		emulator.UpdateSoundContext(true);
     }
 		
-    public int GetValueAtAddress(uint address, bool isShort, bool isDecimal)
+    public int GetValueAtAddress(uint address, bool isShort = true, bool isDecimal = true)
 	{
 		return emulator.GetValueAt (address, isShort, isDecimal);
 	}
 
-    public void SetValueAtAddress(uint address, uint value, bool isShort)
+    public void SetValueAtAddress(uint address, uint value, bool isShort = true)
 	{
 		emulator.WriteValueAt (address, value, isShort);
 	}

@@ -182,8 +182,8 @@ public class PlayGameScene : BaseGameScene
     private void Update()
     {
         // Without grouping, && binds tighter than ||. Escape always triggers back, while "Cancel"
-        // only counts in gamepad input mode.
-        if (Input.GetKeyDown(KeyCode.Escape) || Input.GetButtonDown("Cancel") && GameInputController.currentInputMode == GameInputController.InputMode.Gamepad)
+        // only counts in handheld (physical controller) input mode.
+        if (Input.GetKeyDown(KeyCode.Escape) || Input.GetButtonDown("Cancel") && GameInputController.currentInputMode == GameInputController.InputMode.HANDHELD)
         {
             OnBackButtonPressed();
         }

@@ -52,6 +52,11 @@ public class SlideShowController : MonoBehaviour
     int currentTouchID = -1;
     void Start()
     {
+        foreach (SlideShowItem item in slideShowItems ?? new SlideShowItem[0])
+        {
+            item.onDeepTouch = onDeepTouch;
+            item.onDeepTouchReleased = onDeepTouchReleased;
+        }
         if (videoController != null)
         {
             videoController.onMoviePlay += onMoviePlay;

@@ -24,7 +24,7 @@ public class SystemHandler : MessageGroupHandler {
 		this.multiManager = multiManager;
 	}
 
-	public void procMessage(int cmd, byte[] buffer) {
+	public override void procMessage(int cmd, byte[] buffer) {
 		switch (cmd) {
 		case COMMAND_PING:
 			// Every case below except NETWORK_CHECK needs a non-null buffer, because new

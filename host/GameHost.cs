@@ -1,0 +1,324 @@
+// Host (Unity's part): loads scene 0, runs frames at the engine's fixed step, and reads typed lines as the player's hand
+// and eyes (tap, call, key, type, toggle, wait, show, ...), printing what changed: scene loads, dialogs opened and closed.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using StandIn;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public class GameHost
+    {
+        const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        readonly TextWriter o;
+        string lastScene = "";
+        List<Component> lastDialogs = new List<Component>();
+        string lastWeb = "";
+        int lastUrls, lastPopup;
+        public bool Quit { get; private set; }
+
+        public GameHost(TextWriter output) { o = output; }
+
+        public static void ApplySettings(IEnumerable<string> args)
+        {
+            var a = args.ToList();
+            for (int i = 0; i < a.Count; i++)
+            {
+                string kv = a[i] == "--set" && i + 1 < a.Count ? a[++i] : a[i].StartsWith("--set=") ? a[i].Substring(6) : null;
+                if (kv != null && kv.Contains('=')) Settings.Overrides[kv.Substring(0, kv.IndexOf('='))] = kv.Substring(kv.IndexOf('=') + 1);
+            }
+        }
+
+        /// <summary>Registers the scenes and loads scene 0, then lets the start run until it settles.</summary>
+        public void Start()
+        {
+            o.WriteLine("settings: data " + Settings.GetPath("dataFolder", "data") + ", country " + Settings.Get("deviceCountry") + ", online "
+                + Settings.Get("online") + ", server " + Settings.Get("serverHost") + ":" + Settings.Get("serverPort") + ", player " + Settings.Get("playerName"));
+            World.Register();
+            SceneManager.LoadScene(0);
+            Settle(1f);
+        }
+
+        public string SceneName { get { return SceneManager.GetActiveScene().name; } }
+
+        /// <summary>One typed line; false once the player quits.</summary>
+        public bool Execute(string line)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#")) return !Quit;
+            string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            string rest = line.Substring(w[0].Length).Trim();
+            try
+            {
+                switch (w[0].ToLowerInvariant())
+                {
+                    case "tap": Tap(w.Skip(1).ToArray(), typeof(Selectable)); break;
+                    case "toggle": Tap(w.Skip(1).ToArray(), typeof(Toggle)); break;
+                    case "type": TypeText(w[1], rest.Substring(w[1].Length).Trim()); break;
+                    case "call": Call(w[1], w.Skip(2).ToArray()); break;
+                    case "key": Keys(w.Skip(1).ToArray()); break;
+                    case "wait": Run(float.Parse(w[1], CultureInfo.InvariantCulture)); return !Quit;
+                    case "show": Show(); return !Quit;
+                    case "set": Settings.Overrides[rest.Substring(0, rest.IndexOf('='))] = rest.Substring(rest.IndexOf('=') + 1); o.WriteLine("set " + rest); return true;
+                    case "pref": Pref(w[1]); return true;
+                    case "answer": o.WriteLine(Engine.AnswerDevicePopup(w[1].StartsWith("y")) ? "answered " + w[1] : "no device popup is open"); break;
+                    case "quit": case "exit": Quit = true; Engine.Frame(); o.WriteLine("bye"); return false;
+                    default: o.WriteLine("? commands: tap NAME [N], toggle NAME, type NAME TEXT, call Type.Method [args], key KEY.., wait SECONDS, show, set k=v, pref KEY, answer yes|no, quit"); return true;
+                }
+            }
+            catch (Exception e) { o.WriteLine("! " + (e is TargetInvocationException t && t.InnerException != null ? t.InnerException : e).GetType().Name + ": " + (e.InnerException ?? e).Message); }
+            Settle(0.5f);
+            return !Quit;
+        }
+
+        // ---------------- the hand ----------------
+        /// <summary>Active objects in drawing order (later is on top): the scene's roots, then the ones kept across scenes.</summary>
+        static List<GameObject> Drawn()
+        {
+            var roots = SceneManager.GetActiveScene().GetRootGameObjects().ToList();
+            GameObject core = GameObject.Find("GameCore(Clone)");
+            if (core != null) roots.AddRange(core.scene.GetRootGameObjects());
+            var list = new List<GameObject>();
+            void Walk(Transform t) { if (!t.gameObject.activeInHierarchy) return; list.Add(t.gameObject); for (int i = 0; i < t.childCount; i++) Walk(t.GetChild(i)); }
+            foreach (GameObject r in roots) Walk(r.transform);
+            return list;
+        }
+
+        static string Caption(GameObject g)
+        {
+            Text t = g.GetComponentInChildren<Text>();
+            return t != null ? t.text : null;
+        }
+
+        /// <summary>The name a person reads: the handler the button calls ("OK", "Slot0"), else the object's.</summary>
+        public static string ButtonName(GameObject g)
+        {
+            Button b = g.GetComponent<Button>();
+            if (b != null && b.onClick.GetPersistentEventCount() > 0 && !string.IsNullOrEmpty(b.onClick.GetPersistentMethodName(0)))
+            {
+                string n = Build.Label(b.onClick.GetPersistentMethodName(0));
+                var calls = typeof(UnityEngine.Events.UnityEventBase).GetField("persistentCalls", Any)?.GetValue(b.onClick) as IList;
+                object arg = calls != null && calls.Count > 0 ? calls[0].GetType().GetField("argument")?.GetValue(calls[0]) : null;
+                if (arg is string s && s.Length > 0 && s.All(char.IsDigit) && !n.EndsWith(s)) n += s;
+                if (!g.name.StartsWith(n)) return n;
+            }
+            return Build.Label(g.name);
+        }
+
+        static bool Named(GameObject g, string name)
+        {
+            bool Eq(string a) { return a != null && string.Equals(a.Trim(), name, StringComparison.OrdinalIgnoreCase); }
+            return Eq(g.name.Replace("(Clone)", "")) || Eq(Build.Label(g.name)) || Eq(ButtonName(g)) || Eq(Caption(g));
+        }
+
+        /// <summary>Controls of a kind called NAME that a finger can reach: above the dimming overlay when a dialog is open.</summary>
+        List<GameObject> Reachable(string name, Type kind, out bool blocked)
+        {
+            List<GameObject> drawn = Drawn();
+            int overlay = drawn.FindLastIndex(g => g.name == "Overlay" && g.GetComponent<Image>() is Image im && im.raycastTarget);
+            var hits = Enumerable.Range(0, drawn.Count).Where(i => drawn[i].GetComponent(kind) != null && Named(drawn[i], name)).ToList();
+            blocked = hits.Count > 0 && hits.All(i => i < overlay);
+            return hits.Where(i => i > overlay).Select(i => drawn[i]).ToList();
+        }
+
+        GameObject Pick(string[] args, Type kind)
+        {
+            string name = args[0];
+            int nth = args.Length > 1 && int.TryParse(args[args.Length - 1], out int n) ? n : 0;
+            if (nth > 0) name = string.Join(" ", args.Take(args.Length - 1)); else name = string.Join(" ", args);
+            List<GameObject> hits = Reachable(name, kind, out bool blocked);
+            if (hits.Count == 0) { o.WriteLine(blocked ? "! " + name + " is under a dialog" : "! nothing called " + name + " here (try show)"); return null; }
+            if (nth > hits.Count) { o.WriteLine("! only " + hits.Count + " called " + name); return null; }
+            return nth > 0 ? hits[nth - 1] : hits[hits.Count - 1];
+        }
+
+        void Tap(string[] args, Type kind)
+        {
+            GameObject g = Pick(args, kind);
+            if (g == null) return;
+            Selectable s = g.GetComponent<Selectable>();
+            if (s != null && (!s.interactable || !s.enabled)) { o.WriteLine("! " + ButtonName(g) + " does not respond (" + (!s.interactable ? "greyed out" : "disabled") + ")"); return; }
+            o.WriteLine(UI.Tap(g) ? "tapped " + ButtonName(g) : "! tapping " + ButtonName(g) + " did nothing");
+        }
+
+        void TypeText(string name, string text)
+        {
+            GameObject g = Pick(new[] { name }, typeof(InputField));
+            if (g != null) o.WriteLine(UI.SetValue(g, text) ? "typed into " + name : "! " + name + " takes no text now");
+        }
+
+        /// <summary>What an inspector binding calls: Type.Method on the topmost active component of that type (or a static).</summary>
+        void Call(string what, string[] args)
+        {
+            int dot = what.LastIndexOf('.');
+            Type t = Build.T(what.Substring(0, dot));
+            string name = what.Substring(dot + 1);
+            if (t == null) { o.WriteLine("! no class " + what.Substring(0, dot)); return; }
+            MethodInfo m = t.GetMethods(Any).Where(x => x.Name == name && x.GetParameters().Count(p => !p.IsOptional) <= args.Length && x.GetParameters().Length >= args.Length)
+                .OrderBy(x => x.GetParameters().Length).FirstOrDefault();
+            if (m == null) { o.WriteLine("! " + t.Name + " has no method " + name + " taking " + args.Length + " argument(s)"); return; }
+            object target = null;
+            if (!m.IsStatic)
+            {
+                List<GameObject> drawn = Drawn();
+                target = drawn.Select(g => g.GetComponent(t)).LastOrDefault(c => c != null);
+                if (target == null) { o.WriteLine("! no active " + t.Name); return; }
+            }
+            ParameterInfo[] ps = m.GetParameters();
+            object[] values = ps.Select((p, i) => i < args.Length ? Build.Arg(p, args[i]) : p.DefaultValue).ToArray();
+            object r = m.Invoke(target, values);
+            if (r is IEnumerator routine && target is MonoBehaviour mb) mb.StartCoroutine(routine);
+            o.WriteLine("called " + t.Name + "." + name + (m.ReturnType != typeof(void) && !(r is IEnumerator) ? " = " + (r ?? "null") : ""));
+        }
+
+        void Keys(string[] names)
+        {
+            foreach (string n in names)
+            {
+                KeyCode k = n.Equals("back", StringComparison.OrdinalIgnoreCase) ? KeyCode.Escape : (KeyCode)Enum.Parse(typeof(KeyCode), n, true);
+                Engine.PressKey(k);
+                Step();
+                Engine.ReleaseKey(k);
+                Step();
+                o.WriteLine("pressed " + k);
+            }
+        }
+
+        void Pref(string key)
+        {
+            if (!PlayerPrefs.HasKey(key)) { o.WriteLine(key + " is not set"); return; }
+            string s = PlayerPrefs.GetString(key, null);
+            o.WriteLine(key + " = " + (s ?? (PlayerPrefs.GetInt(key, int.MinValue) != int.MinValue ? PlayerPrefs.GetInt(key).ToString() : PlayerPrefs.GetFloat(key).ToString(CultureInfo.InvariantCulture))));
+        }
+
+        // ---------------- time ----------------
+        bool Step()
+        {
+            Engine.Frame();
+            return Report();
+        }
+
+        /// <summary>Runs this many seconds of frames, reporting changes as they happen.</summary>
+        public void Run(float seconds)
+        {
+            for (float t = 0; t < seconds - 1e-4f && !Engine.QuitRequested; t += Engine.FrameStep) Step();
+        }
+
+        /// <summary>Runs at least min seconds, then on until nothing has changed for 1.5 s (at most 10 s).</summary>
+        public void Settle(float min)
+        {
+            float t = 0, quiet = 0;
+            while (t < 10f && !Engine.QuitRequested)
+            {
+                bool changed = Step();
+                t += Engine.FrameStep;
+                quiet = changed ? 0 : quiet + Engine.FrameStep;
+                if (t >= min && quiet >= 1.5f) break;
+            }
+            if (Engine.QuitRequested && !Quit) { Quit = true; o.WriteLine("the app quit"); }
+        }
+
+        // ---------------- the eyes ----------------
+        /// <summary>The current scene's dialog stack, bottom first.</summary>
+        public static List<Component> Dialogs()
+        {
+            Type sc = Build.T("SceneController");
+            Component ctl = sc == null ? null : (Component)UnityEngine.Object.FindObjectOfType(sc);
+            object scene = ctl?.GetType().GetProperty("CurrentGameScene")?.GetValue(ctl);
+            if (scene == null || (scene is UnityEngine.Object so && so == null)) return new List<Component>();
+            var stack = Build.T("BaseGameScene").GetField("dStack", Any)?.GetValue(scene) as IEnumerable;
+            return stack == null ? new List<Component>() : stack.Cast<Component>().Where(c => c != null).Reverse().ToList();
+        }
+
+        static string Web()
+        {
+            Type wt = Build.T("WebviewManager");
+            Component w = wt == null ? null : (Component)UnityEngine.Object.FindObjectOfType(wt);
+            if (w == null || !(w.GetType().GetProperty("IsShowing")?.GetValue(w) is bool on) || !on) return "";
+            return w.GetType().GetField("mCurrentUrl", Any)?.GetValue(w) as string ?? "?";
+        }
+
+        bool Report()
+        {
+            bool changed = false;
+            string scene = SceneName ?? "";
+            if (scene != lastScene) { o.WriteLine("== scene " + scene); lastScene = scene; changed = true; }
+            List<Component> now = Dialogs();
+            foreach (Component d in lastDialogs.Where(d => !now.Contains(d))) { o.WriteLine("- " + Title(d)); changed = true; }
+            foreach (Component d in now.Where(d => !lastDialogs.Contains(d))) { o.WriteLine("+ " + Title(d) + Contents(d.gameObject, "    ")); changed = true; }
+            lastDialogs = now;
+            string web = Web();
+            if (web != lastWeb) { o.WriteLine(web.Length > 0 ? "webview shows " + web : "webview closed"); lastWeb = web; changed = true; }
+            if (Engine.OpenedUrls.Count > lastUrls) { foreach (string u in Engine.OpenedUrls.Skip(lastUrls)) o.WriteLine("opened url " + u); lastUrls = Engine.OpenedUrls.Count; changed = true; }
+            string popup = Engine.PendingDevicePopup;
+            if ((popup?.GetHashCode() ?? 0) != lastPopup) { if (popup != null) o.WriteLine("device asks: " + popup + " (answer yes|no)"); lastPopup = popup?.GetHashCode() ?? 0; changed = true; }
+            return changed;
+        }
+
+        static string Title(Component d) { return d == null ? "(gone)" : d.GetType().Name; }
+
+        static IEnumerable<GameObject> Own(GameObject g)
+        {
+            if (!g.activeInHierarchy) yield break;
+            yield return g;
+            Type bd = Build.T("BaseGameDialog");
+            for (int i = 0; i < g.transform.childCount; i++)
+            {
+                GameObject c = g.transform.GetChild(i).gameObject;
+                if (bd != null && c.GetComponent(bd) != null && c.GetComponent(bd).gameObject != g) continue;
+                foreach (GameObject x in Own(c)) yield return x;
+            }
+        }
+
+        /// <summary>The texts and controls of an object, not counting dialogs opened inside it.</summary>
+        static string Contents(GameObject g, string indent)
+        {
+            var texts = new List<string>();
+            var controls = new List<string>();
+            foreach (GameObject x in Own(g))
+            {
+                foreach (Component c in x.GetComponents<Component>())
+                {
+                    if (c is Graphic && c.GetType().GetProperty("text")?.GetValue(c) is string s && s.Trim().Length > 0 && x.GetComponentInParent<Button>() == null)
+                        texts.Add("\"" + Shorten(s) + "\"");
+                }
+                Selectable sel = x.GetComponent<Selectable>();
+                if (sel == null || !sel.enabled && !(sel is Button)) continue;
+                string n = sel is Button ? ButtonName(x) : Build.Label(x.name);
+                string cap = sel is Button ? Caption(x) : sel is InputField f ? "'" + f.text + "'" : sel is Toggle tg ? (tg.isOn ? "on" : "off") : null;
+                if (cap != null && cap.Trim().Length > 0 && !string.Equals(cap.Trim(), n, StringComparison.OrdinalIgnoreCase)) n += ": " + Shorten(cap);
+                if (!sel.interactable || !sel.enabled) n += " (off)";
+                controls.Add("[" + n + "]");
+            }
+            string r = "";
+            if (texts.Count > 0) r += "\n" + indent + string.Join(" ", texts);
+            if (controls.Count > 0) r += "\n" + indent + string.Join(" ", controls);
+            return r;
+        }
+
+        static string Shorten(string s)
+        {
+            s = s.Replace("\r", "").Replace("\n", " / ").Trim();
+            return s.Length > 140 ? s.Substring(0, 137) + "..." : s;
+        }
+
+        public void Show()
+        {
+            o.WriteLine("scene " + SceneName + " at " + Time.time.ToString("0.0", CultureInfo.InvariantCulture) + " s");
+            GameObject canvas = SceneManager.GetActiveScene().GetRootGameObjects().FirstOrDefault(g => g.CompareTag("Canvas"));
+            if (canvas != null) o.WriteLine("  screen:" + Contents(canvas, "    "));
+            foreach (Component d in Dialogs()) o.WriteLine("  dialog " + Title(d) + (d.gameObject.activeInHierarchy ? "" : " (hidden)") + ":" + Contents(d.gameObject, "    "));
+            string web = Web();
+            if (web.Length > 0) o.WriteLine("  webview: " + web);
+            GameObject tut = GameObject.Find("TutorialFlow");
+            if (tut != null) o.WriteLine("  tutorial:" + Contents(tut, "    "));
+        }
+    }
+}

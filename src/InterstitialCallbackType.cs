@@ -1,0 +1,9 @@
+/// <summary>
+/// Outcome of an interstitial request.
+/// </summary>
+public enum InterstitialCallbackType
+{
+    SHOWED,
+    FAILED,
+    DISMISS
+}

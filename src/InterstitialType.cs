@@ -1,0 +1,8 @@
+/// <summary>
+/// Kind of interstitial AdsROMStateController asks for.
+/// </summary>
+public enum InterstitialType
+{
+    Normal,
+    Video
+}

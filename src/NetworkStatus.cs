@@ -1,0 +1,9 @@
+/// <summary>
+/// State of the multiplayer socket held by ConnectionManager.
+/// </summary>
+public enum NetworkStatus
+{
+    DISCONNECTED,
+    CONNECTING,
+    CONNECTED
+}
