@@ -156,17 +156,26 @@ namespace Host
         /// <summary>"mBtnEditAge" -> "EditAge", "OnButtonOKPressed" -> "OK", "okButton" -> "ok".</summary>
         public static string Label(string name)
         {
+            string n = Strip(name);
+            return n.Length > 0 ? n : name.Replace("(Clone)", "");
+        }
+
+        /// <summary>A handler whose name says nothing but "click" (OnClick, OnButtonClicked): it sits on its own object.</summary>
+        public static bool Generic(string method) { return Strip(method).Length == 0; }
+
+        static string Strip(string name)
+        {
             string n = name.Replace("(Clone)", "").Trim();
             if (n.Length > 1 && n[0] == 'm' && char.IsUpper(n[1])) n = n.Substring(1);
             for (bool again = true; again;)
             {
                 again = false;
                 foreach (string p in prefixes)
-                    if (n.Length > p.Length && n.StartsWith(p) && (char.IsUpper(n[p.Length]) || char.IsDigit(n[p.Length]))) { n = n.Substring(p.Length); again = true; }
+                    if (n.StartsWith(p) && (n.Length == p.Length || char.IsUpper(n[p.Length]) || char.IsDigit(n[p.Length]))) { n = n.Substring(p.Length); again = true; }
                 foreach (string s in suffixes)
-                    if (n.Length > s.Length && n.EndsWith(s)) { n = n.Substring(0, n.Length - s.Length); again = true; }
+                    if (n.EndsWith(s)) { n = n.Substring(0, n.Length - s.Length); again = true; }
             }
-            return n.Length > 0 ? n : name.Replace("(Clone)", "");
+            return n;
         }
 
         static bool IsHandler(MethodInfo m)
@@ -269,7 +278,7 @@ namespace Host
                     if (wired.Contains(m.Name) || noAuto.Contains(m.Name)) continue;
                     wired.Add(m.Name);
                     string label = Label(m.Name);
-                    Wire(fieldLabels.TryGetValue(label, out GameObject g) ? g : Child(c.transform, label), c, m.Name);
+                    Wire(Generic(m.Name) ? c.gameObject : fieldLabels.TryGetValue(label, out GameObject g) ? g : Child(c.transform, label), c, m.Name);
                 }
             if (Hooks.TryGetValue(type.Name, out Action<Component> hook)) hook(c);
             foreach (string n in inactive) At(c, n, depth).SetActive(false);

@@ -97,25 +97,26 @@ namespace Host
             return t != null ? t.text : null;
         }
 
-        /// <summary>The name a person reads: the handler the button calls ("OK", "Slot0"), else the object's.</summary>
-        public static string ButtonName(GameObject g)
+        /// <summary>What a button does, in a word: its handler ("OK", "Slot0"), or null when that says nothing more than its name.</summary>
+        public static string Does(GameObject g)
         {
             Button b = g.GetComponent<Button>();
-            if (b != null && b.onClick.GetPersistentEventCount() > 0 && !string.IsNullOrEmpty(b.onClick.GetPersistentMethodName(0)))
-            {
-                string n = Build.Label(b.onClick.GetPersistentMethodName(0));
-                var calls = typeof(UnityEngine.Events.UnityEventBase).GetField("persistentCalls", Any)?.GetValue(b.onClick) as IList;
-                object arg = calls != null && calls.Count > 0 ? calls[0].GetType().GetField("argument")?.GetValue(calls[0]) : null;
-                if (arg is string s && s.Length > 0 && s.All(char.IsDigit) && !n.EndsWith(s)) n += s;
-                if (!g.name.StartsWith(n)) return n;
-            }
-            return Build.Label(g.name);
+            if (b == null || b.onClick.GetPersistentEventCount() == 0) return null;
+            string m = b.onClick.GetPersistentMethodName(0);
+            if (string.IsNullOrEmpty(m) || Build.Generic(m)) return null;
+            string n = Build.Label(m);
+            var calls = typeof(UnityEngine.Events.UnityEventBase).GetField("persistentCalls", Any)?.GetValue(b.onClick) as IList;
+            object arg = calls != null && calls.Count > 0 ? calls[0].GetType().GetField("argument")?.GetValue(calls[0]) : null;
+            if (arg is string s && s.Length > 0 && s.All(char.IsDigit) && !n.EndsWith(s)) n += s;
+            return string.Equals(n, Build.Label(g.name), StringComparison.OrdinalIgnoreCase) ? null : n;
         }
+
+        static string ButtonName(GameObject g) { return Does(g) ?? Build.Label(g.name); }
 
         static bool Named(GameObject g, string name)
         {
             bool Eq(string a) { return a != null && string.Equals(a.Trim(), name, StringComparison.OrdinalIgnoreCase); }
-            return Eq(g.name.Replace("(Clone)", "")) || Eq(Build.Label(g.name)) || Eq(ButtonName(g)) || Eq(Caption(g));
+            return Eq(g.name.Replace("(Clone)", "")) || Eq(Build.Label(g.name)) || Eq(Does(g)) || Eq(Caption(g));
         }
 
         /// <summary>Controls of a kind called NAME that a finger can reach: above the dimming overlay when a dialog is open.</summary>
@@ -145,7 +146,8 @@ namespace Host
             if (g == null) return;
             Selectable s = g.GetComponent<Selectable>();
             if (s != null && (!s.interactable || !s.enabled)) { o.WriteLine("! " + ButtonName(g) + " does not respond (" + (!s.interactable ? "greyed out" : "disabled") + ")"); return; }
-            o.WriteLine(UI.Tap(g) ? "tapped " + ButtonName(g) : "! tapping " + ButtonName(g) + " did nothing");
+            o.WriteLine("tap " + Build.Label(g.name) + (Does(g) != null ? " -> " + Does(g) : ""));
+            if (!UI.Tap(g)) o.WriteLine("! tapping " + ButtonName(g) + " did nothing");
         }
 
         void TypeText(string name, string text)
@@ -183,11 +185,11 @@ namespace Host
             foreach (string n in names)
             {
                 KeyCode k = n.Equals("back", StringComparison.OrdinalIgnoreCase) ? KeyCode.Escape : (KeyCode)Enum.Parse(typeof(KeyCode), n, true);
+                o.WriteLine("press " + k);
                 Engine.PressKey(k);
                 Step();
                 Engine.ReleaseKey(k);
                 Step();
-                o.WriteLine("pressed " + k);
             }
         }
 
@@ -249,9 +251,9 @@ namespace Host
         {
             bool changed = false;
             string scene = SceneName ?? "";
-            if (scene != lastScene) { o.WriteLine("== scene " + scene); lastScene = scene; changed = true; }
             List<Component> now = Dialogs();
             foreach (Component d in lastDialogs.Where(d => !now.Contains(d))) { o.WriteLine("- " + Title(d)); changed = true; }
+            if (scene != lastScene) { o.WriteLine("== scene " + scene); lastScene = scene; changed = true; }
             foreach (Component d in now.Where(d => !lastDialogs.Contains(d))) { o.WriteLine("+ " + Title(d) + Contents(d.gameObject, "    ")); changed = true; }
             lastDialogs = now;
             string web = Web();
@@ -262,7 +264,7 @@ namespace Host
             return changed;
         }
 
-        static string Title(Component d) { return d == null ? "(gone)" : d.GetType().Name; }
+        static string Title(Component d) { return ((object)d).GetType().Name; }
 
         static IEnumerable<GameObject> Own(GameObject g)
         {
@@ -291,12 +293,19 @@ namespace Host
                 }
                 Selectable sel = x.GetComponent<Selectable>();
                 if (sel == null || !sel.enabled && !(sel is Button)) continue;
-                string n = sel is Button ? ButtonName(x) : Build.Label(x.name);
+                string n = Build.Label(x.name), does = Does(x);
                 string cap = sel is Button ? Caption(x) : sel is InputField f ? "'" + f.text + "'" : sel is Toggle tg ? (tg.isOn ? "on" : "off") : null;
-                if (cap != null && cap.Trim().Length > 0 && !string.Equals(cap.Trim(), n, StringComparison.OrdinalIgnoreCase)) n += ": " + Shorten(cap);
+                if (does != null) n += " -> " + does;
+                if (cap != null && cap.Trim().Length > 0 && !string.Equals(cap.Trim(), Build.Label(x.name), StringComparison.OrdinalIgnoreCase) && cap.Trim() != x.name) n += ": " + Shorten(cap);
                 if (!sel.interactable || !sel.enabled) n += " (off)";
-                controls.Add("[" + n + "]");
+                controls.Add(n);
             }
+            foreach (var dup in controls.GroupBy(c => c.Split(' ')[0]).Where(d => d.Count() > 1).ToList())
+            {
+                int i = 0;
+                for (int k = 0; k < controls.Count; k++) if (controls[k].Split(' ')[0] == dup.Key) controls[k] = dup.Key + " " + (++i) + controls[k].Substring(dup.Key.Length);
+            }
+            for (int k = 0; k < controls.Count; k++) controls[k] = "[" + controls[k] + "]";
             string r = "";
             if (texts.Count > 0) r += "\n" + indent + string.Join(" ", texts);
             if (controls.Count > 0) r += "\n" + indent + string.Join(" ", controls);
@@ -318,7 +327,8 @@ namespace Host
             string web = Web();
             if (web.Length > 0) o.WriteLine("  webview: " + web);
             GameObject tut = GameObject.Find("TutorialFlow");
-            if (tut != null) o.WriteLine("  tutorial:" + Contents(tut, "    "));
+            string tc = tut == null ? "" : Contents(tut, "    ");
+            if (tc.Length > 0) o.WriteLine("  tutorial:" + tc);
         }
     }
 }
