@@ -68,9 +68,12 @@ namespace Host
                     case "show": Show(); return !Quit;
                     case "set": Settings.Overrides[rest.Substring(0, rest.IndexOf('='))] = rest.Substring(rest.IndexOf('=') + 1); o.WriteLine("set " + rest); return true;
                     case "pref": Pref(w[1]); return true;
+                    case "press": Hold(w, () => TouchControls.Press(w[1]), () => TouchControls.Release(w[1]), 2); break;
+                    case "stick": Hold(w, () => TouchControls.Stick(w[1], F(w[2]), F(w[3])), () => TouchControls.ReleaseStick(w[1]), 4); break;
+                    case "pad": Hold(w, () => { Pad.Press(Pad.Parse(w[1])); return true; }, () => Pad.Release(Pad.Parse(w[1])), 2); break;
                     case "answer": o.WriteLine(Engine.AnswerDevicePopup(w[1].StartsWith("y")) ? "answered " + w[1] : "no device popup is open"); break;
                     case "quit": case "exit": Quit = true; Engine.Frame(); o.WriteLine("bye"); return false;
-                    default: o.WriteLine("? commands: tap NAME [N], toggle NAME, type NAME TEXT, call Type.Method [args], key KEY.., wait SECONDS, show, set k=v, pref KEY, answer yes|no, quit"); return true;
+                    default: o.WriteLine("? commands: tap NAME [N], toggle NAME, type NAME TEXT, call Type.Method [args], key KEY.., press BUTTON [S], stick NAME X Y [S], pad CONTROL [S], wait S, show, set k=v, pref KEY, answer yes|no, quit"); return true;
                 }
             }
             catch (Exception e) { o.WriteLine("! " + (e is TargetInvocationException t && t.InnerException != null ? t.InnerException : e).GetType().Name + ": " + (e.InnerException ?? e).Message); }
@@ -193,6 +196,17 @@ namespace Host
             }
         }
 
+        static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+
+        /// <summary>An on-screen control or gamepad control held down for w[at] seconds (default 0.1), then let go.</summary>
+        void Hold(string[] w, Func<bool> down, Action up, int at)
+        {
+            if (!down()) { o.WriteLine("! no on-screen control " + w[1] + " that takes a press now (try show)"); return; }
+            o.WriteLine("hold " + w[1]);
+            Run(w.Length > at ? F(w[at]) : 0.1f);
+            up();
+        }
+
         void Pref(string key)
         {
             if (!PlayerPrefs.HasKey(key)) { o.WriteLine(key + " is not set"); return; }
@@ -266,16 +280,16 @@ namespace Host
 
         static string Title(Component d) { return ((object)d).GetType().Name; }
 
-        static IEnumerable<GameObject> Own(GameObject g)
+        static IEnumerable<GameObject> Own(GameObject g, HashSet<GameObject> dialogs = null)
         {
             if (!g.activeInHierarchy) yield break;
             yield return g;
-            Type bd = Build.T("BaseGameDialog");
+            dialogs ??= new HashSet<GameObject>(Dialogs().Select(d => d.gameObject));
             for (int i = 0; i < g.transform.childCount; i++)
             {
                 GameObject c = g.transform.GetChild(i).gameObject;
-                if (bd != null && c.GetComponent(bd) != null && c.GetComponent(bd).gameObject != g) continue;
-                foreach (GameObject x in Own(c)) yield return x;
+                if (dialogs.Contains(c)) continue;
+                foreach (GameObject x in Own(c, dialogs)) yield return x;
             }
         }
 
@@ -326,9 +340,14 @@ namespace Host
             foreach (Component d in Dialogs()) o.WriteLine("  dialog " + Title(d) + (d.gameObject.activeInHierarchy ? "" : " (hidden)") + ":" + Contents(d.gameObject, "    "));
             string web = Web();
             if (web.Length > 0) o.WriteLine("  webview: " + web);
+            Type tc = Build.T("InControl.TouchControl"), pm = Build.T("PhoenixManager");
+            var touch = tc == null ? new string[0] : Drawn().Where(g => g.GetComponent(tc) is Behaviour b && b.enabled).Select(g => g.name).ToArray();
+            if (touch.Length > 0) o.WriteLine("  touch controls: " + string.Join(" ", touch));
+            Component emu = pm == null ? null : (Component)UnityEngine.Object.FindObjectOfType(pm);
+            if (emu != null) o.WriteLine("  emulator: " + emu.GetType().GetProperty("State")?.GetValue(emu));
             GameObject tut = GameObject.Find("TutorialFlow");
-            string tc = tut == null ? "" : Contents(tut, "    ");
-            if (tc.Length > 0) o.WriteLine("  tutorial:" + tc);
+            string tt = tut == null ? "" : Contents(tut, "    ");
+            if (tt.Length > 0) o.WriteLine("  tutorial:" + tt);
         }
     }
 }
