@@ -113,15 +113,18 @@ namespace Host
         }
 
         /// <summary>What the inspector would bind: target.method on this object's Button, with a fixed argument if it takes one.</summary>
-        public static Button Wire(GameObject go, Component target, string method, string arg = null)
+        public static Selectable Wire(GameObject go, Component target, string method, string arg = null)
         {
             MethodInfo m = FindMethod(target.GetType(), method);
             if (m == null) { Console.Error.WriteLine("[host] no method " + target.GetType().Name + "." + method); return null; }
-            Button b = AddButton(go, Label(go.name));
             ParameterInfo[] ps = m.GetParameters();
-            if (ps.Length == 0) b.onClick.AddPersistentListener(target, method);
-            else b.onClick.AddPersistentListener(target, method, Arg(ps[0], arg));
-            return b;
+            UnityEngine.Events.UnityEventBase ev = go.GetComponent<Dropdown>()?.onValueChanged ?? go.GetComponent<Slider>()?.onValueChanged
+                ?? go.GetComponent<Toggle>()?.onValueChanged ?? (UnityEngine.Events.UnityEventBase)go.GetComponent<InputField>()?.onEndEdit;
+            Selectable sel = go.GetComponent<Selectable>();
+            if (ev == null) { Button b = AddButton(go, Label(go.name)); ev = b.onClick; sel = b; }
+            if (ps.Length == 0 || (ev != (sel as Button)?.onClick && arg == null)) ev.AddPersistentListener(target, method);
+            else ev.AddPersistentListener(target, method, Arg(ps[0], arg));
+            return sel;
         }
 
         public static MethodInfo FindMethod(Type t, string name)
@@ -214,10 +217,12 @@ namespace Host
         }
 
         /// <summary>
-        /// Spec items, ';'-separated: `f=Type` a field gets that prefab (or an object of that class); `f=value` a plain
-        /// value; `f*N` an array or list of N; `-f` stays empty; `name:A,B` the field's (or a child path's) object gets
-        /// components; `name>Method(arg)` that object (field, child path or new child; `0..9` makes ten, `#` is the
-        /// number) gets a Button calling Method; `!Method` no automatic button.
+        /// Spec items, ';'-separated. `f=Type`: field f gets that prefab (dialogs, "prefab" fields) or component (found in
+        /// the tree, else on a new child); `f=value`: a plain value; `f*N`: an array/list of N; `-f`: stays empty; `~f`:
+        /// made inactive; `f@p`: f's object goes under p; `f#N`: a Dropdown with N options; `name:A,B`: the object
+        /// (field, child path a/b, or "." itself) gets components; `name>Method(arg)`: its Button (or Dropdown, Slider,
+        /// Toggle, InputField event) calls Method, `0..9>M(#)` makes ten, `name>Comp.Method` calls another component;
+        /// `!Method`: no automatic button; `new`: project-class fields get new children too.
         /// </summary>
         public static void Fill(Component c, int depth)
         {
@@ -226,11 +231,20 @@ namespace Host
             var done = new HashSet<string>();
             var noAuto = new HashSet<string>();
             var inactive = new List<string>();
+            bool make = items.Contains("new");
             foreach (string it in items.Where(i => !i.Contains('>')))
             {
                 if (it.StartsWith("-")) { done.Add(it.Substring(1)); continue; }
                 if (it.StartsWith("!")) { noAuto.Add(it.Substring(1)); continue; }
                 if (it.StartsWith("~")) { inactive.Add(it.Substring(1)); continue; }
+                if (it == "new") continue;
+                int hash = it.IndexOf('#');
+                if (hash > 0)
+                {
+                    Dropdown d = At(c, it.Substring(0, hash), depth).GetComponent<Dropdown>();
+                    for (int i = 0; d != null && i < int.Parse(it.Substring(hash + 1)); i++) d.options.Add(new Dropdown.OptionData("option " + i));
+                    continue;
+                }
                 int at = it.IndexOf('@');
                 if (at > 0) { done.Add(it.Substring(0, at)); At(c, it.Substring(0, at), depth).transform.SetParent(At(c, it.Substring(at + 1), depth).transform, false); continue; }
                 int eq = it.IndexOf('='), star = it.IndexOf('*'), colon = it.IndexOf(':');
@@ -246,7 +260,7 @@ namespace Host
                 else { done.Add(it); At(c, it, depth); }
             }
             foreach (FieldInfo f in Serialized(type))
-                if (!done.Contains(f.Name)) Auto(c, f, depth);
+                if (!done.Contains(f.Name)) Auto(c, f, depth, make);
             var wired = new HashSet<string>();
             foreach (string it in items.Where(i => i.Contains('>')))
             {
@@ -322,6 +336,7 @@ namespace Host
                 f.SetValue(c, ft == typeof(string) ? value : ft.IsEnum ? Enum.Parse(ft, value) : Convert.ChangeType(value, ft, CultureInfo.InvariantCulture));
                 return;
             }
+            if (value == ".") { f.SetValue(c, ft == typeof(GameObject) ? (object)c.gameObject : c.GetComponent(ft)); return; }
             Type vt = T(value);
             if (vt == null) { Console.Error.WriteLine("[host] " + c.GetType().Name + "." + name + ": no class " + value + " yet"); return; }
             object made = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 && !(BaseDialog?.IsAssignableFrom(vt) ?? false)
@@ -386,7 +401,7 @@ namespace Host
         }
 
         /// <summary>A field left to the editor's defaults: child objects for UI parts, dialog prefabs by name, blank art.</summary>
-        static void Auto(Component c, FieldInfo f, int depth)
+        static void Auto(Component c, FieldInfo f, int depth, bool make = false)
         {
             Type ft = f.FieldType;
             object cur = f.GetValue(c);
@@ -415,7 +430,7 @@ namespace Host
                 return;
             }
             bool prefabName = n.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
-            object v = typeof(Component).IsAssignableFrom(ft) ? Make(c, n, ft, depth, prefabName || !IsProject(ft)) : Placeholder(ft, n);
+            object v = typeof(Component).IsAssignableFrom(ft) ? Make(c, n, ft, depth, make || prefabName || !IsProject(ft)) : Placeholder(ft, n);
             if (v != null) f.SetValue(c, v);
         }
     }

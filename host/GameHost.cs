@@ -66,14 +66,27 @@ namespace Host
                     case "key": Keys(w.Skip(1).ToArray()); break;
                     case "wait": Run(float.Parse(w[1], CultureInfo.InvariantCulture)); return !Quit;
                     case "show": Show(); return !Quit;
-                    case "set": Settings.Overrides[rest.Substring(0, rest.IndexOf('='))] = rest.Substring(rest.IndexOf('=') + 1); o.WriteLine("set " + rest); return true;
+                    case "set": Settings.Overrides[rest.Substring(0, rest.IndexOf('='))] = rest.Substring(rest.IndexOf('=') + 1); o.WriteLine("set " + rest); break;
                     case "pref": Pref(w[1]); return true;
                     case "press": Hold(w, () => TouchControls.Press(w[1]), () => TouchControls.Release(w[1]), 2); break;
                     case "stick": Hold(w, () => TouchControls.Stick(w[1], F(w[2]), F(w[3])), () => TouchControls.ReleaseStick(w[1]), 4); break;
                     case "pad": Hold(w, () => { Pad.Press(Pad.Parse(w[1])); return true; }, () => Pad.Release(Pad.Parse(w[1])), 2); break;
+                    case "drag":
+                        GameObject dg = Pick(new[] { w[1] }, typeof(Transform));
+                        if (dg == null) break;
+                        Vector2 from = dg.transform.position;
+                        o.WriteLine(UI.Drag(dg, from, from + new Vector2(F(w[2]), F(w[3]))) ? "dragged " + w[1] : "! " + w[1] + " does not move");
+                        break;
+                    case "link": Engine.SendMessageLater("GameCore(Clone)", rest.StartsWith("http") ? "OnUniversalLinkCallBack" : "OnDeepLinkCallBack", rest); o.WriteLine("opening link " + rest); break;
+                    case "app":
+                        bool away = w[1] == "background";
+                        Engine.SendApplicationFocus(!away);
+                        Engine.SendApplicationPause(away);
+                        o.WriteLine("app " + w[1]);
+                        break;
                     case "answer": o.WriteLine(Engine.AnswerDevicePopup(w[1].StartsWith("y")) ? "answered " + w[1] : "no device popup is open"); break;
-                    case "quit": case "exit": Quit = true; Engine.Frame(); o.WriteLine("bye"); return false;
-                    default: o.WriteLine("? commands: tap NAME [N], toggle NAME, type NAME TEXT, call Type.Method [args], key KEY.., press BUTTON [S], stick NAME X Y [S], pad CONTROL [S], wait S, show, set k=v, pref KEY, answer yes|no, quit"); return true;
+                    case "quit": case "exit": Quit = true; Application.Quit(); Engine.Frame(); o.WriteLine("bye"); return false;
+                    default: o.WriteLine("? commands: tap NAME [N], toggle NAME, type NAME TEXT, call Type.Method [args], key KEY.., press BUTTON [S], stick NAME X Y [S], pad CONTROL [S], drag NAME DX DY, wait S, show, set k=v, pref KEY, link URL, app background|foreground, answer yes|no, quit"); return true;
                 }
             }
             catch (Exception e) { o.WriteLine("! " + (e is TargetInvocationException t && t.InnerException != null ? t.InnerException : e).GetType().Name + ": " + (e.InnerException ?? e).Message); }
@@ -110,7 +123,9 @@ namespace Host
             string n = Build.Label(m);
             var calls = typeof(UnityEngine.Events.UnityEventBase).GetField("persistentCalls", Any)?.GetValue(b.onClick) as IList;
             object arg = calls != null && calls.Count > 0 ? calls[0].GetType().GetField("argument")?.GetValue(calls[0]) : null;
-            if (arg is string s && s.Length > 0 && s.All(char.IsDigit) && !n.EndsWith(s)) n += s;
+            string a = arg is string s ? s : arg is int i ? i.ToString() : "";
+            if (a.Length > 0 && a == g.name) return null;
+            if (a.Length > 0 && a.All(char.IsDigit) && !n.EndsWith(a)) n += a;
             return string.Equals(n, Build.Label(g.name), StringComparison.OrdinalIgnoreCase) ? null : n;
         }
 
@@ -215,9 +230,21 @@ namespace Host
         }
 
         // ---------------- time ----------------
+        readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+        double paced;
+
+        /// <summary>One frame. While the emulator core runs (on its own thread, in wall-clock time) frames keep to the
+        /// clock, so a second of game is a second of emulation; elsewhere they run as fast as they can.</summary>
         bool Step()
         {
             Engine.Frame();
+            Type pm = Build.T("PhoenixManager");
+            if (Settings.GetBool("hostRealTime", true) && pm != null && UnityEngine.Object.FindObjectOfType(pm) != null)
+            {
+                paced = Math.Max(paced + Engine.FrameStep, clock.Elapsed.TotalSeconds - 0.1);
+                int ms = (int)((paced - clock.Elapsed.TotalSeconds) * 1000);
+                if (ms > 0) System.Threading.Thread.Sleep(ms);
+            }
             return Report();
         }
 
@@ -344,7 +371,13 @@ namespace Host
             var touch = tc == null ? new string[0] : Drawn().Where(g => g.GetComponent(tc) is Behaviour b && b.enabled).Select(g => g.name).ToArray();
             if (touch.Length > 0) o.WriteLine("  touch controls: " + string.Join(" ", touch));
             Component emu = pm == null ? null : (Component)UnityEngine.Object.FindObjectOfType(pm);
-            if (emu != null) o.WriteLine("  emulator: " + emu.GetType().GetProperty("State")?.GetValue(emu));
+            if (emu != null)
+            {
+                var tex = (emu.GetType().GetField("mainTexture")?.GetValue(emu) as RawImage)?.texture as Texture2D;
+                uint hash = 2166136261;
+                if (tex != null) foreach (byte b in tex.GetRawTextureData()) hash = (hash ^ b) * 16777619;
+                o.WriteLine("  emulator: " + emu.GetType().GetProperty("State")?.GetValue(emu) + (tex == null ? "" : ", screen " + tex.width + "x" + tex.height + " #" + hash.ToString("x8")));
+            }
             GameObject tut = GameObject.Find("TutorialFlow");
             string tt = tut == null ? "" : Contents(tut, "    ");
             if (tt.Length > 0) o.WriteLine("  tutorial:" + tt);

@@ -17,6 +17,8 @@ namespace Host
                 if (!host.Execute(line)) break;
             }
             if (!host.Quit) host.Execute("quit");
+            // The emulator core's thread would keep the process alive; the app has quit, so the process ends here.
+            Environment.Exit(0);
             return 0;
         }
     }

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace Game.Tests
+{
+    /// <summary>Runs the program as a player does: host/ in its own process, fed typed lines, with what it prints
+    /// returned. Each run gets a fresh data folder unless one is given.</summary>
+    public static class HostRun
+    {
+        static readonly string Bin = AppContext.BaseDirectory;
+
+        public static string NewDataFolder()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "game-host-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        /// <summary>Plays the lines; settings are "key=value" pairs laid over host/settings.json.</summary>
+        public static string Play(string[] settings, params string[] lines)
+        {
+            var env = new Dictionary<string, string>();
+            foreach (string s in settings) { int i = s.IndexOf('='); env[s.Substring(0, i)] = s.Substring(i + 1); }
+            if (!env.ContainsKey("dataFolder")) env["dataFolder"] = NewDataFolder();
+            return Run(Path.Combine(Bin, "Host.dll"), env, string.Join("\n", lines) + "\nquit\n", 240);
+        }
+
+        public static string Play(params string[] lines) { return Play(new string[0], lines); }
+
+        internal static string Run(string dll, Dictionary<string, string> env, string input, int seconds)
+        {
+            var psi = new ProcessStartInfo("dotnet", "exec \"" + dll + "\"")
+            {
+                RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
+                UseShellExecute = false, WorkingDirectory = StandIn.Settings.Root,
+            };
+            foreach (var kv in env) psi.Environment[kv.Key] = kv.Value;
+            if (Server.Port != null) { psi.Environment["serverPort"] = Server.Port; psi.Environment["socketPort"] = Server.SocketPort; }
+            using (Process p = Process.Start(psi))
+            {
+                var err = p.StandardError.ReadToEndAsync();
+                var output = p.StandardOutput.ReadToEndAsync();
+                p.StandardInput.Write(input);
+                p.StandardInput.Close();
+                if (!p.WaitForExit(seconds * 1000)) { p.Kill(true); throw new TimeoutException("host did not finish:\n" + output.Result); }
+                return output.Result + "\n--- log ---\n" + err.Result;
+            }
+        }
+    }
+
+    /// <summary>The game's server stand-in, started once for the tests that need it, on free ports of 127.0.0.1.</summary>
+    public static class Server
+    {
+        internal static string Port, SocketPort;
+        static Process process;
+        static readonly object gate = new object();
+
+        public static void Ensure()
+        {
+            lock (gate)
+            {
+                if (process != null) return;
+                Port = FreePort().ToString();
+                SocketPort = FreePort().ToString();
+                var psi = new ProcessStartInfo("dotnet", "exec \"" + Path.Combine(AppContext.BaseDirectory, "Server.dll") + "\"")
+                {
+                    RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
+                    WorkingDirectory = StandIn.Settings.Root,
+                };
+                psi.Environment["serverPort"] = Port;
+                psi.Environment["socketPort"] = SocketPort;
+                psi.Environment["serverDataFolder"] = HostRun.NewDataFolder();
+                process = Process.Start(psi);
+                process.OutputDataReceived += (s, e) => { };
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
+                AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { process.Kill(true); } catch (Exception) { } };
+                for (int i = 0; i < 100; i++)
+                {
+                    try { using (var c = new TcpClient("127.0.0.1", int.Parse(Port))) return; }
+                    catch (SocketException) { Thread.Sleep(100); }
+                }
+                throw new Exception("the server stand-in did not start");
+            }
+        }
+
+        static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+    }
+}
