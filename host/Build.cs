@@ -148,7 +148,8 @@ namespace Host
             }
             if (t == typeof(string)) return text;
             if (t.IsEnum) return Enum.Parse(t, text, true);
-            if (typeof(UnityEngine.Object).IsAssignableFrom(t)) return null;
+            // A class name stands for that dialog's prefab (what an inspector field would hold), e.g. DialogOpener.OpenDialog DialogLeaderBoards.
+            if (typeof(UnityEngine.Object).IsAssignableFrom(t)) return T(text) is Type dt && t.IsAssignableFrom(dt) ? Dialog(dt) : null;
             return Convert.ChangeType(text, t, CultureInfo.InvariantCulture);
         }
 
@@ -243,6 +244,7 @@ namespace Host
                 {
                     Dropdown d = At(c, it.Substring(0, hash), depth).GetComponent<Dropdown>();
                     for (int i = 0; d != null && i < int.Parse(it.Substring(hash + 1)); i++) d.options.Add(new Dropdown.OptionData("option " + i));
+                    if (d != null && d.captionText == null) d.captionText = Obj("Label", d.transform, typeof(Text)).GetComponent<Text>();
                     continue;
                 }
                 int at = it.IndexOf('@');
@@ -363,7 +365,8 @@ namespace Host
             if (typeof(Component).IsAssignableFrom(et)) return Make(c, name, et, depth, true, false);
             if (typeof(UnityEngine.Object).IsAssignableFrom(et)) return Placeholder(et, name);
             if (et == typeof(string)) return "";
-            try { return Activator.CreateInstance(et, true); } catch (MissingMethodException) { return null; }
+            // A serialized class without a parameterless constructor is made the way the editor's serializer makes it.
+            try { return Activator.CreateInstance(et, true); } catch (MissingMethodException) { return System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(et); }
         }
 
         /// <summary>An object of class t for field `name` of c: a dialog prefab, a component already in the tree, or a new child

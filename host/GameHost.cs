@@ -59,7 +59,10 @@ namespace Host
             {
                 switch (w[0].ToLowerInvariant())
                 {
-                    case "tap": Tap(w.Skip(1).ToArray(), typeof(Selectable)); break;
+                    case "tap":
+                        // A sprite with a 2D collider under the main camera (the controls editor) takes a mouse click.
+                        if (w.Length == 2 && StandIn.Pointer.Find(w[1]) is GameObject hit) { o.WriteLine("tap " + w[1]); StandIn.Pointer.Click(hit); break; }
+                        Tap(w.Skip(1).ToArray(), typeof(Selectable)); break;
                     case "toggle": Tap(w.Skip(1).ToArray(), typeof(Toggle)); break;
                     case "type": TypeText(w[1], rest.Substring(w[1].Length).Trim()); break;
                     case "call": Call(w[1], w.Skip(2).ToArray()); break;
@@ -72,6 +75,7 @@ namespace Host
                     case "stick": Hold(w, () => TouchControls.Stick(w[1], F(w[2]), F(w[3])), () => TouchControls.ReleaseStick(w[1]), 4); break;
                     case "pad": Hold(w, () => { Pad.Press(Pad.Parse(w[1])); return true; }, () => Pad.Release(Pad.Parse(w[1])), 2); break;
                     case "drag":
+                        if (StandIn.Pointer.Find(w[1]) is GameObject held) { StandIn.Pointer.Drag(held, F(w[2]), F(w[3])); o.WriteLine("dragged " + w[1]); break; }
                         GameObject dg = Pick(new[] { w[1] }, typeof(Transform));
                         if (dg == null) break;
                         Vector2 from = dg.transform.position;
@@ -170,7 +174,8 @@ namespace Host
 
         void TypeText(string name, string text)
         {
-            GameObject g = Pick(new[] { name }, typeof(InputField));
+            // A text field of that name first, else another control that takes a value (dropdown, slider, toggle).
+            GameObject g = Pick(new[] { name }, Reachable(name, typeof(InputField), out bool _).Count > 0 ? typeof(InputField) : typeof(Selectable));
             if (g != null) o.WriteLine(UI.SetValue(g, text) ? "typed into " + name : "! " + name + " takes no text now");
         }
 
@@ -234,7 +239,8 @@ namespace Host
         double paced;
 
         /// <summary>One frame. While the emulator core runs (on its own thread, in wall-clock time) frames keep to the
-        /// clock, so a second of game is a second of emulation; elsewhere they run as fast as they can.</summary>
+        /// clock, so a second of game is a second of emulation; elsewhere they run as fast as they can, but no faster than the clock
+        /// while a network call is in flight.</summary>
         bool Step()
         {
             Engine.Frame();
@@ -245,6 +251,7 @@ namespace Host
                 int ms = (int)((paced - clock.Elapsed.TotalSeconds) * 1000);
                 if (ms > 0) System.Threading.Thread.Sleep(ms);
             }
+            else Net.WaitIdle(Engine.FrameStep); // while the network answers, a frame lasts as long as on a device
             return Report();
         }
 
@@ -359,25 +366,60 @@ namespace Host
             return s.Length > 140 ? s.Substring(0, 137) + "..." : s;
         }
 
+        static string Px(Vector3 p) { return "(" + Math.Round(p.x) + "," + Math.Round(p.y) + ")"; }
+
+        static string Placed(Component c)
+        {
+            object F(string n) { return c.GetType().GetField(n)?.GetValue(c); }
+            Vector2 off = (Vector2)F("Offset");
+            if (F("OffsetUnitType").ToString() == "Percent") off = new Vector2(off.x * Screen.width, off.y * Screen.height);
+            float x = (F("Anchor").ToString() == "BottomRight" ? Screen.width : 0) + off.x;
+            if (x < 0 || x > Screen.width || off.y < 0 || off.y > Screen.height) return null;
+            object sprite = F("button") ?? F("ring");
+            Vector2 size = (Vector2)sprite.GetType().GetField("Size").GetValue(sprite);
+            Color col = (Color)sprite.GetType().GetField("IdleColor").GetValue(sprite);
+            return c.name + "@" + Px(new Vector3(x, off.y, 0)) + " size " + size.x.ToString("0.####", CultureInfo.InvariantCulture) + " alpha " + col.a.ToString("0.##", CultureInfo.InvariantCulture);
+        }
+
         public void Show()
         {
             o.WriteLine("scene " + SceneName + " at " + Time.time.ToString("0.0", CultureInfo.InvariantCulture) + " s");
             GameObject canvas = SceneManager.GetActiveScene().GetRootGameObjects().FirstOrDefault(g => g.CompareTag("Canvas"));
             if (canvas != null) o.WriteLine("  screen:" + Contents(canvas, "    "));
+            GameObject samples = GameObject.Find("MyUGUIManager");
+            if (samples != null) o.WriteLine("  sample screens:" + Contents(samples, "    "));
+            // The pictures loaded from Resources that the screen shows (logos, covers), by file name.
+            var pics = canvas == null ? new string[0] : Own(canvas).Select(g => g.GetComponent<Image>()?.sprite).Where(s => s != null && s.texture != null && s.name.Length > 0).Select(s => s.name).Distinct().ToArray();
+            if (pics.Length > 0) o.WriteLine("  pictures: " + string.Join(" ", pics));
             foreach (Component d in Dialogs()) o.WriteLine("  dialog " + Title(d) + (d.gameObject.activeInHierarchy ? "" : " (hidden)") + ":" + Contents(d.gameObject, "    "));
             string web = Web();
             if (web.Length > 0) o.WriteLine("  webview: " + web);
             Type tc = Build.T("InControl.TouchControl"), pm = Build.T("PhoenixManager");
             var touch = tc == null ? new string[0] : Drawn().Where(g => g.GetComponent(tc) is Behaviour b && b.enabled).Select(g => g.name).ToArray();
             if (touch.Length > 0) o.WriteLine("  touch controls: " + string.Join(" ", touch));
+            // On-screen controls in game: where each sits (pixels from the bottom-left), its size and opacity.
+            var placed = tc == null ? new string[0] : UnityEngine.Object.FindObjectsOfType(tc).Cast<Component>().Where(c => c.gameObject.activeInHierarchy).Select(Placed).Where(x => x != null).ToArray();
+            if (placed.Length > 0) o.WriteLine("  controls layout: " + string.Join(" ", placed));
+            // The controls editor's sprites (world space under the main camera): screen position and size.
+            Camera cam = Camera.main;
+            var handles = cam == null ? new string[0] : UnityEngine.Object.FindObjectsOfType<CircleCollider2D>().Select(c => c.name + "@" + Px(cam.WorldToScreenPoint(c.transform.position)) + "x" + c.transform.localScale.x.ToString("0.0#", CultureInfo.InvariantCulture)).ToArray();
+            if (handles.Length > 0) o.WriteLine("  editor: " + string.Join(" ", handles));
             Component emu = pm == null ? null : (Component)UnityEngine.Object.FindObjectOfType(pm);
             if (emu != null)
             {
                 var tex = (emu.GetType().GetField("mainTexture")?.GetValue(emu) as RawImage)?.texture as Texture2D;
                 uint hash = 2166136261;
                 if (tex != null) foreach (byte b in tex.GetRawTextureData()) hash = (hash ^ b) * 16777619;
-                o.WriteLine("  emulator: " + emu.GetType().GetProperty("State")?.GetValue(emu) + (tex == null ? "" : ", screen " + tex.width + "x" + tex.height + " #" + hash.ToString("x8")));
+                o.WriteLine("  emulator: " + emu.GetType().GetProperty("State")?.GetValue(emu) + (tex == null ? "" : ", screen " + tex.width + "x" + tex.height + " #" + hash.ToString("x8") + ", " + tex.filterMode
+                    + (((Component)emu.GetType().GetField("mainTexture").GetValue(emu)).GetComponent<RectTransform>() is RectTransform rt ? ", drawn " + rt.sizeDelta.x + "x" + rt.sizeDelta.y : "")));
+                // The core's own state blob (stubs/jEnesisDX): frame at 16, input bytes at 24, work RAM at 64 (P1 x,y at +0x10, keys at +0x20).
+                byte[] st = emu.GetType().GetField("emulator", Any)?.GetValue(emu)?.GetType().GetMethod("GetGameState")?.Invoke(emu.GetType().GetField("emulator", Any).GetValue(emu), new object[] { false }) as byte[];
+                int U(int at, int n) { int v = 0; for (int i = 0; i < n; i++) v = v << 8 | st[at + i]; return v; }
+                if (st != null && st.Length > 0x10000 + 64)
+                    o.WriteLine("  core: frame " + U(16, 4) + ", P1 at " + U(64 + 0x10, 2) + "," + U(64 + 0x12, 2) + ", keys " + string.Concat(st.Skip(24).Take(13).Select(b => b != 0 ? "1" : "0"))
+                        + ", ram[ff0100] " + U(64 + 0x100, 2) + ", checksum " + U(64 + 0x24, 2) + ", P2 at " + U(64 + 0x14, 2) + "," + U(64 + 0x16, 2) + ", rom " + U(12, 4) + " bytes crc " + ((uint)U(8, 4)).ToString("x8") + ", " + (st[20] != 0 ? 6 : 3) + "-button pad");
             }
+            if (Build.T("MyClasses.MyLogger")?.GetField("ENABLE_LOG")?.GetValue(null) is true) o.WriteLine("  debug log: on");
             GameObject tut = GameObject.Find("TutorialFlow");
             string tt = tut == null ? "" : Contents(tut, "    ");
             if (tt.Length > 0) o.WriteLine("  tutorial:" + tt);

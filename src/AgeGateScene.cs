@@ -31,7 +31,7 @@ public class AgeGateScene : BaseGameScene {
 		} else if (GameConfigs.LegalReferenceUpdated == true || GameConfigs.AgeChanged == true) {
             
             StartCoroutine(DisplayDialogGDPRLegalPrompt());
-        }else {
+        }else if (GameConfigs.ConsentAccepted) {
 			string sceneId = string.Empty;
 			sceneId = "ChooseGame";
 			FindObjectOfType<SceneOpener> ().OpenScene (sceneId);

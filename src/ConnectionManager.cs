@@ -317,6 +317,11 @@ public class ConnectionManager
             id = session;
             try
             {
+                // A device that lost its network fails the write, as its socket would.
+                if (UnityEngine.Application.internetReachability == UnityEngine.NetworkReachability.NotReachable)
+                {
+                    throw new IOException("network unreachable");
+                }
                 stream.Write(frame, 0, frame.Length);
                 stream.Flush();
                 return;

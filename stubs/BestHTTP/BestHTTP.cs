@@ -1,4 +1,4 @@
-// Stand-in for the BestHTTP plugin (HTTPRequest/HTTPResponse): a real GET through HttpClient; the callback runs on the game's frame, with a null response when the request fails.
+// Stand-in for the BestHTTP plugin (HTTPRequest/HTTPResponse): a real GET through HttpClient, any host but the loopback one sent to the game's server stand-in (as the engine's WWW does); the callback runs on the game's frame, with a null response when the request fails.
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -39,7 +39,14 @@ namespace BestHTTP
                 HTTPResponse r = null;
                 try
                 {
-                    using (HttpResponseMessage m = await client.GetAsync(Uri))
+                    var req = new HttpRequestMessage(HttpMethod.Get, Uri);
+                    if (!Uri.IsLoopback)
+                    {
+                        req.RequestUri = new Uri("http://" + Settings.Get("serverHost") + ":" + Settings.Get("serverPort") + Uri.PathAndQuery);
+                        req.Headers.TryAddWithoutValidation("X-Original-Host", Uri.Host);
+                    }
+                    using (req)
+                    using (HttpResponseMessage m = await client.SendAsync(req))
                     {
                         byte[] data = await m.Content.ReadAsByteArrayAsync();
                         int code = (int)m.StatusCode;

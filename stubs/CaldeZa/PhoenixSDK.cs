@@ -21,7 +21,7 @@
  | GET    | /cells                        | -                                                              | CloudCellDataResult[]                          |
  | POST   | /cells                        | {cellId (null = new), hoursNumber, platformOS, fileName, content (base64)} | CloudCellUploadResult {datePlayUpdate, fileUrl, cellName, id} |
  | GET    | /gamecells                    | -                                                              | GameCellDownloadDTO[] {gameCellId, dateUpdate, checksum, url, lang, cheat, category} |
- | POST   | /gamecells                    | {gameCellId (null = new), checksum, playtime, dateUpdate (Unix s), lang, cheat:bool, category ("<GameCode><indexGame+1>"), platformOS, fileName, content (base64)} | GameCellDTO (status never null; "NOT_UPLOADED" = retry) |
+ | POST   | /gamecells                    | {gameCellId (null = new), checksum, playtime, dateUpdate (Unix ms), lang, cheat:bool, category ("<GameCode><indexGame+1>"), platformOS, fileName, content (base64)} | GameCellDTO (status never null; "NOT_UPLOADED" = retry) |
  | DELETE | /gamecells/{id}               | -                                                              | GameCellDTO                                    |
  | GET    | /controller_config?id=        | - (id empty = this user's)                                     | CloudControllerConfigResult (code 147: none)   |
  | POST   | /controller_config            | {id (null = new), fileName, content (base64)}                  | CloudControllerConfigUploadResult              |
@@ -353,6 +353,7 @@ namespace CaldeZa
             if (gameInfoId != null) req.Headers.Add("X-Game-Info-Id", gameInfoId);
             if (body != null) req.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
             ConcurrentQueue<Action> queue = Results;
+            StandIn.Net.Begin();
             Task.Run(async () =>
             {
                 Action done;
@@ -364,6 +365,7 @@ namespace CaldeZa
                 catch (Exception e) { done = () => error?.Invoke(-1, e.Message); }
                 finally { req.Dispose(); }
                 queue.Enqueue(done);
+                StandIn.Net.End();
             });
         }
 

@@ -203,6 +203,7 @@ namespace GooglePlayGames
         {
             SdkFrames.Prepare();
             string url = "http://" + Settings.Get("serverHost") + ":" + Settings.Get("serverPort") + path;
+            Net.Begin();
             queue = queue.ContinueWith(async _ =>
             {
                 string result = null;
@@ -224,6 +225,7 @@ namespace GooglePlayGames
                     Log(method + " " + path + " failed: " + e.Message);
                 }
                 SdkFrames.Post(() => done(result));
+                Net.End();
             }, TaskScheduler.Default).Unwrap();
         }
     }

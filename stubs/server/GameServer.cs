@@ -308,7 +308,7 @@ namespace GameServerStandIn
             Cell c = Upsert(u.Cells, id);
             if (c == null) return Fail(404, 404, "cell not found");
             long when = (long?)b["dateUpdate"] ?? 0;
-            DateTime t = when > 0 ? DateTimeOffset.FromUnixTimeSeconds(when).UtcDateTime : DateTime.UtcNow;
+            DateTime t = when > 0 ? DateTimeOffset.FromUnixTimeMilliseconds(when).UtcDateTime : DateTime.UtcNow;
             c.Updated = t.ToString(DateFormat, CultureInfo.InvariantCulture);
             c.Checksum = (string)b["checksum"];
             c.Hours = (int?)b["playtime"] ?? 0;

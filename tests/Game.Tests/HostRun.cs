@@ -40,7 +40,7 @@ namespace Game.Tests
                 UseShellExecute = false, WorkingDirectory = StandIn.Settings.Root,
             };
             foreach (var kv in env) psi.Environment[kv.Key] = kv.Value;
-            if (Server.Port != null) { psi.Environment["serverPort"] = Server.Port; psi.Environment["socketPort"] = Server.SocketPort; }
+            if (Server.Port != null && !env.ContainsKey("serverPort")) { psi.Environment["serverPort"] = Server.Port; psi.Environment["socketPort"] = Server.SocketPort; }
             using (Process p = Process.Start(psi))
             {
                 var err = p.StandardError.ReadToEndAsync();

@@ -369,6 +369,9 @@ namespace StandIn
                 {
                     quitSent = true;
                     Broadcast("OnApplicationQuit");
+                    // As the app closes every enabled behaviour is disabled (what some keep in OnDisable gets saved).
+                    foreach (MonoBehaviour mb in behaviours.ToArray())
+                        if (mb.awoken && !mb.destroyed && mb.enabled && mb.go.activeInHierarchy) Messages.Call(mb, "OnDisable");
                     PlayerPrefs.Save();
                 }
                 all.RemoveAll(g => g.destroyed);

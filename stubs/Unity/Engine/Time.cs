@@ -80,7 +80,7 @@ namespace UnityEngine
         public static void LogErrorFormat(string format, params object[] args) { Write("error", string.Format(format, args)); }
         public static void LogException(Exception exception) { Write("exception", exception); }
         public static void LogException(Exception exception, Object context) { Write("exception", exception); }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { Write("draw", start + " -> " + end + " for " + duration + " s"); }
         public static void Assert(bool condition) { if (!condition) Write("assert", "Assertion failed"); }
         public static void Assert(bool condition, object message) { if (!condition) Write("assert", message); }
     }
@@ -89,10 +89,12 @@ namespace UnityEngine
 
     public class Handheld
     {
-        /// <summary>The device plays the movie and returns when it ends; here it is only reported.</summary>
+        /// <summary>The device plays the movie and returns when it ends, the network answering meanwhile; here it is
+        /// reported and "ends" once the calls in flight are answered (at most the setting "movieSeconds").</summary>
         public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode)
         {
             Console.Error.WriteLine("[device] play movie " + path);
+            StandIn.Net.WaitIdle(StandIn.Settings.GetInt("movieSeconds", 3));
             return true;
         }
         public static void Vibrate() { Console.Error.WriteLine("[device] vibrate"); }

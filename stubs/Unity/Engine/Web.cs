@@ -31,6 +31,7 @@ namespace UnityEngine
         {
             this.url = url;
             var copy = headers == null ? new Dictionary<string, string>() : new Dictionary<string, string>(headers);
+            Net.Begin();
             Task.Run(() => Run(postData, copy));
         }
 
@@ -73,7 +74,7 @@ namespace UnityEngine
                 }
             }
             catch (Exception e) { failure = e is TaskCanceledException ? "Request timeout" : e.Message; }
-            finally { done = true; }
+            finally { done = true; Net.End(); }
         }
 
         public override bool keepWaiting { get { return !done; } }

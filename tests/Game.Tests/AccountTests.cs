@@ -1,0 +1,246 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Sign-in, cloud saves, forced update, legal updates and remote config, played through host/ against the server stand-in.</summary>
+    public class AccountTests
+    {
+        static readonly string[] SignIn = { "tap CoverGame 1", "tap Settings", "tap GooglePlus", "wait 1", "tap OK", "tap Close" };
+        static readonly string[] ToSaveDialog = { "tap Start", "wait 1", "tap Overlay", "tap Pause", "tap Overlay", "tap Save", "wait 1" };
+
+        /// <summary>Each test signs in as its own player, so the shared server's cells of other tests stay apart.</summary>
+        static string[] Player(string data, params string[] more)
+        {
+            var s = new List<string> { "playerId=p" + Guid.NewGuid().ToString("N").Substring(0, 8), "dataFolder=" + data };
+            s.AddRange(more);
+            return s.ToArray();
+        }
+
+        static string[] Lines(params object[] parts)
+        {
+            var l = new List<string>();
+            foreach (object p in parts) if (p is string s) l.Add(s); else l.AddRange((string[])p);
+            return l.ToArray();
+        }
+
+        [Fact]
+        public void J16_SignInGetsAServerTokenAndSignOutClearsIt()
+        {
+            Server.Ensure();
+            string run = HostRun.Play(Player(HostRun.NewDataFolder()), "tap CoverGame 1", "tap Settings", "tap GooglePlus", "wait 1",
+                "pref hasSignedInOnce", "pref phoenix_access_token", "tap OK", "show", "tap GooglePlus", "wait 1", "show",
+                "pref hasSignedInOnce", "pref phoenix_access_token", "pref KEY_USER_AGE", "pref show_ads_on_startup");
+            Assert.Contains("\"Sign In\" \"You are signed in.\"", run);
+            Assert.Contains("hasSignedInOnce = 1", run);
+            Assert.Matches("phoenix_access_token = [0-9a-f]{32}", run);
+            Assert.Contains("[GooglePlus: Sign Out]", run);
+            Assert.Contains("play games: signed out", run);
+            string tail = run.Substring(run.LastIndexOf("> tap GooglePlus", StringComparison.Ordinal));
+            Assert.Contains("[GooglePlus: Sign in with Google Play]", tail);
+            Assert.Contains("hasSignedInOnce = 0", tail);
+            Assert.Contains("phoenix_access_token is not set", tail);
+            Assert.Contains("KEY_USER_AGE = -1", tail);
+            Assert.Contains("show_ads_on_startup = 1", tail);
+        }
+
+        [Fact]
+        public void J17_SaveGoesToTheCloudAndASecondDeviceGetsItBack()
+        {
+            Server.Ensure();
+            string phone = HostRun.NewDataFolder(), tablet = HostRun.NewDataFolder();
+            string[] me = Player(phone);
+            string run = HostRun.Play(me, Lines(SignIn, ToSaveDialog, "tap Slot0", "wait 1", "tap Yes", "wait 3"));
+            Assert.Contains("\"Game saved.\"", run);
+            string second = HostRun.Play(new[] { me[0], "dataFolder=" + tablet }, Lines(SignIn, "wait 2", "pref Save_Savetime_0"));
+            Assert.Contains("Save_Savetime_0 = ", second);
+            string mine = Path.Combine(phone, "Save", "0.sav"), got = Path.Combine(tablet, "Save", "0.sav");
+            Assert.True(File.Exists(got), second);
+            Assert.Equal(File.ReadAllBytes(mine), File.ReadAllBytes(got));
+        }
+
+        /// <summary>The device holds what an offline save leaves (the slot -1 file and its flag; nothing in the code writes
+        /// slot -1 from play) and the game is paid for (the billing stand-in answers unpaid, so the test sets the flag).</summary>
+        [Fact]
+        public void J18_OfflineSaveMovesIntoACloudSlotAndAnOccupiedSlotAsksFirst()
+        {
+            Server.Ensure();
+            string data = HostRun.NewDataFolder(), offline = Path.Combine(data, "Save", "-1SF1.sav"), slot = Path.Combine(data, "Save", "0.sav");
+            Directory.CreateDirectory(Path.GetDirectoryName(offline));
+            byte[] first = Guid.NewGuid().ToByteArray(), second = Guid.NewGuid().ToByteArray();
+            File.WriteAllBytes(offline, first);
+            File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), "{\"has_local_save_for_reconnect\":1,\"KEY_IS_ENABLE_ANDROID_LOCAL_IAP0\":1}");
+            string[] me = Player(data);
+            string run = HostRun.Play(me, "tap CoverGame 1", "tap Settings", "tap GooglePlus", "wait 1", "tap OK", "tap Yes", "wait 1", "tap Slot0", "wait 2",
+                "pref has_local_save_for_reconnect");
+            Assert.Contains("\"Connection Detected\" \"You are online again. Move your offline save to the cloud?\"", run);
+            Assert.Contains("has_local_save_for_reconnect = 0", run);
+            Assert.Equal(first, File.ReadAllBytes(slot));
+
+            File.WriteAllBytes(offline, second);
+            string again = HostRun.Play(me, "call PlayerPrefs.SetInt has_local_save_for_reconnect 1", "tap CoverGame 1", "wait 1", "tap OK", "tap Yes", "wait 1",
+                "tap Slot0", "wait 1", "tap No", "wait 1");
+            Assert.Contains("\"Save Game\" \"Save your game in slot 1?\"", again);
+            Assert.Equal(first, File.ReadAllBytes(slot));
+        }
+
+        [Fact]
+        public void J19_CloudSaveToggleIsKept()
+        {
+            Server.Ensure();
+            string data = HostRun.NewDataFolder();
+            HostRun.Play(Player(data), Lines(SignIn, ToSaveDialog, "tap CloudMode"));
+            Assert.Contains("CloudSave = 0", HostRun.Play(new[] { "dataFolder=" + data }, "pref CloudSave"));
+        }
+
+        /// <summary>Checks: offline, signing in asks for a connection; the cloud toggle without an account closes the dialog and asks to sign in.</summary>
+        [Fact]
+        public void SignInNeededChecks()
+        {
+            Server.Ensure();
+            string offline = HostRun.Play(Player(HostRun.NewDataFolder()), "tap CoverGame 1", "tap Settings", "set online=false", "tap GooglePlus",
+                "wait 1", "show", "pref hasSignedInOnce");
+            Assert.Contains("\"An internet connection and signing in are needed for this.\"", offline);
+            Assert.Contains("[Yes: Try Again]", offline);
+            Assert.Contains("hasSignedInOnce is not set", offline);
+            Assert.DoesNotContain("play games: sign-in as", offline);
+
+            string toggle = HostRun.Play(Player(HostRun.NewDataFolder()), Lines("tap CoverGame 1", ToSaveDialog, "tap CloudMode", "wait 1"));
+            Assert.Contains("- DialogSaveLoad", toggle);
+            Assert.Contains("\"Sign In Required\"", toggle);
+        }
+
+        /// <summary>No button opens the leaderboard (the main menu's slot shows controls) and nothing posts scores, so the test
+        /// posts two other players' scores and the player's, and opens the dialog as its inspector binding would.</summary>
+        [Fact]
+        public void J36_LeaderboardShowsServerRowsAndClosesWhenNotSignedIn()
+        {
+            Server.Ensure();
+            string[] me = Player(HostRun.NewDataFolder(), "playerName=Zed");
+            string id = me[0].Substring(9), tag = id.Substring(1);
+            using (var http = new System.Net.Http.HttpClient())
+                foreach (var row in new[] { ("a" + tag, "Ann" + tag, 500), (id, "Zed", 400), ("b" + tag, "Bob" + tag, 300) })
+                    http.PostAsync("http://127.0.0.1:" + Server.Port + "/leaderboard/score", new System.Net.Http.StringContent(
+                        "{\"leaderboardId\":\"YOUR_LEADERBOARD_ID\",\"playerId\":\"" + row.Item1 + "\",\"playerName\":\"" + row.Item2 + "\",\"score\":" + row.Item3 + "}")).Result.EnsureSuccessStatusCode();
+            string run = HostRun.Play(me, "tap CoverGame 1", "call DialogOpener.OpenDialog DialogLeaderBoards", "wait 1", "show",
+                "tap Settings", "tap GooglePlus", "wait 1", "tap OK", "tap Close", "call DialogOpener.OpenDialog DialogLeaderBoards", "wait 2", "show");
+            string before = run.Substring(0, run.IndexOf("> tap Settings", StringComparison.Ordinal));
+            Assert.DoesNotContain("dialog DialogLeaderBoards", before);
+            // The player's own rank on top, then the rows best first.
+            Assert.Matches("dialog DialogLeaderBoards:\\s+\"(\\d+)\" \"Zed\" \"400\" .*\"Ann" + tag + "\" \"500\" \"\\1\" \"Zed\" \"400\" .*\"Bob" + tag + "\" \"300\"", run);
+        }
+
+        [Fact]
+        public void O2_ServerMinimumVersionBlocksWithTheUpdateDialog()
+        {
+            using (OwnServer s = new OwnServer("minClientVersion=99"))
+            {
+                string run = HostRun.Play(s.Settings(), "wait 1", "pref IS_NEW_VERSION_AVAILABLE", "pref KEY_URL_NEW_VERSION", "tap OK", "key Escape");
+                Assert.Contains("\"Update Required\"", run);
+                Assert.Contains("IS_NEW_VERSION_AVAILABLE = 1", run);
+                Assert.Contains("opened url http://127.0.0.1:" + s.Port + "/update/Android", run);
+                Assert.Contains("the app quit", run);
+            }
+        }
+
+        [Fact]
+        public void O3_NewLegalTermsOrCountryListAskConsentAgain()
+        {
+            using (OwnServer s = new OwnServer())
+            {
+                string de = HostRun.NewDataFolder();
+                string first = HostRun.Play(s.Settings("deviceCountry=DE", "dataFolder=" + de), "wait 1", "tap 3", "tap 0", "tap SubmitAge", "tap OK", "wait 1");
+                Assert.Contains("== scene ChooseGame", first);
+                Assert.Contains("== scene ChooseGame", HostRun.Play(s.Settings("deviceCountry=DE", "dataFolder=" + de), "wait 1"));
+                File.WriteAllText(Path.Combine(s.Folder, "legal.json"), "{\"L\":2,\"C\":1}");
+                string again = HostRun.Play(s.Settings("deviceCountry=DE", "dataFolder=" + de), "wait 1", "show");
+                Assert.Contains("dialog DialogGDPRLegalPrompt", again);
+                Assert.DoesNotContain("== scene ChooseGame", again);
+
+                // A new country list that names the player's country: read at the next start, then the age gate asks.
+                string us = HostRun.NewDataFolder();
+                Assert.Contains("== scene ChooseGame", HostRun.Play(s.Settings("deviceCountry=US", "dataFolder=" + us), "wait 1"));
+                File.WriteAllText(Path.Combine(s.Folder, "legal.json"), "{\"L\":2,\"C\":2}");
+                File.WriteAllText(Path.Combine(s.Folder, "country_regulation.json"), "{\"countries\":[{\"id\":\"US\",\"age\":13}]}");
+                HostRun.Play(s.Settings("deviceCountry=US", "dataFolder=" + us), "wait 1");
+                string asked = HostRun.Play(s.Settings("deviceCountry=US", "dataFolder=" + us), "wait 1", "show");
+                Assert.Contains("dialog DialogAgeGate", asked);
+            }
+        }
+
+        [Fact]
+        public void O4_RemoteConfigAndPublishedGamepadPresetAreUsed()
+        {
+            using (OwnServer s = new OwnServer())
+            {
+                File.WriteAllText(Path.Combine(s.Folder, "game_config.json"), "{\"gameTitle\":\"Remote Title\",\"underAgeAdBlockedRegions\":[\"DE\"]}");
+                File.WriteAllText(Path.Combine(s.Folder, "controller_mapping.json"), "{\"Android\":{\"Retro Pad\":{\"_model\":\"RetroPad\",\"A\":\"10,A\",\"B\":\"9,B\","
+                    + "\"X\":\"11,X\",\"Y\":\"12,Y\",\"L1\":\"16,L1\",\"L2\":\"18,L2\",\"R1\":\"17,R1\",\"R2\":\"19,R2\",\"InvertY\":\"false\"}}}");
+                string[] play = { "tap CoverGame 1", "tap Start", "wait 1", "tap Overlay", "wait 1" };
+                // The published preset swaps the pad's first two buttons for this model: Action2 now acts as A, which moves nothing.
+                string swapped = HostRun.Play(s.Settings("gamepadName=RetroPad"), Lines(play, "pad Action2 1", "show", "pref phoenix_game_config"));
+                Assert.Matches("core: .*checksum 0,", swapped);
+                Assert.Contains("Remote Title", swapped);
+                string unswapped = HostRun.Play(s.Settings("gamepadName=RetroPad"), Lines(play, "pad Action1 1", "show"));
+                Assert.Matches("core: .*checksum [1-9]", unswapped);
+            }
+            // Without the preset (the shared server serves the bundled file) the model gets the default: Action2 is B.
+            Server.Ensure();
+            Assert.Matches("core: .*checksum [1-9]", HostRun.Play(new[] { "gamepadName=RetroPad" }, "tap CoverGame 1", "tap Start", "wait 1", "tap Overlay", "wait 1", "pad Action2 1", "show"));
+        }
+
+        /// <summary>A server stand-in of the test's own, for server settings and files that would change the other tests' runs.</summary>
+        sealed class OwnServer : IDisposable
+        {
+            readonly Process process;
+            public readonly string Port, SocketPort, Folder = HostRun.NewDataFolder();
+
+            public OwnServer(params string[] settings)
+            {
+                Port = FreePort().ToString();
+                SocketPort = FreePort().ToString();
+                var psi = new ProcessStartInfo("dotnet", "exec \"" + Path.Combine(AppContext.BaseDirectory, "Server.dll") + "\"")
+                {
+                    RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false, WorkingDirectory = StandIn.Settings.Root,
+                };
+                psi.Environment["serverPort"] = Port;
+                psi.Environment["socketPort"] = SocketPort;
+                psi.Environment["serverDataFolder"] = Folder;
+                foreach (string kv in settings) psi.Environment[kv.Substring(0, kv.IndexOf('='))] = kv.Substring(kv.IndexOf('=') + 1);
+                process = Process.Start(psi);
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
+                for (int i = 0; i < 100; i++)
+                {
+                    try { using (new TcpClient("127.0.0.1", int.Parse(Port))) return; }
+                    catch (SocketException) { Thread.Sleep(100); }
+                }
+                throw new Exception("the server stand-in did not start");
+            }
+
+            public string[] Settings(params string[] more)
+            {
+                var s = new List<string> { "serverPort=" + Port, "socketPort=" + SocketPort };
+                s.AddRange(more);
+                return s.ToArray();
+            }
+
+            public void Dispose() { try { process.Kill(true); } catch (InvalidOperationException) { } process.Dispose(); }
+
+            static int FreePort()
+            {
+                var l = new TcpListener(IPAddress.Loopback, 0);
+                l.Start();
+                int port = ((IPEndPoint)l.LocalEndpoint).Port;
+                l.Stop();
+                return port;
+            }
+        }
+    }
+}
