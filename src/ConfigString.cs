@@ -99,6 +99,7 @@ public class ConfigString {
 		"\"Android_XPromo_COPPA\":\"YOUR_ANDROID_XPROMO_COPPA_ID\"," +
 		"" +
 		"\"XPromo_Router\":\"shiningforce_router\"," +
+		"\"XPromo_MetadataURL\":\"https://xpromo.example/promo/shiningforce_router.json\"," +
 		"\"scheduled_notification\":\"\"," +
 		"" +
 		"" +

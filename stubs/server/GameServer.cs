@@ -4,6 +4,7 @@
  of stubs/GooglePlayGames/PlayGames.cs (plain JSON), and what the engine's WWW forwards from outside hosts (header X-Original-Host):
    POST /3.0/lists/{list}/members/  newsletter sign-up {email_address, status}: 200 member, or 400 {type, title, status, detail}
    GET  /news/check                 the date of the latest news, plain text (AccountManager compares it with the last one seen)
+   GET  /promo/{router}.json        cross-promotion metadata (PTXPromo), and /promo/img/{name}_{W}x{H}.png its blank images
  State lives in memory; uploaded files in <serverDataFolder>/files, served as http://{serverHost}:{port}/files/{name}.
  Served config files come from <serverDataFolder>/<name> when a run put one there, else <resourcesFolder>/Configs/<name>, else a
  built-in default: game_config.json, controller_mapping.json, legal.json, country_regulation.json, news_date.txt.
@@ -150,6 +151,7 @@ namespace GameServerStandIn
             JObject b = m == "POST" && path != "/leaderboard/score" && !path.StartsWith("/3.0/") ? (body.Length == 0 ? new JObject() : JObject.Parse(body)) : null;
             Match list = Regex.Match(path, "^/3\\.0/lists/([^/]+)/members/?$");
             if (m == "POST" && list.Success) return Newsletter(req, list.Groups[1].Value, body);
+            if (m == "GET" && path.StartsWith("/promo/")) return Promo(req, path.Substring(7));
             if (m == "GET" && path == "/news/check") return Text(200, ConfigText("news_date.txt", "2024-06-01").Trim());
             if (m == "GET" && path.StartsWith("/files/")) return File(path.Substring(7));
             if (m == "POST" && path == "/leaderboard/score") return PostScore(JObject.Parse(body));
@@ -419,6 +421,54 @@ namespace GameServerStandIn
             string id = Md5(Encoding.UTF8.GetBytes(email.ToLowerInvariant()));
             return Raw(200, new JObject { ["id"] = id, ["email_address"] = email, ["status"] = "subscribed", ["list_id"] = list });
         }
+
+        static readonly string[] PromoGames = { "moonlit_orchard", "brass_comet", "tidepool_knights" };
+
+        /// Cross-promotion: {router}.json is the promo metadata for that router in the form PTXPromoDataParser reads (router: version ->
+        /// setup; setup: SystemEnabled, FirstAd, Ads; each ad: enabled, storelink, iconimage, mainimages) with three made-up games;
+        /// img/{name}_{W}x{H}.png is a blank PNG of that size.
+        static Reply Promo(HttpListenerRequest req, string file)
+        {
+            Match img = Regex.Match(file, "^img/[a-z_]+_([0-9]{1,4})x([0-9]{1,4})\\.png$");
+            if (img.Success) return new Reply { Status = 200, Body = BlankPng(int.Parse(img.Groups[1].Value), int.Parse(img.Groups[2].Value)), Type = "image/png" };
+            if (!file.EndsWith(".json") || file.Contains('/')) return NotFound();
+            string at = (req.Headers["X-Original-Host"] is string h ? "https://" + h : baseUrl) + "/promo/img/";
+            JObject meta = new JObject
+            {
+                [file.Substring(0, file.Length - 5)] = new JObject { ["1.0"] = "promo_setup" },
+                ["promo_setup"] = new JObject { ["SystemEnabled"] = 1, ["FirstAd"] = PromoGames[0], ["Ads"] = new JArray(PromoGames) },
+                ["PressToPlayString"] = new JObject { ["FR"] = "JOUER GRATUITEMENT", ["default"] = "PLAY FOR FREE" },
+            };
+            foreach (string g in PromoGames)
+            {
+                JObject Image(string kind, int w, int h2) { return new JObject { ["width"] = w, ["height"] = h2, ["url"] = at + g + kind + "_" + w + "x" + h2 + ".png" }; }
+                meta[g] = new JObject { ["enabled"] = 1, ["storelink"] = "https://store.example/apps/" + g.Replace('_', '-'), ["iconimage"] = Image("_icon", 128, 128),
+                    ["mainimages"] = new JArray(Image("", 1080, 1920), Image("", 1920, 1080)) };
+            }
+            return Raw(200, meta);
+        }
+
+        /// An all-black 8-bit greyscale PNG.
+        static byte[] BlankPng(int w, int h)
+        {
+            MemoryStream z = new MemoryStream();
+            using (var zs = new System.IO.Compression.ZLibStream(z, System.IO.Compression.CompressionLevel.Optimal, true)) zs.Write(new byte[(w + 1) * h]);
+            MemoryStream png = new MemoryStream();
+            png.Write(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A });
+            void Chunk(string type, byte[] data)
+            {
+                byte[] t = Encoding.ASCII.GetBytes(type), all = t.Concat(data).ToArray();
+                uint crc = 0xFFFFFFFF;
+                foreach (byte x in all) { crc ^= x; for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1; }
+                png.Write(BigEndian((uint)data.Length)); png.Write(all); png.Write(BigEndian(~crc));
+            }
+            Chunk("IHDR", BigEndian((uint)w).Concat(BigEndian((uint)h)).Concat(new byte[] { 8, 0, 0, 0, 0 }).ToArray());
+            Chunk("IDAT", z.ToArray());
+            Chunk("IEND", new byte[0]);
+            return png.ToArray();
+        }
+
+        static byte[] BigEndian(uint v) { return new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v }; }
 
         static Reply MailError(int status, string title, string detail)
         {

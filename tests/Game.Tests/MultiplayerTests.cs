@@ -70,7 +70,9 @@ namespace Game.Tests
                     if (at >= 0) { seen[who] = at + text.Length; return o.Substring(at); }
                     Run(0.1);
                 }
-                throw new TimeoutException("player " + (who + 1) + " never showed \"" + text + "\":\n" + Regex.Replace(Out(who), @"> wait .*\n", ""));
+                var all = new StringBuilder("player " + (who + 1) + " never showed \"" + text + "\"");
+                for (int i = 0; i < procs.Count; i++) all.Append("\n--- player " + (i + 1) + ":\n" + Regex.Replace(Out(i), @"> wait .*\n|\[sdk\].*\n", ""));
+                throw new TimeoutException(all.ToString());
             }
 
             public void Run(double seconds)
@@ -107,19 +109,20 @@ namespace Game.Tests
                 Say(who, "tap Multiplayer", "tap OnlineMul", "tap Quick");
             }
 
-            /// <summary>Into the game, and past the first-play hint over the rewind button once it is up.</summary>
+            /// <summary>Into the game, and past the first-play hint over the rewind button (it takes taps a second after it shows).</summary>
             public void InGame(int who)
             {
                 Until(who, "== scene Game");
-                for (int i = 0; i < 20; i++)
+                for (int i = 0, shown = 0; i < 30; i++)
                 {
                     Say(who, "show", "pref sync");
                     Until(who, "sync is not set");
                     string o = Out(who);
-                    if (o.Substring(o.LastIndexOf("> show")).Contains("[Overlay]")) break;
-                    Run(0.3);
+                    bool up = o.Substring(o.LastIndexOf("> show")).Contains("[Overlay]");
+                    if (shown > 0 && !up) return;
+                    if (up) { shown++; Say(who, "tap Overlay"); }
+                    Run(0.5);
                 }
-                Say(who, "tap Overlay");
             }
 
             public void Dispose()

@@ -149,6 +149,25 @@ namespace Game.Tests
             Assert.Contains("key_rewindCount = 1", run);
         }
 
+        /// <summary>On the 5th rewind a free player is offered remove-ads; buying it there fails (the billing stand-in answers
+        /// unpaid), the game goes on and the paid flags stay off. Five real rewinds take 4 x (30 s cooldown + ~9 s ad and
+        /// playback) + 30 s, over 3 minutes, so the four earlier rewinds are seeded as key_rewindCount = 4 (J13 shows it counting).</summary>
+        [Fact]
+        public void J14_RewindUpsellOffersRemoveAdsAndAnUnpaidPurchaseFails()
+        {
+            string data = HostRun.NewDataFolder();
+            File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), "{\"key_rewindCount\": 4}");
+            string run = HostRun.Play(new[] { "dataFolder=" + data }, Lines(Game, new[] { "tap Overlay", "wait 29", "tap rewind", "tap Yes", "wait 1", "show",
+                "pref KEY_IS_ENABLE_ANDROID_LOCAL_IAP0", "pref is_local_premium_user0", "pref key_rewindCount" }));
+            Assert.Contains("\"REWIND WITHOUT ADS\" \"Remove ads to rewind without videos.\"", run);
+            Assert.Contains("[Yes: BUY $1.99] [No: WATCH VIDEO]", run);
+            Assert.Matches(@"billing purchase RemoveAds_\S+ not paid", run);
+            Assert.Contains("emulator: Playing", run.Substring(run.LastIndexOf("> show", StringComparison.Ordinal)));
+            Assert.Contains("KEY_IS_ENABLE_ANDROID_LOCAL_IAP0 is not set", run);
+            Assert.Contains("is_local_premium_user0 is not set", run);
+            Assert.Contains("key_rewindCount = 4", run);
+        }
+
         [Fact]
         public void J26_GraphicsFilterAndPixelPerfectApplyInTheNextGame()
         {
@@ -157,9 +176,8 @@ namespace Game.Tests
             Assert.Contains("[FilterOption: Smooth] [PixelPerfect: Pixel Perfect: On]", run);
             Assert.Contains("key_classic_filter = 1", run);
             var emu = Regex.Matches(run, @"emulator: Playing, screen 320x240 #\w+, (\w+), drawn (\S+)").Select(m => m.Groups[1].Value + " " + m.Groups[2].Value).ToList();
-            Assert.StartsWith("Point", emu[0]);
-            Assert.StartsWith("Bilinear", emu[1]);
-            Assert.NotEqual(emu[0].Split(' ')[1], emu[1].Split(' ')[1]);
+            // Sharp at the free size (4:3, screen-high on the 1920x1080 screen); then smooth at the largest whole multiple that fits (4x).
+            Assert.Equal(new[] { "Point 1440x1080", "Bilinear 1280x960" }, emu);
         }
 
         [Fact]

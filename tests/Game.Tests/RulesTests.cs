@@ -1,6 +1,7 @@
 using System.IO;
 using System.IO.Compression;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -59,6 +60,18 @@ namespace Game.Tests
             Assert.EndsWith("/Save/" + (save.totalSlot - 1) + ".sav", save.GetSlotPath(99));
             Assert.EndsWith("/Save/4.sav", save.GetSlotPath(4));
             Assert.False(save.IsExist(4));
+        }
+
+        [Fact]
+        public void LocalizedTextShowsTheStringForItsKeyAndTheKeyItselfWhenMissing()
+        {
+            GameObject label = new GameObject("label");
+            Text text = label.AddComponent<Text>();
+            LocalizedText localized = label.AddComponent<LocalizedText>();
+            localized.LocalizeText("_ADVANCED_CONTROL_3_BUTTONS");
+            Assert.Equal("3 Buttons", text.text);
+            localized.LocalizeText("_NO_SUCH_KEY");
+            Assert.Equal("_NO_SUCH_KEY", text.text);
         }
     }
 }

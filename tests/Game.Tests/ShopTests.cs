@@ -306,5 +306,26 @@ namespace Game.Tests
             Assert.DoesNotContain("[VI]", shows[5]);
             Assert.True(Count(run, "[draw] ") > 6);
         }
+
+        /// <summary>The promoted games come from the server stand-in's metadata: the launch button shows the first one's icon, the
+        /// full-screen carousel browses them, play-for-free asks for the centre game's page; menu buttons and Back do not leave it.</summary>
+        [Fact]
+        public void J44_CrossPromoBrowsesServedGamesOpensTheirPageAndBlocksBack()
+        {
+            Server.Ensure();
+            string run = HostRun.Play(Menu("show", "tap XPromo", "show", "tap Right", "wait 1", "show", "tap PlayForFree 2", "tap Settings",
+                "key Escape", "wait 1", "show", "key Escape", "wait 1"));
+            string[] shows = run.Split("\nscene MainMenu at");
+            Assert.Contains("[XPromo -> Launch]", shows[1]);
+            Assert.Contains("moonlit_orchard_icon_128x128", shows[1]);
+            Assert.Contains("tidepool_knights_1920x1080 moonlit_orchard_1920x1080 brass_comet_1920x1080", shows[2]);
+            Assert.Contains("PLAY FOR FREE", shows[2]);
+            Assert.Contains("moonlit_orchard_1920x1080 brass_comet_1920x1080 tidepool_knights_1920x1080", shows[3]);
+            Assert.Contains("opened url https://store.example/apps/brass-comet", shows[3]);
+            Assert.DoesNotContain("+ DialogSettings", run);
+            Assert.DoesNotContain("== scene ChooseGame", shows[3]);
+            Assert.DoesNotContain("PLAY FOR FREE", shows[4].Split("> key Escape")[0]);
+            Assert.Contains("== scene ChooseGame", shows[4]);
+        }
     }
 }

@@ -74,6 +74,7 @@ namespace UnityEngine.Networking
         {
             if (operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent");
             operation = new UnityWebRequestAsyncOperation { webRequest = this };
+            Net.Begin();
             Task.Run(Fetch);
             return operation;
         }
@@ -110,6 +111,7 @@ namespace UnityEngine.Networking
             }
             catch (Exception e) { failure = e is TaskCanceledException ? "Request timeout" : e.Message; }
             Engine.Post(() => Finish(body, failure, code));
+            Net.End();
         }
 
         void Finish(byte[] body, string failure, long code)
