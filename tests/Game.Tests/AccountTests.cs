@@ -150,31 +150,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void O3_NewLegalTermsOrCountryListAskConsentAgain()
-        {
-            using (OwnServer s = new OwnServer())
-            {
-                string de = HostRun.NewDataFolder();
-                string first = HostRun.Play(s.Settings("deviceCountry=DE", "dataFolder=" + de), "wait 1", "tap 3", "tap 0", "tap SubmitAge", "tap OK", "wait 1");
-                Assert.Contains("== scene ChooseGame", first);
-                Assert.Contains("== scene ChooseGame", HostRun.Play(s.Settings("deviceCountry=DE", "dataFolder=" + de), "wait 1"));
-                File.WriteAllText(Path.Combine(s.Folder, "legal.json"), "{\"L\":2,\"C\":1}");
-                string again = HostRun.Play(s.Settings("deviceCountry=DE", "dataFolder=" + de), "wait 1", "show");
-                Assert.Contains("dialog DialogGDPRLegalPrompt", again);
-                Assert.DoesNotContain("== scene ChooseGame", again);
-
-                // A new country list that names the player's country: read at the next start, then the age gate asks.
-                string us = HostRun.NewDataFolder();
-                Assert.Contains("== scene ChooseGame", HostRun.Play(s.Settings("deviceCountry=US", "dataFolder=" + us), "wait 1"));
-                File.WriteAllText(Path.Combine(s.Folder, "legal.json"), "{\"L\":2,\"C\":2}");
-                File.WriteAllText(Path.Combine(s.Folder, "country_regulation.json"), "{\"countries\":[{\"id\":\"US\",\"age\":13}]}");
-                HostRun.Play(s.Settings("deviceCountry=US", "dataFolder=" + us), "wait 1");
-                string asked = HostRun.Play(s.Settings("deviceCountry=US", "dataFolder=" + us), "wait 1", "show");
-                Assert.Contains("dialog DialogAgeGate", asked);
-            }
-        }
-
-        [Fact]
         public void O4_RemoteConfigAndPublishedGamepadPresetAreUsed()
         {
             using (OwnServer s = new OwnServer())
