@@ -1269,7 +1269,7 @@ public class AccountManager : MonoBehaviour
         {
             GameSaveManager.SetSlotModifyTime(mSaveSlotIndex, MyClasses.MyTime.CurrentUnixTime);
             GameSaveManager.SetSlotLanguage(mSaveSlotIndex, GameSave.Instance.CurrentSaveLanguage);
-            GameSaveManager.SetSlotCheatStatus(mSaveSlotIndex, GameSave.Instance.CheatEnabled.ToString());
+            GameSaveManager.SetSlotCheatStatus(mSaveSlotIndex, GameSave.Instance.CheatEnabled.ToString().ToLower());
             
                 
                 

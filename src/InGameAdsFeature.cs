@@ -12,9 +12,10 @@ public class InGameAdsFeature : MonoBehaviour
 
     public void Init(AdsManager ads, PhoenixManager phoenixmanager)
     {
-        // This is always the base behaviour, so its button config is empty and its coroutines end
-        // after one frame.
-        inGameAdsBehaviour = new InGameAdsBehaviour();
+        // The game's own behaviour, picked by game code and number as GameSave names its files;
+        // other games get the base, whose button config is empty and whose coroutines end after one frame.
+        string game = GameConfigs.GameCode + (GameConfigs.indexGame + 1);
+        inGameAdsBehaviour = game == "SOR1" ? new SORBehaviour() : game == "SOR2" ? new SOR2Behaviour() : new InGameAdsBehaviour();
         inGameAdsBehaviour.Init(ads, phoenixmanager);
     }
 

@@ -127,6 +127,9 @@ public class PlayGameScene : BaseGameScene
 		if(!phoenixManager.IsInMultiplayerMode())
 		{
             dialogRewind.Setup(_adManager, phoenixManager);
+            inGameAdsFeature.Init(_adManager, phoenixManager);
+            inGameAdsFeature.StartEventShowInterstitialAdsOnEndLevel();
+            inGameAdsFeature.StartEventSetEasyLevelOnLaunchGame();
 		}
         
         Screen.sleepTimeout = SleepTimeout.NeverSleep;
@@ -309,6 +312,8 @@ public class PlayGameScene : BaseGameScene
                 // The pause dialog cannot be dismissed indirectly, so the only ways out are the
                 // wired callbacks that run Resume or exit.
                 dialogPause.CanBeClosedIndirectly = false;
+                // Rewards are offered only by a game whose ad behaviour has reward buttons.
+                dialogPause.btnRewards.SetActive(inGameAdsFeature.GetConfigButtons() != string.Empty);
                 // Both closing the dialog and pressing Resume go through Resume, which may show an
                 // interstitial.
                 dialogPause.onClosePopDialogAction += Resume;

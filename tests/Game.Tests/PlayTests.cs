@@ -91,6 +91,7 @@ namespace Game.Tests
             int[] saved = Core(run, 0), later = Core(run, 1), loaded = Core(run, 2);
             Assert.NotEqual(saved[2], later[2]);
             Assert.Equal(saved.Skip(1), loaded.Skip(1));
+            Assert.DoesNotContain("[Rewards", run);
         }
 
         /// <summary>Save rules: offline, a free player is told to connect and sign in, and nothing is written.</summary>
@@ -166,6 +167,28 @@ namespace Game.Tests
             Assert.Contains("KEY_IS_ENABLE_ANDROID_LOCAL_IAP0 is not set", run);
             Assert.Contains("is_local_premium_user0 is not set", run);
             Assert.Contains("key_rewindCount = 4", run);
+        }
+
+        /// <summary>A build for the SOR games offers rewards in the pause menu. Outside the action phase they are refused;
+        /// in it (the game's state word at 0xFFFF00 is 22) a watched video adds a credit in the core's RAM, and the next
+        /// save is flagged as cheat.</summary>
+        [Fact]
+        public void J42_RewardedVideoWritesTheRewardIntoTheCoreAndFlagsTheSave()
+        {
+            Server.Ensure();
+            string run = HostRun.Play(new[] { "gameCode=SOR", "playerId=play-j42-" + Guid.NewGuid().ToString("N") }, Lines(Game, new[]
+            {
+                "tap Overlay", "tap Pause", "wait 1", "tap Overlay", "tap Overlay", "tap Rewards", "tap prefabButton 1", "tap OK", "tap Close", "tap Resume",
+                "call PhoenixManager.SetValueAtAddress 16776960 22", "tap Pause", "tap Rewards", "tap prefabButton 1", "tap Yes",
+                "call PhoenixManager.GetValueAtAddress 16776986", "tap OK", "tap Close",
+                "tap Save", "tap Slot0", "tap Sign In", "tap OK", "tap Slot0", "tap Yes", "pref Save_Cheat_0",
+            }));
+            Assert.Contains("\"This reward can only be used during play.\"", run);
+            Assert.Contains("\"Watch a short video to get more credits?\"", run);
+            Assert.Contains("\"Success\" \"Credits added! You now have 1.\"", run);
+            Assert.Contains("GetValueAtAddress = 1", run);
+            Assert.Contains("\"Game saved.\"", run);
+            Assert.Matches("(?i)Save_Cheat_0 = true", run);
         }
 
         [Fact]
