@@ -157,65 +157,19 @@ namespace Game.Tests
                 File.WriteAllText(Path.Combine(s.Folder, "game_config.json"), "{\"gameTitle\":\"Remote Title\",\"underAgeAdBlockedRegions\":[\"DE\"]}");
                 File.WriteAllText(Path.Combine(s.Folder, "controller_mapping.json"), "{\"Android\":{\"Retro Pad\":{\"_model\":\"RetroPad\",\"A\":\"10,A\",\"B\":\"9,B\","
                     + "\"X\":\"11,X\",\"Y\":\"12,Y\",\"L1\":\"16,L1\",\"L2\":\"18,L2\",\"R1\":\"17,R1\",\"R2\":\"19,R2\",\"InvertY\":\"false\"}}}");
-                string[] play = { "tap CoverGame 1", "tap Start", "wait 1", "tap Overlay", "wait 1" };
-                // The published preset swaps the pad's first two buttons for this model: Action2 now acts as A, which moves nothing.
-                string swapped = HostRun.Play(s.Settings("gamepadName=RetroPad"), Lines(play, "pad Action2 1", "show", "pref phoenix_game_config"));
+                string[] data = s.Settings("gamepadName=RetroPad", "dataFolder=" + HostRun.NewDataFolder());
+                // A launch fetches the preset and the later ones use it (the second also asks for a rating): it swaps the
+                // pad's first two buttons for this model, so Action2 now acts as A, which moves nothing.
+                HostRun.Play(data, "wait 1");
+                string swapped = HostRun.Play(data, "tap CoverGame 1", "tap Start", "tap Close", "wait 1", "tap Overlay", "wait 1", "pad Action2 1", "show", "pref phoenix_game_config");
                 Assert.Matches("core: .*checksum 0,", swapped);
                 Assert.Contains("Remote Title", swapped);
-                string unswapped = HostRun.Play(s.Settings("gamepadName=RetroPad"), Lines(play, "pad Action1 1", "show"));
+                string unswapped = HostRun.Play(data, "tap CoverGame 1", "tap Start", "wait 1", "tap Overlay", "wait 1", "pad Action1 1", "show");
                 Assert.Matches("core: .*checksum [1-9]", unswapped);
             }
             // Without the preset (the shared server serves the bundled file) the model gets the default: Action2 is B.
             Server.Ensure();
             Assert.Matches("core: .*checksum [1-9]", HostRun.Play(new[] { "gamepadName=RetroPad" }, "tap CoverGame 1", "tap Start", "wait 1", "tap Overlay", "wait 1", "pad Action2 1", "show"));
-        }
-
-        /// <summary>A server stand-in of the test's own, for server settings and files that would change the other tests' runs.</summary>
-        sealed class OwnServer : IDisposable
-        {
-            readonly Process process;
-            public readonly string Port, SocketPort, Folder = HostRun.NewDataFolder();
-
-            public OwnServer(params string[] settings)
-            {
-                Port = FreePort().ToString();
-                SocketPort = FreePort().ToString();
-                var psi = new ProcessStartInfo("dotnet", "exec \"" + Path.Combine(AppContext.BaseDirectory, "Server.dll") + "\"")
-                {
-                    RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false, WorkingDirectory = StandIn.Settings.Root,
-                };
-                psi.Environment["serverPort"] = Port;
-                psi.Environment["socketPort"] = SocketPort;
-                psi.Environment["serverDataFolder"] = Folder;
-                foreach (string kv in settings) psi.Environment[kv.Substring(0, kv.IndexOf('='))] = kv.Substring(kv.IndexOf('=') + 1);
-                process = Process.Start(psi);
-                process.BeginOutputReadLine();
-                process.BeginErrorReadLine();
-                for (int i = 0; i < 100; i++)
-                {
-                    try { using (new TcpClient("127.0.0.1", int.Parse(Port))) return; }
-                    catch (SocketException) { Thread.Sleep(100); }
-                }
-                throw new Exception("the server stand-in did not start");
-            }
-
-            public string[] Settings(params string[] more)
-            {
-                var s = new List<string> { "serverPort=" + Port, "socketPort=" + SocketPort };
-                s.AddRange(more);
-                return s.ToArray();
-            }
-
-            public void Dispose() { try { process.Kill(true); } catch (InvalidOperationException) { } process.Dispose(); }
-
-            static int FreePort()
-            {
-                var l = new TcpListener(IPAddress.Loopback, 0);
-                l.Start();
-                int port = ((IPEndPoint)l.LocalEndpoint).Port;
-                l.Stop();
-                return port;
-            }
         }
     }
 }

@@ -53,49 +53,70 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>The game's server stand-in, started once for the tests that need it, on free ports of 127.0.0.1.</summary>
+    /// <summary>The game's server stand-in, started once for the tests that need it.</summary>
     public static class Server
     {
-        internal static string Port, SocketPort;
-        static Process process;
+        static OwnServer shared;
         static readonly object gate = new object();
+        internal static string Port { get { return shared?.Port; } }
+        internal static string SocketPort { get { return shared?.SocketPort; } }
 
         public static void Ensure()
         {
             lock (gate)
             {
-                if (process != null) return;
-                Port = FreePort().ToString();
-                SocketPort = FreePort().ToString();
-                var psi = new ProcessStartInfo("dotnet", "exec \"" + Path.Combine(AppContext.BaseDirectory, "Server.dll") + "\"")
-                {
-                    RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
-                    WorkingDirectory = StandIn.Settings.Root,
-                };
-                psi.Environment["serverPort"] = Port;
-                psi.Environment["socketPort"] = SocketPort;
-                psi.Environment["serverDataFolder"] = HostRun.NewDataFolder();
-                process = Process.Start(psi);
-                process.OutputDataReceived += (s, e) => { };
-                process.BeginOutputReadLine();
-                process.BeginErrorReadLine();
-                AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { process.Kill(true); } catch (Exception) { } };
-                for (int i = 0; i < 100; i++)
-                {
-                    try { using (var c = new TcpClient("127.0.0.1", int.Parse(Port))) return; }
-                    catch (SocketException) { Thread.Sleep(100); }
-                }
-                throw new Exception("the server stand-in did not start");
+                if (shared != null) return;
+                shared = new OwnServer();
+                AppDomain.CurrentDomain.ProcessExit += (s, e) => shared.Dispose();
             }
         }
+    }
 
-        static int FreePort()
+    /// <summary>A server stand-in process on free ports of 127.0.0.1, with its own data folder and settings; tests that
+    /// change the server's settings or files start one of their own.</summary>
+    public sealed class OwnServer : IDisposable
+    {
+        readonly Process process;
+        public readonly string Port = FreePort(), SocketPort = FreePort(), Folder = HostRun.NewDataFolder();
+
+        public OwnServer(params string[] settings)
+        {
+            var psi = new ProcessStartInfo("dotnet", "exec \"" + Path.Combine(AppContext.BaseDirectory, "Server.dll") + "\"")
+            {
+                RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false, WorkingDirectory = StandIn.Settings.Root,
+            };
+            psi.Environment["serverPort"] = Port;
+            psi.Environment["socketPort"] = SocketPort;
+            psi.Environment["serverDataFolder"] = Folder;
+            foreach (string kv in settings) psi.Environment[kv.Substring(0, kv.IndexOf('='))] = kv.Substring(kv.IndexOf('=') + 1);
+            process = Process.Start(psi);
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            for (int i = 0; i < 100; i++)
+            {
+                try { using (new TcpClient("127.0.0.1", int.Parse(Port))) return; }
+                catch (SocketException) { Thread.Sleep(100); }
+            }
+            throw new Exception("the server stand-in did not start");
+        }
+
+        /// <summary>Host settings that point a run at this server, then the ones given.</summary>
+        public string[] Settings(params string[] more)
+        {
+            var s = new List<string> { "serverPort=" + Port, "socketPort=" + SocketPort };
+            s.AddRange(more);
+            return s.ToArray();
+        }
+
+        public void Dispose() { try { process.Kill(true); } catch (InvalidOperationException) { } process.Dispose(); }
+
+        static string FreePort()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
             int port = ((IPEndPoint)l.LocalEndpoint).Port;
             l.Stop();
-            return port;
+            return port.ToString();
         }
     }
 }

@@ -188,50 +188,30 @@ namespace Game.Tests
             Assert.Contains("[device] process killed", run);
         }
 
-        static string FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            string port = ((IPEndPoint)l.LocalEndpoint).Port.ToString();
-            l.Stop();
-            return port;
-        }
-
         [Fact]
         public void O3_NewLegalTermsOrCountryListFromTheServerAskConsentAgain()
         {
             // A server of its own, so that its legal and country files can change under this test alone.
-            string serverData = HostRun.NewDataFolder(), port = FreePort(), socket = FreePort();
-            var psi = new ProcessStartInfo("dotnet", "exec \"" + Path.Combine(AppContext.BaseDirectory, "Server.dll") + "\"")
-            { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false, WorkingDirectory = StandIn.Settings.Root };
-            psi.Environment["serverPort"] = port; psi.Environment["socketPort"] = socket; psi.Environment["serverDataFolder"] = serverData;
-            using (Process server = Process.Start(psi))
+            using (OwnServer server = new OwnServer())
             {
-                try
-                {
-                    server.BeginOutputReadLine();
-                    server.BeginErrorReadLine();
-                    for (int i = 0; i < 100; i++) { try { using (var c = new TcpClient()) { c.Connect(IPAddress.Loopback, int.Parse(port)); break; } } catch (SocketException) { Thread.Sleep(100); } }
-                    string[] de = { "deviceCountry=DE", "dataFolder=" + HostRun.NewDataFolder(), "serverPort=" + port, "socketPort=" + socket };
-                    string[] us = { "deviceCountry=US", "dataFolder=" + HostRun.NewDataFolder(), "serverPort=" + port, "socketPort=" + socket };
-                    Assert.Contains("== scene ChooseGame", HostRun.Play(de, "tap 3", "tap 0", "tap ok", "tap OK"));
-                    Assert.Contains("== scene ChooseGame", HostRun.Play(us, "show"));
+                string[] de = server.Settings("deviceCountry=DE", "dataFolder=" + HostRun.NewDataFolder());
+                string[] us = server.Settings("deviceCountry=US", "dataFolder=" + HostRun.NewDataFolder());
+                Assert.Contains("== scene ChooseGame", HostRun.Play(de, "tap 3", "tap 0", "tap ok", "tap OK"));
+                Assert.Contains("== scene ChooseGame", HostRun.Play(us, "show"));
 
-                    // New terms and a country list that now holds the US; a launch learns of them, the next one asks.
-                    File.WriteAllText(Path.Combine(serverData, "legal.json"), "{\"L\":2,\"C\":2}");
-                    File.WriteAllText(Path.Combine(serverData, "country_regulation.json"), "{\"countries\":[{\"id\":\"DE\",\"age\":16},{\"id\":\"US\",\"age\":13}]}");
-                    HostRun.Play(de, "wait 2");
-                    HostRun.Play(us, "wait 2");
-                    string again = HostRun.Play(de, "tap OK", "pref KEY_LEGAL_REFERENCE_UPDATED");
-                    Assert.Contains("== scene AgeGate", again);
-                    Assert.Contains("+ DialogGDPRLegalPrompt", again);
-                    Assert.Contains("== scene ChooseGame", After(again, "tap OK"));
-                    Assert.Contains("KEY_LEGAL_REFERENCE_UPDATED = 0", again);
-                    string nowGdpr = HostRun.Play(us, "show");
-                    Assert.Contains("== scene AgeGate", nowGdpr);
-                    Assert.Contains("+ DialogAgeGate", nowGdpr);
-                }
-                finally { server.Kill(true); }
+                // New terms and a country list that now holds the US; a launch learns of them, the next one asks.
+                File.WriteAllText(Path.Combine(server.Folder, "legal.json"), "{\"L\":2,\"C\":2}");
+                File.WriteAllText(Path.Combine(server.Folder, "country_regulation.json"), "{\"countries\":[{\"id\":\"DE\",\"age\":16},{\"id\":\"US\",\"age\":13}]}");
+                HostRun.Play(de, "wait 2");
+                HostRun.Play(us, "wait 2");
+                string again = HostRun.Play(de, "tap OK", "pref KEY_LEGAL_REFERENCE_UPDATED");
+                Assert.Contains("== scene AgeGate", again);
+                Assert.Contains("+ DialogGDPRLegalPrompt", again);
+                Assert.Contains("== scene ChooseGame", After(again, "tap OK"));
+                Assert.Contains("KEY_LEGAL_REFERENCE_UPDATED = 0", again);
+                string nowGdpr = HostRun.Play(us, "show");
+                Assert.Contains("== scene AgeGate", nowGdpr);
+                Assert.Contains("+ DialogAgeGate", nowGdpr);
             }
         }
     }
