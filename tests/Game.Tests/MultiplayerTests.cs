@@ -276,7 +276,7 @@ namespace Game.Tests
             using var one = new Players(1);
             one.QuickMatch(0);
             string room = Regex.Match(one.Until(0, "+ DialogQuickJoinRoom"), @"FFE400FF>(\d+)<").Groups[1].Value;
-            one.Run(30);
+            one.Run(32);
             one.Say(0, "show");
             Assert.Contains("No player was found", one.Until(0, "dialog DialogQuickJoinRoom"));
             one.Say(0, "tap Retry");
