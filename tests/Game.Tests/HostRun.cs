@@ -27,21 +27,28 @@ namespace Game.Tests
             var env = new Dictionary<string, string>();
             foreach (string s in settings) { int i = s.IndexOf('='); env[s.Substring(0, i)] = s.Substring(i + 1); }
             if (!env.ContainsKey("dataFolder")) env["dataFolder"] = NewDataFolder();
-            return Run(Path.Combine(Bin, "Host.dll"), env, string.Join("\n", lines) + "\nquit\n", 240);
+            return Run(env, string.Join("\n", lines) + "\nquit\n", 240);
         }
 
         public static string Play(params string[] lines) { return Play(new string[0], lines); }
 
-        internal static string Run(string dll, Dictionary<string, string> env, string input, int seconds)
+        /// <summary>Starts a built program (Host.dll, Server.dll) in the project folder, its settings laid over
+        /// host/settings.json, with its input and output redirected.</summary>
+        internal static Process Start(string dll, IDictionary<string, string> env)
         {
-            var psi = new ProcessStartInfo("dotnet", "exec \"" + dll + "\"")
+            var psi = new ProcessStartInfo("dotnet", "exec \"" + Path.Combine(Bin, dll) + "\"")
             {
                 RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
                 UseShellExecute = false, WorkingDirectory = StandIn.Settings.Root,
             };
             foreach (var kv in env) psi.Environment[kv.Key] = kv.Value;
-            if (Server.Port != null && !env.ContainsKey("serverPort")) { psi.Environment["serverPort"] = Server.Port; psi.Environment["socketPort"] = Server.SocketPort; }
-            using (Process p = Process.Start(psi))
+            return Process.Start(psi);
+        }
+
+        static string Run(Dictionary<string, string> env, string input, int seconds)
+        {
+            if (Server.Port != null && !env.ContainsKey("serverPort")) { env["serverPort"] = Server.Port; env["socketPort"] = Server.SocketPort; }
+            using (Process p = Start("Host.dll", env))
             {
                 var err = p.StandardError.ReadToEndAsync();
                 var output = p.StandardOutput.ReadToEndAsync();
@@ -81,15 +88,9 @@ namespace Game.Tests
 
         public OwnServer(params string[] settings)
         {
-            var psi = new ProcessStartInfo("dotnet", "exec \"" + Path.Combine(AppContext.BaseDirectory, "Server.dll") + "\"")
-            {
-                RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false, WorkingDirectory = StandIn.Settings.Root,
-            };
-            psi.Environment["serverPort"] = Port;
-            psi.Environment["socketPort"] = SocketPort;
-            psi.Environment["serverDataFolder"] = Folder;
-            foreach (string kv in settings) psi.Environment[kv.Substring(0, kv.IndexOf('='))] = kv.Substring(kv.IndexOf('=') + 1);
-            process = Process.Start(psi);
+            var env = new Dictionary<string, string> { ["serverPort"] = Port, ["socketPort"] = SocketPort, ["serverDataFolder"] = Folder };
+            foreach (string kv in settings) env[kv.Substring(0, kv.IndexOf('='))] = kv.Substring(kv.IndexOf('=') + 1);
+            process = HostRun.Start("Server.dll", env);
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
             for (int i = 0; i < 100; i++)

@@ -27,18 +27,12 @@ namespace Game.Tests
                 Server.Ensure();
                 for (int i = 0; i < count; i++)
                 {
-                    var psi = new ProcessStartInfo("dotnet", "exec \"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\"")
-                    {
-                        RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
-                        UseShellExecute = false, WorkingDirectory = StandIn.Settings.Root,
-                    };
-                    psi.Environment["dataFolder"] = HostRun.NewDataFolder();
-                    psi.Environment["playerId"] = "player" + (i + 1);
-                    psi.Environment["playerName"] = "Player " + (i + 1);
-                    psi.Environment["serverPort"] = Server.Port;
-                    psi.Environment["socketPort"] = Server.SocketPort;
                     var sb = new StringBuilder();
-                    Process p = Process.Start(psi);
+                    Process p = HostRun.Start("Host.dll", new Dictionary<string, string>
+                    {
+                        ["dataFolder"] = HostRun.NewDataFolder(), ["playerId"] = "player" + (i + 1), ["playerName"] = "Player " + (i + 1),
+                        ["serverPort"] = Server.Port, ["socketPort"] = Server.SocketPort,
+                    });
                     int n = i;
                     DataReceivedEventHandler add = (o, e) => { if (e.Data != null) lock (sb) sb.AppendLine(e.Data); };
                     p.OutputDataReceived += (o, e) => { if (e.Data != null && e.Data.StartsWith("> ")) Interlocked.Increment(ref started[n]); add(o, e); };
