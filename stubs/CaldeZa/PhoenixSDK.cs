@@ -346,6 +346,8 @@ namespace CaldeZa
         #region HTTP
         void Send<T>(HttpMethod method, string path, object body, Action<T> success, Action<int, string> error)
         {
+            // With the setting "online" false every call fails as the HTTP layer of a device without network does.
+            if (!StandIn.Settings.GetBool("online", true)) { Results.Enqueue(() => error?.Invoke(-1, "Cannot resolve destination host")); return; }
             HttpRequestMessage req = new HttpRequestMessage(method,
                 "http://" + StandIn.Settings.Get("serverHost") + ":" + StandIn.Settings.Get("serverPort") + path);
             string token = Token;

@@ -92,6 +92,10 @@ namespace Game.Tests
             Assert.NotEqual(saved[2], later[2]);
             Assert.Equal(saved.Skip(1), loaded.Skip(1));
             Assert.DoesNotContain("[Rewards", run);
+            // Signed in before and launched offline: no sign-in dialog stays up, and a game starts from the main menu.
+            string offline = HostRun.Play(new[] { "dataFolder=" + data, "online=false" }, "tap CoverGame 1", "wait 3", "tap OK", "tap Start", "tap Close", "tap Start", "tap SinglePlay", "show");
+            Assert.Contains("== scene Game", offline);
+            Assert.DoesNotContain("dialog DialogLoading", offline);
         }
 
         /// <summary>Save rules: offline, a free player is told to connect and sign in, and nothing is written.</summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
@@ -202,6 +203,10 @@ namespace Game.Tests
                 // New terms and a country list that now holds the US; a launch learns of them, the next one asks.
                 File.WriteAllText(Path.Combine(server.Folder, "legal.json"), "{\"L\":2,\"C\":2}");
                 File.WriteAllText(Path.Combine(server.Folder, "country_regulation.json"), "{\"countries\":[{\"id\":\"DE\",\"age\":16},{\"id\":\"US\",\"age\":13}]}");
+                // Offline, the device learns nothing from the server; the next online launch does.
+                string offline = HostRun.Play(de.Append("online=false").ToArray(), "pref KEY_LEGAL_REFERENCE_UPDATED");
+                Assert.Contains("== scene ChooseGame", offline);
+                Assert.Contains("KEY_LEGAL_REFERENCE_UPDATED = 0", offline);
                 HostRun.Play(de, "wait 2");
                 HostRun.Play(us, "wait 2");
                 string again = HostRun.Play(de, "tap OK", "pref KEY_LEGAL_REFERENCE_UPDATED");
