@@ -16,10 +16,11 @@ public static class ActiveController
 
     /// <summary>
     /// Every action the mapping dialog shows, with its default keys. The layout follows the
-    /// Genesis pad on a modern controller: A, B, C on the face keys X, A, B.
+    /// Genesis pad on a modern controller: A, B, C on the face keys X, A, B. X, Y and Z, which
+    /// the games don't use, are rows 4-6, the rows the dialog hides.
     /// </summary>
-    private static readonly string[] ACTION_CODES = { "BTN_A", "BTN_B", "BTN_C", "BTN_X", "BTN_Y", "BTN_Z", "BTN_START", "BTN_REWIND" };
-    private static readonly string[] DEFAULT_KEYS = { "X", "A", "B", "L1", "R1", "L2", "Y", "R2" };
+    private static readonly string[] ACTION_CODES = { "BTN_A", "BTN_B", "BTN_C", "BTN_START", "BTN_X", "BTN_Y", "BTN_Z", "BTN_REWIND" };
+    private static readonly string[] DEFAULT_KEYS = { "X", "A", "B", "Y", "L1", "R1", "L2", "R2" };
 
     public static ButtonLabels buttonData = new ButtonLabels();
     public static Dictionary<string, string[]> mappingData = new Dictionary<string, string[]>();

@@ -220,6 +220,7 @@ namespace DragonU3DSDK
             FirebaseMessaging.Unsubscribe(SubscribedGameNameTopic);
             FirebaseMessaging.Unsubscribe(SubscribedGameVersionTopic);
             FirebaseMessaging.Unsubscribe(SubscribedUserPayingStatusTopic);
+            SubscribedAgeTopic = SubscribedGameNameTopic = SubscribedGameVersionTopic = SubscribedUserPayingStatusTopic = string.Empty;
         }
 
         public IEnumerator SubscribeTopics()

@@ -67,16 +67,18 @@ namespace Game.Tests
         [Fact]
         public void J22_RemappedPadButtonDrivesTheNewActionInGame()
         {
-            // START's pad button (Y) is given to A; the swap puts START on X, and holding X then opens the pause menu.
-            string run = Play(ToMenu, "pad Action1", "tap Social", "tap BTN_A-0", "wait 1", "pad Action4", "show", "tap Confirm",
-                "pref KEY_CONTROLLER_MAPPING", "tap Start", "wait 2", "tap Overlay", "pad Action4 1", "wait 1", "show", "pad Action3 1", "wait 1");
+            // START's pad button (Y) is given to A, and the swap puts START on X; START's own row then takes B (C gets X),
+            // and holding B opens the pause menu. The rows of X, Y and Z, which the games don't use, are hidden.
+            string run = Play(ToMenu, "pad Action1", "tap Social", "tap BTN_A-0", "wait 1", "pad Action4", "tap BTN_START-0", "wait 1", "pad Action2", "show", "tap Confirm",
+                "pref KEY_CONTROLLER_MAPPING", "tap Start", "wait 2", "tap Overlay", "pad Action4 1", "wait 1", "show", "pad Action2 1", "wait 1");
             Assert.Contains("+ DialogControllerMapping\n    \"X\" \"NONE\" \"A\"", run);
-            Assert.Contains("\"Y\" \"NONE\" \"A\"", run);
+            Assert.Contains("[BTN_C-1] [BTN_START-0] [BTN_START-1] [BTN_REWIND-0]", run);
+            Assert.Contains("\"Y\" \"NONE\" \"A\" \"NONE\" \"X\" \"NONE\" \"B\"", run);
             Assert.Contains("\"BTN_A\":[\"Y\",\"NONE\"]", run);
-            Assert.Contains("\"BTN_START\":[\"X\",\"NONE\"]", run);
+            Assert.Contains("\"BTN_START\":[\"B\",\"NONE\"]", run);
             string game = run.Substring(run.IndexOf("== scene Game"));
-            Assert.DoesNotContain("DialogPause", game.Substring(0, game.IndexOf("> pad Action3")));
-            Assert.Contains("+ DialogPause", game.Substring(game.IndexOf("> pad Action3")));
+            Assert.DoesNotContain("DialogPause", game.Substring(0, game.IndexOf("> pad Action2")));
+            Assert.Contains("+ DialogPause", game.Substring(game.IndexOf("> pad Action2")));
         }
 
         [Fact]
@@ -130,14 +132,16 @@ namespace Game.Tests
         [Fact]
         public void J28_NotificationsOffDropsTopicsAndOnSubscribesThem()
         {
-            string run = Play(ToMenu, "tap Settings", "tap Notification", "pref KEY_ENABLE_NOTIFICATION", "show", "tap Notification", "pref KEY_ENABLE_NOTIFICATION");
+            string data = HostRun.NewDataFolder();
+            string run = HostRun.Play(new[] { "dataFolder=" + data }, Concat(ToMenu, new[] { "tap Settings", "tap Notification", "wait 2", "pref KEY_ENABLE_NOTIFICATION", "show", "tap Notification", "wait 2", "pref KEY_ENABLE_NOTIFICATION" }));
             string off = run.Substring(run.IndexOf("NotificationToggle\n"));
-            Assert.Contains("push unsubscribe Non_Payers", off);
             Assert.Contains("KEY_ENABLE_NOTIFICATION = 0", off);
             Assert.Contains("Notifications: Off", off);
-            string on = off.Substring(off.IndexOf("KEY_ENABLE_NOTIFICATION = 0"));
-            Assert.Contains("push subscribe Non_Payers", on);
-            Assert.Contains("KEY_ENABLE_NOTIFICATION = 1", on);
+            Assert.Contains("KEY_ENABLE_NOTIFICATION = 1", off.Substring(off.IndexOf("KEY_ENABLE_NOTIFICATION = 0")));
+            // The stand-in's own record, in order: off drops the topics, on subscribes them again.
+            string log = File.ReadAllText(Path.Combine(data, "standin-events.log"));
+            string on = log.Substring(log.LastIndexOf("push unsubscribe Non_Payers"));
+            foreach (string topic in new[] { "Shining_Force", "App_Version_Android_10", "Non_Payers" }) Assert.Contains("push subscribe " + topic, on);
         }
 
         [Fact]
