@@ -330,7 +330,7 @@ public class MainMenuScene : BaseGameScene
             ChangeRomLanguage(current_romlanguages);
         }
 
-        if (NetworkManager.Instance.IsConnect && _accManager.HasLocalSaveForReconnect && _accManager.IsAuthenticated && _accManager.IsPaidUser(GameConfigs.indexGame) && _accManager.IsReadyToPromptForCloudSaveTransfer)
+        if (NetworkManager.Instance.IsConnect && _accManager.HasLocalSaveForReconnect && _accManager.IsAuthenticated && _accManager.IsPaidUser(GameConfigs.indexGame) && _accManager.IsReadyToPromptForCloudSaveTransfer && IsLoaded)
         {
             PhoenixDebug.Log("ACCOUNT", "MainMenuScene - CLOUD SAVE TRANSFER");
             _accManager.IsReadyToPromptForCloudSaveTransfer = false;

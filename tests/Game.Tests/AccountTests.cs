@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -84,10 +85,32 @@ namespace Game.Tests
             Assert.Equal(first, File.ReadAllBytes(slot));
 
             File.WriteAllBytes(offline, second);
-            string again = HostRun.Play(me, "call PlayerPrefs.SetInt has_local_save_for_reconnect 1", "tap CoverGame 1", "wait 1", "tap OK", "tap Yes", "wait 1",
-                "tap Slot0", "wait 1", "tap No", "wait 1");
+            SetPrefs(data, "has_local_save_for_reconnect");
+            string again = HostRun.Play(me, "tap CoverGame 1", "wait 1", "tap OK", "tap Yes", "wait 1", "tap Slot0", "wait 1", "tap No", "wait 1");
             Assert.Contains("\"Save Game\" \"Save your game in slot 1?\"", again);
             Assert.Equal(first, File.ReadAllBytes(slot));
+
+            // Game 3's offline save goes into game 3's first slot (global slot 6), not game 1's.
+            File.WriteAllBytes(Path.Combine(data, "Save", "-1SF3.sav"), second);
+            SetPrefs(data, "has_local_save_for_reconnect", "KEY_IS_ENABLE_ANDROID_LOCAL_IAP2");
+            string third = HostRun.Play(me, "tap CoverGame 3", "wait 1", "tap OK", "tap Yes", "wait 1", "tap Slot0", "wait 2");
+            Assert.DoesNotContain("Save your game in slot 1?", third);
+            Assert.Equal(second, File.ReadAllBytes(Path.Combine(data, "Save", "6.sav")));
+            Assert.Equal(first, File.ReadAllBytes(slot));
+
+            // Saved offline in a game, then back online: returning to the main menu offers the move at once.
+            string back = HostRun.Play(me.Append("online=false").ToArray(), "tap CoverGame 1", "wait 3", "tap OK", "tap Start", "tap Close", "tap SinglePlay", "wait 2", "tap Overlay", "tap Pause", "wait 1",
+                "tap Save", "tap Slot0", "tap OK", "wait 2", "tap OK", "tap Close", "set online=true", "wait 2", "tap Main", "tap Quit", "wait 2");
+            Assert.Contains("\"Connection Detected\"", back.Substring(back.LastIndexOf("== scene MainMenu", StringComparison.Ordinal)));
+        }
+
+        /// <summary>Sets these PlayerPrefs to 1 in a data folder, as the app would have left them.</summary>
+        static void SetPrefs(string data, params string[] keys)
+        {
+            string file = Path.Combine(data, "PlayerPrefs.json");
+            var prefs = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(file)).AsObject();
+            foreach (string key in keys) prefs[key] = 1;
+            File.WriteAllText(file, prefs.ToJsonString());
         }
 
         [Fact]
