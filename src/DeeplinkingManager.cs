@@ -209,6 +209,8 @@ public class DeeplinkingManager : MonoBehaviour
 
     void StartJoinOnlineMultiplayerRequest()
     {
+        // The match starts from a game's main menu: before one exists (the cover list), the join keeps waiting for its event.
+        if (gameManager.MainMenuScene == null) return;
         // This asks the SDK for a machine with the stored room id. On success it listens for
         // connection events, and on failure it shows a localized error.
         Sdk.FindMachineRequest(GameConfigs.GameCode, GameConfigs.GameClientVersion.ToString(), value,

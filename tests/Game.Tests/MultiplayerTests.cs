@@ -21,6 +21,8 @@ namespace Game.Tests
             readonly List<StringBuilder> outs = new List<StringBuilder>();
             readonly List<int> seen = new List<int>();
             readonly int[] sent = new int[2], started = new int[2];
+            /// <summary>Players whose app waits for its first line: no time passes for them until then.</summary>
+            public readonly HashSet<int> Unopened = new HashSet<int>();
 
             public Players(int count)
             {
@@ -74,7 +76,7 @@ namespace Game.Tests
                 for (double t = 0; t < seconds; t += 0.1)
                 {
                     // Only to a player that has begun every line it was given, so no backlog builds up.
-                    for (int i = 0; i < procs.Count; i++) if (Volatile.Read(ref started[i]) >= sent[i]) Say(i, "wait 0.1");
+                    for (int i = 0; i < procs.Count; i++) if (!Unopened.Contains(i) && Volatile.Read(ref started[i]) >= sent[i]) Say(i, "wait 0.1");
                     Thread.Sleep(100);
                 }
             }
@@ -193,11 +195,15 @@ namespace Game.Tests
         public void J38_JoinFromARoomCodeLink()
         {
             using var two = new Players(2);
+            two.Unopened.Add(1);
             two.QuickMatch(0);
             string room = Regex.Match(two.Until(0, "+ DialogQuickJoinRoom"), @"FFE400FF>(\d+)<").Groups[1].Value;
-            two.Say(1, "tap CoverGame 1");
-            two.Until(1, "== scene MainMenu");
+            // The app is opened by the link, as the cover list shows: the join waits there and runs in the main menu of the game picked.
             two.Say(1, "link dorbetor://com.standin.game?goto=multiplayer&room=" + room);
+            two.Unopened.Remove(1);
+            two.Run(3);
+            Assert.DoesNotContain("Exception", two.Out(1));
+            two.Say(1, "tap CoverGame 1");
             two.InGame(0);
             two.InGame(1);
             two.Say(1, "stick dPad -1 0 1");
