@@ -71,7 +71,8 @@ public class DialogRewind : BaseGameDialog
 
 	void Update()
 	{
-		if (!m_phoenixManager.IsPauseGame())
+		// Set up outside a match only (PlayGameScene.Start): in a match the cooldown never runs out.
+		if (m_phoenixManager && !m_phoenixManager.IsPauseGame())
 		{
 			m_TimeCooldown -= Time.deltaTime;
 		}

@@ -374,7 +374,7 @@ public class PhoenixManager : MonoBehaviour
 		
     public bool IsInMultiplayerMode()
     {
-		return false;
+		return gameManager.ModePlay == GameManager.PlayingMode.Multiplayer_Local || gameManager.ModePlay == GameManager.PlayingMode.Multiplayer_Online;
     }
 
     public void ClientReconnect()

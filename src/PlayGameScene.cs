@@ -312,8 +312,8 @@ public class PlayGameScene : BaseGameScene
                 // The pause dialog cannot be dismissed indirectly, so the only ways out are the
                 // wired callbacks that run Resume or exit.
                 dialogPause.CanBeClosedIndirectly = false;
-                // Rewards are offered only by a game whose ad behaviour has reward buttons.
-                dialogPause.btnRewards.SetActive(inGameAdsFeature.GetConfigButtons() != string.Empty);
+                // Rewards are offered only outside a match, by a game whose ad behaviour has reward buttons.
+                dialogPause.btnRewards.SetActive(!phoenixManager.IsInMultiplayerMode() && inGameAdsFeature.GetConfigButtons() != string.Empty);
                 // Both closing the dialog and pressing Resume go through Resume, which may show an
                 // interstitial.
                 dialogPause.onClosePopDialogAction += Resume;

@@ -181,14 +181,14 @@ namespace Game.Tests
             var core = two.Cores();
             Assert.Equal(core[0].state, core[1].state);
             Assert.DoesNotContain("P1 at 80,112", core[0].state);
-            // Player 1 pauses again and player 2 quits from its waiting dialog: player 1 is told, and quits too.
+            // Player 1 pauses again and leaves by Main -> Quit (the match's own question): player 2 is told at once, not after 30 s.
             two.Say(0, "tap Pause");
             two.Until(1, "+ DialogWaitingMult");
-            two.Say(1, "tap Done");
-            two.Until(1, "== scene MainMenu");
-            Assert.Contains("Share this room ID", two.Until(0, "+ DialogWaitingMult"));
-            two.Say(0, "tap Done");
+            two.Say(0, "tap Main");
+            two.Until(0, "Leave the match and go back to the main menu?");
+            two.Say(0, "tap Quit");
             two.Until(0, "== scene MainMenu");
+            Assert.Contains("Share this room ID", two.Until(1, "+ DialogWaitingMult", 10));
         }
 
         [Fact]
