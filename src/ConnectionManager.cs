@@ -35,6 +35,10 @@ public class ConnectionManager
 
     private volatile NetworkStatus _state = NetworkStatus.DISCONNECTED;
     private Queue<NetworkEvent> netEvents = new Queue<NetworkEvent>();
+    /// <summary>
+    /// True while the event at the head of netEvents has been read and not yet marked handled.
+    /// </summary>
+    private bool headRead;
     private List<SocketMessage> rcvMsgs = new List<SocketMessage>();
     private List<SocketMessage> rcvPhoenixMsgs = new List<SocketMessage>();
 
@@ -44,8 +48,9 @@ public class ConnectionManager
     }
 
     /// <summary>
-    /// The oldest connection event not yet handled, NONE when there is none. Setting NONE marks it
-    /// handled, so events raised within one frame come out one per frame, in order.
+    /// The oldest connection event not yet handled, NONE when there is none. Setting NONE marks the
+    /// event last read handled, so events raised within one frame come out one per frame, in order;
+    /// one that arrived after the read (or after a Disconnect cleared the one read) stays queued.
     /// </summary>
     public NetworkEvent netEvent
     {
@@ -53,7 +58,8 @@ public class ConnectionManager
         {
             lock (eventLock)
             {
-                return netEvents.Count > 0 ? netEvents.Peek() : NetworkEvent.NONE;
+                headRead = netEvents.Count > 0;
+                return headRead ? netEvents.Peek() : NetworkEvent.NONE;
             }
         }
         set
@@ -62,10 +68,11 @@ public class ConnectionManager
             {
                 if (value == NetworkEvent.NONE)
                 {
-                    if (netEvents.Count > 0)
+                    if (headRead && netEvents.Count > 0)
                     {
                         netEvents.Dequeue();
                     }
+                    headRead = false;
                 }
                 else
                 {
@@ -115,6 +122,7 @@ public class ConnectionManager
         lock (eventLock)
         {
             netEvents.Clear();
+            headRead = false;
             if (fireEvent)
             {
                 netEvents.Enqueue(NetworkEvent.CONNECTION_LOST);

@@ -267,7 +267,7 @@ namespace Game.Tests
             Assert.Contains("+ DialogConfirmation\n    \"Connection\" \"Room not found\"", run.Replace("\r", ""));
             string other = run.Substring(run.IndexOf("otherapp:"), run.IndexOf("> show") - run.IndexOf("otherapp:"));
             Assert.DoesNotContain("+ ", other);
-            Assert.Contains("\"Connection\" \"Could not connect to the server.\"", run.Substring(run.IndexOf("tap Quick")));
+            Assert.Contains("\"Connection\" \"Cannot resolve destination host\"", run.Substring(run.IndexOf("tap Quick")));
         }
 
         [Fact]
