@@ -141,14 +141,15 @@ namespace Host
             return Eq(g.name.Replace("(Clone)", "")) || Eq(Build.Label(g.name)) || Eq(Does(g)) || Eq(Caption(g));
         }
 
-        /// <summary>Controls of a kind called NAME that a finger can reach: above the dimming overlay when a dialog is open.</summary>
+        /// <summary>Controls of a kind called NAME that a finger can reach: above the dimming overlay when a dialog is open, or
+        /// the dimmed background of a sample popup.</summary>
         List<GameObject> Reachable(string name, Type kind, out bool blocked)
         {
             List<GameObject> drawn = Drawn();
-            int overlay = drawn.FindLastIndex(g => g.name == "Overlay" && g.GetComponent<Image>() is Image im && im.raycastTarget);
+            int overlay = drawn.FindLastIndex(g => (g.name == "Overlay" || g.name == "Dim") && g.GetComponent<Image>() is Image im && im.raycastTarget);
             var hits = Enumerable.Range(0, drawn.Count).Where(i => drawn[i].GetComponent(kind) != null && Named(drawn[i], name)).ToList();
             blocked = hits.Count > 0 && hits.All(i => i < overlay);
-            return hits.Where(i => i > overlay).Select(i => drawn[i]).ToList();
+            return hits.Where(i => i >= overlay).Select(i => drawn[i]).ToList();
         }
 
         GameObject Pick(string[] args, Type kind)
@@ -186,6 +187,9 @@ namespace Host
             Type t = Build.T(what.Substring(0, dot));
             string name = what.Substring(dot + 1);
             if (t == null) { o.WriteLine("! no class " + what.Substring(0, dot)); return; }
+            // No typed line grants a purchase: the paid flags and PlayerPrefs are the game's own to write (tests set them by their own code).
+            if (t == typeof(PlayerPrefs) && !name.StartsWith("Get") && name != "HasKey" || name == "setKeyIsEnableLocalIAP" || name == "ClampUserRole" || name == "CheckPurchase")
+            { o.WriteLine("! " + t.Name + "." + name + " writes the purchase state or PlayerPrefs: only the game does that"); return; }
             MethodInfo m = t.GetMethods(Any).Where(x => x.Name == name && x.GetParameters().Count(p => !p.IsOptional) <= args.Length && x.GetParameters().Length >= args.Length)
                 .OrderBy(x => x.GetParameters().Length).FirstOrDefault();
             if (m == null) { o.WriteLine("! " + t.Name + " has no method " + name + " taking " + args.Length + " argument(s)"); return; }

@@ -152,11 +152,14 @@ namespace Game.Tests
                     http.PostAsync("http://127.0.0.1:" + Server.Port + "/leaderboard/score", new System.Net.Http.StringContent(
                         "{\"leaderboardId\":\"YOUR_LEADERBOARD_ID\",\"playerId\":\"" + row.Item1 + "\",\"playerName\":\"" + row.Item2 + "\",\"score\":" + row.Item3 + "}")).Result.EnsureSuccessStatusCode();
             string run = HostRun.Play(me, "tap CoverGame 1", "call DialogOpener.OpenDialog DialogLeaderBoards", "wait 1", "show",
-                "tap Settings", "tap GooglePlus", "wait 1", "tap OK", "tap Close", "call DialogOpener.OpenDialog DialogLeaderBoards", "wait 2", "show");
+                "tap Settings", "tap GooglePlus", "wait 1", "tap OK", "tap Close", "call DialogOpener.OpenDialog DialogLeaderBoards", "wait 2", "show",
+                "tap Done", "call DialogOpener.OpenDialog DialogSocial", "wait 2", "show");
             string before = run.Substring(0, run.IndexOf("> tap Settings", StringComparison.Ordinal));
             Assert.DoesNotContain("dialog DialogLeaderBoards", before);
             // The player's own rank on top, then the rows best first.
             Assert.Matches("dialog DialogLeaderBoards:\\s+\"(\\d+)\" \"Zed\" \"400\" .*\"Ann" + tag + "\" \"500\" \"\\1\" \"Zed\" \"400\" .*\"Bob" + tag + "\" \"300\"", run);
+            // The social dialog lists the same board under its tabs.
+            Assert.Matches("dialog DialogSocial:\\s+.*\"Ann" + tag + "\" \"500\".*\n.*\\[GlobalTap -> Tap\\]", run);
         }
 
         [Fact]

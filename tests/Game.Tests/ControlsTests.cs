@@ -22,19 +22,23 @@ namespace Game.Tests
         [Fact]
         public void J20_MovedResizedSixButtonLayoutIsKeptAndUsedInGame()
         {
-            string run = Play(ToEditor, "type hapticSelect 2", "tap btnA", "drag btnB 0 150", "type LayoutDropdown 1", "type styleSelect 1", "show",
+            string run = Play(ToEditor, "show", "type hapticSelect 2", "tap btnA", "drag btnB 0 80", "type LayoutDropdown 1", "type styleSelect 1", "show",
                 "tap confirm", "pref btn_a_scale", "pref KEY_BUTTON_LAYOUT", "pref KEY_CONTROLLER_STYLE", "pref KEY_VIBRATION_MODE",
                 "tap Close", "tap Start", "wait 2", "show");
+            // The editor opens on the stored style's caption and the layout the game draws on this screen.
+            string first = run.Split("> show")[1];
+            Assert.Contains("\"Modern\"", first);
+            Assert.Contains("dPad@(203,203)x1.0 btnA@(1459,108)x1.0 btnB@(1649,176)x1.0", first);
             Assert.Contains("\"6 buttons\" \"Vibration: Strong\" \"Arcade\"", run);
             Assert.Contains("[device] vibrate 20 ms", run);
-            Assert.Contains("btnA@(1307,108)x1.2 btnB@(1559,326)x1.0", run);
+            Assert.Contains("btnA@(1459,108)x1.2 btnB@(1649,256)x1.0", run);
             Assert.Contains("btn_a_scale = 1.2", run);
             Assert.Contains("KEY_BUTTON_LAYOUT = 6", run);
             Assert.Contains("KEY_CONTROLLER_STYLE = 1", run);
             Assert.Contains("KEY_VIBRATION_MODE = 2", run);
             // In game: A is 1.2 times the base size, B sits where it was dropped, X/Y/Z are on screen, the core has a six-button pad.
-            Assert.Contains("btnA@(1307,108) size 0.0324", run);
-            Assert.Contains("btnB@(1559,326) size 0.027", run);
+            Assert.Contains("btnA@(1459,108) size 0.0324", run);
+            Assert.Contains("btnB@(1649,256) size 0.027", run);
             Assert.Contains("btnX@", run);
             Assert.Contains("6-button pad", run);
         }
@@ -42,7 +46,7 @@ namespace Game.Tests
         [Fact]
         public void J20_Check_OverlapDisablesConfirm_DragIsClamped_ResetAsks()
         {
-            string run = Play(ToEditor, "drag btnB -252 -68", "show", "drag btnB 0 200", "show", "drag btnC -3000 3000", "show",
+            string run = Play(ToEditor, "drag btnB -190 -68", "show", "drag btnB 0 200", "show", "drag btnC -3000 3000", "show",
                 "tap Reset", "tap Yes", "show", "tap confirm", "pref btn_c_offset_x");
             string[] shows = run.Split("> show");
             Assert.Contains("[confirm (off)]", shows[1]);
@@ -50,8 +54,8 @@ namespace Game.Tests
             // Past the top-left of the right-hand area: held at its edge, the radius inside.
             Assert.Contains("btnC@(1088,634)", shows[3]);
             Assert.Contains("+ Dialog2Buttons\n    \"Reset Controls\"", run);
-            Assert.Contains("btnB@(1559,176)x1.0 btnC@(1812,244)", shows[4]);
-            Assert.Contains("btn_c_offset_x = 0.0563", run);
+            Assert.Contains("btnB@(1649,176)x1.0 btnC@(1839,244)", shows[4]);
+            Assert.Contains("btn_c_offset_x = 0.0423", run);
         }
 
         [Fact]
@@ -61,7 +65,8 @@ namespace Game.Tests
                 "tap No", "pref KEY_CONTROLLER_OPACITY", "tap confirm", "tap Close", "tap Start", "wait 2", "show");
             Assert.Contains("+ Dialog2Buttons\n    \"Reset Controls\"", run);
             Assert.Contains("KEY_CONTROLLER_OPACITY = 0.4", run);
-            Assert.Contains("btnA@(1307,108) size 0.027 alpha 0.4", run);
+            // Confirm without moving anything keeps the controls where the game draws them.
+            Assert.Contains("btnA@(1459,108) size 0.027 alpha 0.4", run);
         }
 
         [Fact]

@@ -181,6 +181,8 @@ namespace Game.Tests
             var core = two.Cores();
             Assert.Equal(core[0].state, core[1].state);
             Assert.DoesNotContain("P1 at 80,112", core[0].state);
+            // The match shows the connection's signal picture.
+            Assert.Contains("pictures: WifiSignal", two.Out(0));
             // Player 1 pauses again and leaves by Main -> Quit (the match's own question): player 2 is told at once, not after 30 s.
             two.Say(0, "tap Pause");
             two.Until(1, "+ DialogWaitingMult");

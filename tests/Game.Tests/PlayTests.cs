@@ -193,6 +193,13 @@ namespace Game.Tests
             Assert.Contains("GetValueAtAddress = 1", run);
             Assert.Contains("\"Game saved.\"", run);
             Assert.Matches("(?i)Save_Cheat_0 = true", run);
+
+            // Game 2 switches to any of its four characters (the game's state word at 0xFFFC02 is 32788 in play).
+            string two = HostRun.Play(new[] { "gameCode=SOR" }, "tap CoverGame 2", "tap Start", "wait 2", "tap Overlay", "call PhoenixManager.SetValueAtAddress 16776194 32788",
+                "tap Pause", "wait 1", "tap Overlay", "tap Rewards", "tap Overlay", "tap prefabButton 2", "tap Character3", "tap Yes", "wait 3",
+                "call PhoenixManager.GetValueAtAddress 16772876");
+            Assert.Contains("\"You are now playing as SKATE.\"", two);
+            Assert.Contains("GetValueAtAddress = 6", two);
         }
 
         [Fact]
@@ -210,8 +217,12 @@ namespace Game.Tests
         [Fact]
         public void J27_RomLanguageIsStoredAndBooted()
         {
-            string run = HostRun.Play("tap CoverGame 1", "key Tab", "pref key_rom_language", "tap Start", "wait 1", "show");
+            string run = HostRun.Play("tap CoverGame 1", "key Tab", "pref key_rom_language", "tap Settings", "call DialogSettings.OnGameVersionButtonSelected",
+                "tap ENGLISH 2", "tap Done", "tap Yes", "pref key_rom_language", "tap Close", "tap Start", "wait 1", "show");
             Assert.Contains("key_rom_language = EN", run);
+            // The version dialog lists the ROM languages (one per game in the config); a pick and Done store it.
+            Assert.Contains("[template: 3 ENGLISH] [Done]", run);
+            Assert.Contains("key_rom_language = EN", run.Substring(run.IndexOf("> tap Yes")));
             Assert.Contains("rom 4096 bytes crc " + Crc("ROMS/R_1EN.bytes"), run);
         }
 

@@ -26,12 +26,15 @@ namespace Game.Tests
         {
             string run = HostRun.Play("wait 3", "tap NoAds", "tap btn_PriceItem 4", "wait 1", "tap Close", "tap CoverGame 1", "wait 2",
                 "tap NoAds", "tap ThisGame", "wait 1", "tap OK", "tap AllGame", "wait 1",
+                "call AccountManager.setKeyIsEnableLocalIAP 0 true", "call PlayerPrefs.SetInt KEY_IS_ENABLE_ANDROID_LOCAL_IAP0 1",
                 "pref KEY_IS_ENABLE_ANDROID_LOCAL_IAP0", "pref KEY_IS_ENABLE_ANDROID_LOCAL_IAP3", "pref is_local_premium_user0");
             Assert.Contains("+ DialogRemoveAllAds", run);
             Assert.Contains("+ DialogRemoveAds", run);
             Assert.Equal(3, Count(run, "not paid"));
             Assert.Equal(2, Count(run, "The store is not available right now"));
             Assert.DoesNotContain("_DIALOG_TITLE_PURCHASE_NO_ADS_SUCCESS", run);
+            // No typed line makes the player paid.
+            Assert.Equal(2, Count(run, "only the game does that"));
             Assert.Contains("KEY_IS_ENABLE_ANDROID_LOCAL_IAP0 is not set", run);
             Assert.Contains("KEY_IS_ENABLE_ANDROID_LOCAL_IAP3 is not set", run);
             Assert.Contains("is_local_premium_user0 is not set", run);
@@ -167,8 +170,14 @@ namespace Game.Tests
         [Fact]
         public void J31_ContactPageOpensInTheWebView()
         {
-            string run = HostRun.Play(Menu("tap Settings", "tap SendMessage", "tap Email", "show"));
+            string run = HostRun.Play(Menu("tap Settings", "tap SendMessage", "key Escape", "key Escape", "tap Email",
+                "type inputEmail abc", "type inputMessage hello", "show", "type inputEmail a@b", "show", "tap Send"));
             Assert.Contains("webview shows https://help.example/contact", run);
+            // The contact form: Send stays off until the e-mail holds an "@" and the message is not empty, then sends and closes.
+            string[] shows = run.Split("> show");
+            Assert.Contains("[Send (off)]", shows[1]);
+            Assert.Contains("[Send]", shows[2]);
+            Assert.Contains("- DialogSendMessage", shows[2]);
         }
 
         [Fact]
@@ -294,12 +303,13 @@ namespace Game.Tests
         public void O9_SampleScreensShowPanelsPopupsLanguageAndDrawing()
         {
             string run = HostRun.Play("wait 2", "call SceneManager.LoadScene MyUGUISamples", "wait 1", "show", "tap VI", "show", "tap EN",
-                "call MyClasses.MyUGUIManager.ShowPopup TestCustomPopup", "tap Dialog2", "show", "tap ButtonRight", "show",
+                "call MyClasses.MyUGUIManager.ShowPopup TestCustomPopup", "tap VI", "tap Dialog2", "show", "tap ButtonRight", "show",
                 "call MyClasses.MyUGUIManager.ShowPopup TestCustomPopup", "tap SceneWith", "wait 1", "show");
             string[] shows = run.Split("\nscene MyUGUISamples");
             Assert.Contains("\"Continue\"", shows[1]);
             Assert.Contains("[VI] [EN]", shows[1]);
             Assert.Contains("\"Tiếp tục\"", shows[2]);
+            Assert.Contains("! VI is under a dialog", run);
             Assert.Contains("\"dialog with 2 buttons\"", shows[3]);
             Assert.Contains("[Left: Close] [Right: Close All]", shows[3]);
             Assert.DoesNotContain("[Dialog2]", shows[4]);

@@ -104,11 +104,17 @@ namespace Game.Tests
             Assert.Contains("+ DialogGDPRMoreInfo", gdpr);
             Assert.Contains("webview: https://legal.example/privacy", After(gdpr, "show"));
 
-            string help = HostRun.Play("tap CoverGame 1", "tap Settings", "tap Information", "tap FAQ", "call WebviewManager.Hide", "tap TermsOfService");
+            string help = HostRun.Play("tap CoverGame 1", "tap Settings", "tap Information", "tap FAQ", "call WebviewManager.Hide", "tap TermsOfService",
+                "key Escape", "show", "key Escape");
             Assert.Contains("+ DialogInformation", help);
             Assert.Contains("webview shows https://help.example/faq", After(help, "tap FAQ"));
             Assert.Contains("webview closed", help);
             Assert.Contains("webview shows https://legal.example/terms", After(help, "tap TermsOfService"));
+            // Back closes the page first, the dialog under it stays; the next Back closes the dialog.
+            Assert.Contains("webview closed", After(help, "key Escape"));
+            Assert.Contains("dialog DialogInformation", After(help, "show"));
+            Assert.DoesNotContain("webview:", After(help, "show"));
+            Assert.Contains("- DialogInformation", After(After(help, "show"), "key Escape"));
         }
 
         [Fact]

@@ -163,6 +163,9 @@ namespace UnityEngine.UI
             }
         }
 
+        /// <summary>At start the caption shows the chosen option, as Unity's does.</summary>
+        protected override void Start() { RefreshShownValue(); }
+
         /// <summary>Writes the chosen option's text into the caption.</summary>
         public void RefreshShownValue()
         {
