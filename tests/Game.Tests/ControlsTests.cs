@@ -145,6 +145,7 @@ namespace Game.Tests
             Assert.Contains("KEY_ENABLE_NOTIFICATION = 1", off.Substring(off.IndexOf("KEY_ENABLE_NOTIFICATION = 0")));
             // The stand-in's own record, in order: off drops the topics, on subscribes them again.
             string log = File.ReadAllText(Path.Combine(data, "standin-events.log"));
+            Assert.Contains("push unsubscribe Non_Payers", log);
             string on = log.Substring(log.LastIndexOf("push unsubscribe Non_Payers"));
             foreach (string topic in new[] { "Shining_Force", "App_Version_Android_10", "Non_Payers" }) Assert.Contains("push subscribe " + topic, on);
         }
