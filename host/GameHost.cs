@@ -180,7 +180,7 @@ namespace Host
             if (g != null) o.WriteLine(UI.SetValue(g, text) ? "typed into " + name : "! " + name + " takes no text now");
         }
 
-        /// <summary>What an inspector binding calls: Type.Method on the topmost active component of that type (or a static).</summary>
+        /// <summary>What an inspector binding calls: a public Type.Method on the topmost active component of that type (or a static).</summary>
         void Call(string what, string[] args)
         {
             int dot = what.LastIndexOf('.');
@@ -190,7 +190,7 @@ namespace Host
             // No typed line grants a purchase: the paid flags and PlayerPrefs are the game's own to write (tests set them by their own code).
             if (t == typeof(PlayerPrefs) && !name.StartsWith("Get") && name != "HasKey" || name == "setKeyIsEnableLocalIAP" || name == "ClampUserRole" || name == "CheckPurchase")
             { o.WriteLine("! " + t.Name + "." + name + " writes the purchase state or PlayerPrefs: only the game does that"); return; }
-            MethodInfo m = t.GetMethods(Any).Where(x => x.Name == name && x.GetParameters().Count(p => !p.IsOptional) <= args.Length && x.GetParameters().Length >= args.Length)
+            MethodInfo m = t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public).Where(x => x.Name == name && x.GetParameters().Count(p => !p.IsOptional) <= args.Length && x.GetParameters().Length >= args.Length)
                 .OrderBy(x => x.GetParameters().Length).FirstOrDefault();
             if (m == null) { o.WriteLine("! " + t.Name + " has no method " + name + " taking " + args.Length + " argument(s)"); return; }
             object target = null;

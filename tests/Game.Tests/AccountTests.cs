@@ -159,7 +159,8 @@ namespace Game.Tests
             // The player's own rank on top, then the rows best first.
             Assert.Matches("dialog DialogLeaderBoards:\\s+\"(\\d+)\" \"Zed\" \"400\" .*\"Ann" + tag + "\" \"500\" \"\\1\" \"Zed\" \"400\" .*\"Bob" + tag + "\" \"300\"", run);
             // The social dialog lists the same board under its tabs.
-            Assert.Matches("dialog DialogSocial:\\s+.*\"Ann" + tag + "\" \"500\".*\n.*\\[GlobalTap -> Tap\\]", run);
+            Assert.Matches("dialog DialogSocial:\\s+.*\"Ann" + tag + "\" \"500\" \"2\" \"Zed\" \"400\" \"3\" \"Bob" + tag + "\" \"300\"\n.*\\[GlobalTap -> Tap\\]", run);
+            Assert.DoesNotContain("NullReferenceException", run);
         }
 
         [Fact]

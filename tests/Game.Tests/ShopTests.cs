@@ -27,6 +27,7 @@ namespace Game.Tests
             string run = HostRun.Play("wait 3", "tap NoAds", "tap btn_PriceItem 4", "wait 1", "tap Close", "tap CoverGame 1", "wait 2",
                 "tap NoAds", "tap ThisGame", "wait 1", "tap OK", "tap AllGame", "wait 1",
                 "call AccountManager.setKeyIsEnableLocalIAP 0 true", "call PlayerPrefs.SetInt KEY_IS_ENABLE_ANDROID_LOCAL_IAP0 1",
+                "call MainMenuScene._OnCheckPayment RemoveAds_phoenix_shiningforce_removeads", "call DialogRewind._OnCheckPayment RemoveAds_phoenix_shiningforce_removeads", "tap OK",
                 "pref KEY_IS_ENABLE_ANDROID_LOCAL_IAP0", "pref KEY_IS_ENABLE_ANDROID_LOCAL_IAP3", "pref is_local_premium_user0");
             Assert.Contains("+ DialogRemoveAllAds", run);
             Assert.Contains("+ DialogRemoveAds", run);
@@ -35,6 +36,7 @@ namespace Game.Tests
             Assert.DoesNotContain("_DIALOG_TITLE_PURCHASE_NO_ADS_SUCCESS", run);
             // No typed line makes the player paid.
             Assert.Equal(2, Count(run, "only the game does that"));
+            Assert.Equal(2, Count(run, "has no method _OnCheckPayment"));
             Assert.Contains("KEY_IS_ENABLE_ANDROID_LOCAL_IAP0 is not set", run);
             Assert.Contains("KEY_IS_ENABLE_ANDROID_LOCAL_IAP3 is not set", run);
             Assert.Contains("is_local_premium_user0 is not set", run);
