@@ -191,7 +191,7 @@ namespace Host
             if (t == typeof(PlayerPrefs) && !name.StartsWith("Get") && name != "HasKey" || name == "setKeyIsEnableLocalIAP" || name == "ClampUserRole" || name == "CheckPurchase")
             { o.WriteLine("! " + t.Name + "." + name + " writes the purchase state or PlayerPrefs: only the game does that"); return; }
             MethodInfo m = t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public).Where(x => x.Name == name && x.GetParameters().Count(p => !p.IsOptional) <= args.Length && x.GetParameters().Length >= args.Length)
-                .OrderBy(x => x.GetParameters().Length).FirstOrDefault();
+                .OrderBy(x => x.GetParameters().Length).ThenBy(x => x.GetParameters().Any(p => p.ParameterType.IsArray)).FirstOrDefault(); // a binding passes one plain value, never an array
             if (m == null) { o.WriteLine("! " + t.Name + " has no method " + name + " taking " + args.Length + " argument(s)"); return; }
             object target = null;
             if (!m.IsStatic)

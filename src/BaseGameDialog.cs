@@ -56,9 +56,9 @@ public abstract class BaseGameDialog : BaseGameScene
         {
             sceneController = FindObjectOfType<SceneController>();
         }
-		// Either the field or the CLOSE_PREVIOUS_DIALOGS data closes the whole stack. Dialogs that
-		// cannot be closed indirectly are kept.
-		if (ClosePreviousDialogs || data == CLOSE_PREVIOUS_DIALOGS) {
+		// Either the field or CLOSE_PREVIOUS_DIALOGS anywhere in the data closes the whole stack.
+		// Dialogs that cannot be closed indirectly are kept.
+		if (ClosePreviousDialogs || (data != null && data.Contains(CLOSE_PREVIOUS_DIALOGS))) {
             sceneController.CurrentGameScene.CloseAllDialog(this, data);
 		} else {
 			sceneController.CurrentGameScene.CloseDialog(this, data);
@@ -81,6 +81,11 @@ public abstract class BaseGameDialog : BaseGameScene
 	/// <param name="data">Data.</param>
 	public virtual void OnOpen(string data)
 	{
+        // This can run before Start has resolved the controller, so it looks one up here as well.
+        if (sceneController == null)
+        {
+            sceneController = FindObjectOfType<SceneController>();
+        }
         Animator anim = GetComponent<Animator>();
         if (anim == null)
         {

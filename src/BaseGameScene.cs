@@ -211,10 +211,10 @@ public abstract class BaseGameScene : MonoBehaviour {
             {
                 case CanvasScaler.ScaleMode.ConstantPixelSize:
                     {
-                        // For the two constant-size modes the screen pixels are multiplied by
-                        // scaleFactor. Only ScaleWithScreenSize uses the reference resolution
-                        // below.
-                        return (new Vector2(Screen.width, Screen.height)) * scaler.scaleFactor;
+                        // Constant pixel size draws each UI unit as scaleFactor screen pixels, so
+                        // the screen pixels are divided by it; constant physical size multiplies
+                        // them. Only ScaleWithScreenSize uses the reference resolution below.
+                        return (new Vector2(Screen.width, Screen.height)) / scaler.scaleFactor;
                     }
                 case CanvasScaler.ScaleMode.ConstantPhysicalSize:
                     {
@@ -372,12 +372,13 @@ public abstract class BaseGameScene : MonoBehaviour {
         {
             AudioController.PlaySfx(SFX_ID.CLOSE);
         }
-		// The top dialog is always closed, whatever its CanBeClosedIndirectly value. It is still
-		// in the stack, so the loop pops it again and runs its OnClose a second time.
+		// The top dialog is always closed, whatever its CanBeClosedIndirectly value. It is popped
+		// here, so the loop below neither closes it again nor keeps it.
 		if (dStack.Count > 0 && dStack.Peek() == dialog && canvas != null)
         {
             dialog.OnClose(data);
 			Destroy(dialog.gameObject, 0.5f);
+			dStack.Pop();
 			while (dStack.Count > 0) {
 				dialog = dStack.Pop();
 				if (dialog.CanBeClosedIndirectly) {

@@ -63,7 +63,7 @@ public class DialogSendMessage : BaseGameDialog
 
     public void OnBtnCloseClicked()
     {
-        OnCloseClicked("true");
+        OnCloseClicked(BUTTON_ACTION_CLOSE);
     }
 
     public void OnEmailFieldChange(string value)

@@ -53,13 +53,20 @@ public class SceneController : MonoBehaviour, ISceneController {
     public AudioController audioController;
 
     /// <summary>
-    /// The first scene finished loading before this object subscribed to sceneLoaded, so the
-    /// handler is called by hand. Any other start scene goes through ChangeScene, so it loads
-    /// through Transition.
+    /// Set once sceneLoaded has called the handler.
+    /// </summary>
+    private bool sceneLoadedHandled;
+
+    /// <summary>
+    /// sceneLoaded fires after OnEnable and before Start, so for the first scene it has usually
+    /// called the handler already; only when it has not is the handler called by hand. Any other
+    /// start scene goes through ChangeScene, so it loads through Transition.
     /// </summary>
     private void Start() {
         if (SceneManager.GetActiveScene().buildIndex == 0) {
-            OnLevelFinishedLoading(SceneManager.GetActiveScene(), LoadSceneMode.Single);
+            if (!sceneLoadedHandled) {
+                OnLevelFinishedLoading(SceneManager.GetActiveScene(), LoadSceneMode.Single);
+            }
         }
         else {
 			ChangeScene(SceneManager.GetSceneAt(0).name);
@@ -75,6 +82,7 @@ public class SceneController : MonoBehaviour, ISceneController {
     }
 
 	private void OnLevelFinishedLoading(Scene arg0, LoadSceneMode arg1) {
+        sceneLoadedHandled = true;
         try
         {
             StartCoroutine(OnNewSceneLoaded(arg0.buildIndex));

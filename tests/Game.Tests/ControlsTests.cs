@@ -162,8 +162,16 @@ namespace Game.Tests
         [Fact]
         public void J33_CreditsAreShown()
         {
-            string run = Play(ToMenu, "tap Settings", "tap Information", "tap Credits");
+            string run = Play(ToMenu, "tap Settings", "tap Information", "tap Credits",
+                "call DialogCredit.OnCloseClicked BUTTON_ACTION_CLOSE,CLOSE_PREVIOUS_DIALOGS", "wait 1", "show",
+                "call DialogSettings.OnCloseClicked CLOSE_PREVIOUS_DIALOGS", "wait 1", "tap Settings");
             Assert.Contains("+ DialogCredit\n    \"<color=#3FA3F8>Publisher</color>", run);
+            // The close-previous flag among other parts closes every dialog but the settings, which the menu keeps.
+            string closed = run.Substring(run.IndexOf("> show\n"));
+            Assert.Contains("dialog DialogSettings:", closed);
+            Assert.DoesNotContain("DialogInformation", closed.Substring(0, closed.IndexOf("> call")));
+            // Closing all from the kept settings dialog itself leaves no dialog over the menu.
+            Assert.Contains("+ DialogSettings", run.Substring(run.LastIndexOf("> tap Settings\n")));
         }
     }
 }
