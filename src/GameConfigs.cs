@@ -664,7 +664,7 @@ public static class GameConfigs {
             }
             //Local notification data
             for (int i = 0; i < 7; i++) {
-                if (dict["local_notification_" + (i + 1)] != null) {
+                if (dict.ContainsKey("local_notification_" + (i + 1)) && dict["local_notification_" + (i + 1)] != null) {
                     // The format is count-unit-time. With "h" the count is hours, and any other
                     // unit is taken as days. Example: "1-d-19:30:00" gives delay 86400 and time
                     // 19:30:00. "2-h-08:00:00" gives delay 7200.
@@ -715,8 +715,8 @@ public static class GameConfigs {
     }
     public static void ReplaceEmoji() {
         for (int i = 0; i < localNotificationData.Length; i++) {
-            byte[] bytes = System.Text.Encoding.UTF32.GetBytes(localNotificationData[0].content);
-            localNotificationData[0].content = System.Text.Encoding.UTF32.GetString(bytes);
+            byte[] bytes = System.Text.Encoding.UTF32.GetBytes(localNotificationData[i].content);
+            localNotificationData[i].content = System.Text.Encoding.UTF32.GetString(bytes);
             Dictionary<string, string> dic = new Dictionary<string, string>();
             dic.Clear();
             for (int j = 0; j < localNotificationData[i].content.Length; j++) {

@@ -669,12 +669,12 @@ public class GameManager : MonoBehaviour
     /// </summary>
     public DialogSubscribeNews CreateSubscribeDialog(string customData, System.Action<string> onSubscribeButtonClicked, System.Action<string> onCloseAction = null)
     {
-        var dialog = (DialogSubscribeNews)mDialogOpener.OpenDialog(mSubscribeNewsDialog, null);
-        if (onSubscribeButtonClicked != null)
+        var dialog = (DialogSubscribeNews)mDialogOpener.OpenDialog(mSubscribeNewsDialog, customData);
+        if (dialog != null && onSubscribeButtonClicked != null)
         {
             dialog.onSubscribe = onSubscribeButtonClicked;
         }
-        if (onCloseAction != null)
+        if (dialog != null && onCloseAction != null)
         {
             dialog.closeAction = onCloseAction;
         }
@@ -704,16 +704,18 @@ public class GameManager : MonoBehaviour
     }
 
     /// <summary>
-    /// With no stored version, "1.0.0" (100) is assumed, so the first run of any higher version
-    /// counts as an update. The stored version is only ever overwritten by a newer one. The flag is
-    /// never cleared here.
+    /// With no stored version, "1.0.0" is assumed, so the first run of any higher version counts as
+    /// an update. Versions are compared part by part, so "1.1.0" is newer than "1.0.10"; one that
+    /// does not parse counts as no update. The stored version is only ever overwritten by a newer
+    /// one. The flag is never cleared here.
     /// </summary>
     public void CheckIfGameHasBeenUpdated()
     {
-        int currentVersion = GetVersionInNumber(Application.version);
-        int lastVersion = GetVersionInNumber(PlayerPrefs.GetString("KEY_LAST_VERSION", "1.0.0"));
+        Version currentVersion, lastVersion;
 
-        if (currentVersion > lastVersion)
+        if (Version.TryParse(Application.version, out currentVersion)
+            && Version.TryParse(PlayerPrefs.GetString("KEY_LAST_VERSION", "1.0.0"), out lastVersion)
+            && currentVersion > lastVersion)
         {
             PhoenixDebug.LogFormat("PHX", "Current version is {0}, last version was {1}, game has just been updated ", currentVersion, lastVersion);
             PlayerPrefs.SetString("KEY_LAST_VERSION", Application.version);

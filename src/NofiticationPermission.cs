@@ -62,7 +62,10 @@ public class NofiticationPermission : MonoBehaviour {
     /// </summary>
     void SaveAppDataToFile()
     {
-        AndroidJavaClass pluginClass = new AndroidJavaClass("net.caldeza.games.unity.plugins.pushnotification.NativeNotification");
+        // The constructor throws, rather than returning null, when the plugin class is missing or
+        // the platform is not Android.
+        AndroidJavaClass pluginClass = null;
+        try { pluginClass = new AndroidJavaClass("net.caldeza.games.unity.plugins.pushnotification.NativeNotification"); } catch (System.Exception) { }
         if (pluginClass != null)
         {
             string jsonData = Json.Serialize(new Dictionary<string, object>(){{"AppName", Application.productName}});
@@ -73,7 +76,10 @@ public class NofiticationPermission : MonoBehaviour {
     #region << NOTIFICATION PERMISSION CALLBACK >>
     void ShowNotificationPermission()
     {
-        AndroidJavaClass pluginClass = new AndroidJavaClass("net.caldeza.games.unity.plugins.pushnotification.NativeNotification");
+        // The constructor throws, rather than returning null, when the plugin class is missing or
+        // the platform is not Android; the main menu then follows at once.
+        AndroidJavaClass pluginClass = null;
+        try { pluginClass = new AndroidJavaClass("net.caldeza.games.unity.plugins.pushnotification.NativeNotification"); } catch (System.Exception) { }
         if (pluginClass != null)
         {
             string diaTitle = MyLocalizationManager.LoadKey("_DIALOG_TITLE_PUSH_NOTIFICATION_PERMISSION");

@@ -63,8 +63,9 @@ namespace MyClasses
 		{
 			if (mEventData.ContainsKey(eventID))
 			{
-				var list = mEventData[eventID];
-				// Count is read once, so callbacks added during this emit wait until the next one.
+				// A copy is walked, so callbacks added or removed during this emit take effect from
+				// the next one.
+				var list = new List<Action<object>>(mEventData[eventID]);
 				for (int i = 0, n = list.Count; i < n; ++i)
 				{
 					list[i].Invoke(param);

@@ -33,7 +33,7 @@ namespace Game.Tests
         public void J01_Check_LocationDeniedForGoodShowsTheSettingsInstructionAndIsNotAskedAgain()
         {
             string data = HostRun.NewDataFolder();
-            string first = HostRun.Play(new[] { "dataFolder=" + data, "locationPermission=denied_forever" },
+            string first = HostRun.Play(new[] { "dataFolder=" + data, "locationPermission=denied_forever", "appVersion=1.0.10" },
                 "show", "tap OK", "pref KEY_SHOULD_ASK_FOR_LOCATION_PERMISSION", "tap OK");
             Assert.Contains("uses your approximate location", first);
             Assert.Contains("location permission asked: PERMISSION_DENIED_NEVER_ASK_AGAIN", first);
@@ -41,7 +41,9 @@ namespace Game.Tests
             Assert.Contains("KEY_SHOULD_ASK_FOR_LOCATION_PERMISSION = 0", first);
             Assert.Contains("== scene ChooseGame", After(first, "pref KEY_SHOULD_ASK_FOR_LOCATION_PERMISSION"));
 
-            string second = HostRun.Play(new[] { "dataFolder=" + data, "locationPermission=denied_forever" }, "show");
+            // The next launch is of an updated app, 1.1.0 after 1.0.10: it is seen as newer and stored.
+            string second = HostRun.Play(new[] { "dataFolder=" + data, "locationPermission=denied_forever", "appVersion=1.1.0" }, "show", "pref KEY_LAST_VERSION");
+            Assert.Contains("KEY_LAST_VERSION = 1.1.0", second);
             Assert.Contains("== scene ChooseGame", second);
             Assert.DoesNotContain("+ DialogConfirmation", second);
             Assert.DoesNotContain("location permission asked", second);
