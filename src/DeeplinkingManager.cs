@@ -33,8 +33,8 @@ public class DeeplinkingManager : MonoBehaviour
     GameObject ObLoading = null;
 
     /// <summary>
-    /// The room id taken from the last link that named one. It is not cleared, so a later link
-    /// without a room id reuses the old one.
+    /// The room id taken from the last link that named one. It is not cleared, but a later link
+    /// without a room id starts no join.
     /// </summary>
     string value = string.Empty;
 
@@ -56,6 +56,8 @@ public class DeeplinkingManager : MonoBehaviour
     {
         string subMessage = message;
         string command = string.Empty;
+        // Each link is a new request, so one that names no join does not repeat an earlier one.
+        DeepLinkRequest = Deeplink.NONE;
 
         // "goto=" must appear after at least one character, so a message that begins with "goto="
         // counts as having no command.
@@ -79,12 +81,11 @@ public class DeeplinkingManager : MonoBehaviour
             {
                 DeepLinkRequest = Deeplink.JOIN_MULTIPLAYER;
                 // This skips the command and the "&" after it, which is one character more. A bare
-                // "goto=multiplayer" would make the length negative and throw.
-                subMessage = subMessage.Substring(command.Length + 1, subMessage.Length - (command.Length + 1));
+                // "goto=multiplayer" leaves nothing, and so names no room.
+                subMessage = subMessage.Length > command.Length ? subMessage.Substring(command.Length + 1, subMessage.Length - (command.Length + 1)) : string.Empty;
             
-                if (subMessage.StartsWith("room"))
+                if (subMessage.StartsWith("room="))
                 {
-                    // Only the prefix "room" is checked, but "room=".Length characters are cut.
                     // "room=42&x=1" gives the value "42".
                     subMessage = subMessage.Substring("room=".Length, subMessage.Length - "room=".Length);
                 
@@ -117,6 +118,8 @@ public class DeeplinkingManager : MonoBehaviour
     {
         string subMessage = message;
         string command = string.Empty;
+        // Each link is a new request, so one that names no join does not repeat an earlier one.
+        DeepLinkRequest = Deeplink.NONE;
 
         string AppCode = Application.identifier;
         
@@ -126,12 +129,11 @@ public class DeeplinkingManager : MonoBehaviour
 
         if (subMessage.StartsWith(targetURL))
         {
-            // The +1 skips the one separator character after the scheme and identifier.
-            subMessage = subMessage.Substring(targetURL.Length+1, subMessage.Length - (targetURL.Length+1));
+            // The +1 skips the one separator character after the scheme and identifier; the bare
+            // scheme and identifier leave nothing.
+            subMessage = subMessage.Length > targetURL.Length ? subMessage.Substring(targetURL.Length+1, subMessage.Length - (targetURL.Length+1)) : string.Empty;
             
-            // Only the prefix "goto" is checked, but five characters ("goto=") are removed after
-            // it.
-            if (subMessage.StartsWith("goto"))
+            if (subMessage.StartsWith("goto="))
             {
                 subMessage = subMessage.Substring("goto=".Length, subMessage.Length - "goto=".Length);
                 
@@ -148,9 +150,9 @@ public class DeeplinkingManager : MonoBehaviour
                 if (command == "multiplayer")
                 {
                     DeepLinkRequest = Deeplink.JOIN_MULTIPLAYER;
-                    subMessage = subMessage.Substring(command.Length + 1, subMessage.Length - (command.Length + 1));
+                    subMessage = subMessage.Length > command.Length ? subMessage.Substring(command.Length + 1, subMessage.Length - (command.Length + 1)) : string.Empty;
                 
-                    if (subMessage.StartsWith("room"))
+                    if (subMessage.StartsWith("room="))
                     {
                         subMessage = subMessage.Substring("room=".Length, subMessage.Length - "room=".Length);
                     

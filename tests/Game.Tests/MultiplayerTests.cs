@@ -262,6 +262,10 @@ namespace Game.Tests
             string run = HostRun.Play("tap CoverGame 1",
                 // A join link naming no open room: the lobby says so.
                 "link dorbetor://com.standin.game?goto=multiplayer&room=000000", "wait 1", "tap OK",
+                // A link to another page, after a join link, starts no join again: a universal link, then a deep link.
+                "link https://play.example/app?goto=news", "wait 1",
+                "link https://play.example/app?goto=multiplayer&room=000000", "wait 1", "tap OK",
+                "link dorbetor://com.standin.game?goto=news", "wait 1",
                 // A link for another app is dropped.
                 "link otherapp://com.standin.game?goto=multiplayer&room=000000", "wait 1", "show",
                 // No network: the quick match cannot reach the lobby.
@@ -269,6 +273,8 @@ namespace Game.Tests
             Assert.Contains("+ DialogConfirmation\n    \"Connection\" \"Room not found\"", run.Replace("\r", ""));
             string other = run.Substring(run.IndexOf("otherapp:"), run.IndexOf("> show") - run.IndexOf("otherapp:"));
             Assert.DoesNotContain("+ ", other);
+            Assert.DoesNotContain("+ ", run.Substring(run.IndexOf("app?goto=news"), run.IndexOf("app?goto=multiplayer") - run.IndexOf("app?goto=news")));
+            Assert.DoesNotContain("+ ", run.Substring(run.IndexOf("game?goto=news"), run.IndexOf("otherapp:") - run.IndexOf("game?goto=news")));
             Assert.Contains("\"Connection\" \"Cannot resolve destination host\"", run.Substring(run.IndexOf("tap Quick")));
         }
 
