@@ -73,9 +73,10 @@ public class DiaLogCreateJoinHost : BaseGameDialog
 			inputRoomCode.text = string.Empty;
 			ObCreateHost.SetActive(false);
 			ObJoinHost.SetActive(true);
-			// confirmAction is added to with += and never cleared here, so opening the same
-			// instance more than once stacks several handlers on the confirm button.
-			confirmAction += OnLocalJoinHostClicked;
+			// confirmAction is set, not added to, so opening the same instance again leaves one
+			// handler on the confirm button.
+			confirmAction = OnLocalJoinHostClicked;
+			closeAction = DestroyedClientServer;
 			ObbtnClose.SetActive(true);
 			var tmpText = btnConfirm.gameObject.transform.Find("Text").gameObject;
 			tmpText.GetComponent<Text>().text = MyClasses.MyLocalizationManager.LoadKey("_DIALOG_BUTTON_OK");
@@ -85,7 +86,8 @@ public class DiaLogCreateJoinHost : BaseGameDialog
 			inputRoomCode.text = string.Empty;
 			ObCreateHost.SetActive(false);
 			ObJoinHost.SetActive(true);
-			confirmAction += OnOnlineJoinHostClicked;
+			confirmAction = OnOnlineJoinHostClicked;
+			closeAction = DestroyedClientServer;
 			ObbtnClose.SetActive(true);
 			var tmpText = btnConfirm.gameObject.transform.Find("Text").gameObject;
 			tmpText.GetComponent<Text>().text = MyClasses.MyLocalizationManager.LoadKey("_DIALOG_BUTTON_OK");
@@ -97,7 +99,7 @@ public class DiaLogCreateJoinHost : BaseGameDialog
 			generatedRoomCode.text = EncodeBase36(uint.Parse(code));
 			ObCreateHost.SetActive(true);
 			ObJoinHost.SetActive(false);
-			confirmAction += OnCloseClicked;
+			confirmAction = OnCloseClicked;
 			closeAction = DestroyedClientServer;
 			ObbtnClose.SetActive(false);
 			var tmpText = btnConfirm.gameObject.transform.Find("Text").gameObject;
@@ -109,7 +111,7 @@ public class DiaLogCreateJoinHost : BaseGameDialog
 			generatedRoomCode.text = code;
 			ObCreateHost.SetActive(true);
 			ObJoinHost.SetActive(false);
-            confirmAction += OnInviteClick;
+            confirmAction = OnInviteClick;
 			closeAction = DestroyedClientServer;
 			// The host starts listening for connection events as soon as the dialog opens, because
 			// a joining player can move the machine into the in-game state.
@@ -217,6 +219,8 @@ public class DiaLogCreateJoinHost : BaseGameDialog
 
 	public void DestroyedClientServer(string data)
 	{
+		// Connection events stop reaching the dialog once it closes.
+		MultiplayerManager.Instance.removeListener(OnMultiEvent);
 	}
 
 	private void OnInviteClick(string data)

@@ -160,6 +160,7 @@ public class DialogWaitingMult : BaseGameDialog
                         else
                         {
                             enableTimeOut = false;
+                            this.formatWaitingClient = string.Empty;
                         }
                         this.formatWaitingClient += MyLocalizationManager.LoadKey("_DIALOG_WAITING_MULTI_CONTENT_WAITING_1");
                         titleText.text = this.formatWaitingClient;
@@ -187,6 +188,7 @@ public class DialogWaitingMult : BaseGameDialog
                         else
                         {
                             enableTimeOut = false;
+                            this.formatWaitingClient = string.Empty;
                         }
                         // The {1} slot holds the room code. The next Format fills it and turns {0}
                         // back into "{0}", keeping the slot for the seconds that Update fills in.
@@ -226,6 +228,7 @@ public class DialogWaitingMult : BaseGameDialog
                     {
                         IconLoading.SetActive(false);
                         btnRetry.gameObject.SetActive(true);
+                        enableTimeOut = false;
                         if (gameManager == null)
                         {
                             gameManager = FindObjectOfType<GameManager>();
@@ -247,6 +250,7 @@ public class DialogWaitingMult : BaseGameDialog
                     {
                         IconLoading.SetActive(false);
                         btnRetry.gameObject.SetActive(false);
+                        enableTimeOut = false;
                         titleText.text = "\n" + MyLocalizationManager.LoadKey("_DIALOG_WAITING_MULTI_CONTENT_WRONGROM") + "\n";
                         btnDone.onClick.AddListener(() => OnQuitClick());
                         Statedialog = DIALOGWAITINSTATE.WRONGROM;
@@ -297,7 +301,7 @@ public class DialogWaitingMult : BaseGameDialog
     {
         OnCloseClicked(NO_SFX);
         OnQuitClickCB = null;
-        OnQuitClickCB = null;
+        OnQuitServerClickCB = null;
     }
 
     void OnQuitClick()
@@ -316,7 +320,7 @@ public class DialogWaitingMult : BaseGameDialog
         if (OnQuitServerClickCB != null)
         {
             OnQuitServerClickCB("serverquit");
-            OnQuitClickCB = null;
+            OnQuitServerClickCB = null;
         }
     }
 

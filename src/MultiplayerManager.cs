@@ -169,6 +169,12 @@ public class MultiplayerManager : MonoBehaviour {
 	}
 
 	void Awake() {
+		// A second copy, from loading the scene that holds the manager again, removes itself and
+		// keeps the first one and its connection.
+		if (mInstance != null && mInstance != this) {
+			Destroy (this);
+			return;
+		}
 		this.serializer = new ProtoSerializer ();
 		this.mainThread = Thread.CurrentThread;
 		_connectionManager = new ConnectionManager ();
@@ -223,7 +229,9 @@ public class MultiplayerManager : MonoBehaviour {
 		// Listeners must register again after any Disconnect, including the one done inside
 		// Connect or Reconnect.
 		listeners.Clear ();
-		events.Clear ();
+		lock (eventLock) {
+			events.Clear ();
+		}
 	}
 
 	void Update() {
@@ -299,6 +307,7 @@ public class MultiplayerManager : MonoBehaviour {
 	}
 
 	void OnDestroy(){
+		if (mInstance != this) return;
 		Disconnect (false);
 	}
 
