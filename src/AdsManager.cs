@@ -335,8 +335,8 @@ public class AdsManager : MonoBehaviour
 
 	/// <summary>
 	/// Returns false only when the manager is not usable. A request already in flight is not
-	/// repeated. With showLoadingDialog, the ad shows itself as soon as it loads and a 10 second
-	/// timeout reports a failure.
+	/// repeated. With showLoadingDialog, the ad shows itself as soon as it loads, and a failure is
+	/// reported when it has not loaded within 10 seconds.
 	/// </summary>
 	public bool LoadInterstitial(bool showLoadingDialog = false, bool recheckLater = true)
 	{
@@ -371,6 +371,8 @@ public class AdsManager : MonoBehaviour
 				dialogLoading.SetActiveButton(false);
 			}
 
+			// A repeated call restarts the one timeout instead of arming another.
+			CancelInvoke("TimeoutInterstitialLoad");
 			Invoke("TimeoutInterstitialLoad", 10);
 		}
 
@@ -395,10 +397,10 @@ public class AdsManager : MonoBehaviour
 			dialogLoading.onClosePopDialogAction = null;
 			dialogLoading.OnCloseClicked();
 		}
+		CancelInvoke("TimeoutInterstitialLoad");
 		if (onActionInterstitialDismissedEvent != null)
 		{
 			onActionInterstitialDismissedEvent("interstitial_close");
-			CancelInvoke("TimeoutInterstitialLoad");
 		}
 	    // Always starts preloading the next interstitial, silently, once one is closed.
 	    LoadInterstitial(false, false);
@@ -435,6 +437,8 @@ public class AdsManager : MonoBehaviour
 		PhoenixDebug.Log("ADS", "OnInterstitialLoadedEvent");
 		this.isInterstitialAvailable = true;
 		IsInterstitialLoading = false;
+		// Loaded in time: the load timeout must not end the ad while it is watched.
+		CancelInvoke("TimeoutInterstitialLoad");
 
 		if (onActionInterstitialLoadedEvent != null)
 		{
@@ -449,8 +453,8 @@ public class AdsManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Runs 10 seconds after a dialog-backed load request and is treated exactly like an SDK load
-	/// failure.
+	/// Runs 10 seconds after a dialog-backed load request, unless the ad loaded or was closed first,
+	/// and is treated exactly like an SDK load failure.
 	/// </summary>
 	private void TimeoutInterstitialLoad()
 	{

@@ -54,6 +54,12 @@ public class AdsROMStateController : MonoBehaviour
 	//SHOW INTERSTITALS
 	public void ShowInterstitial(ROMState romState, bool pauseGame = true)
 	{
+		// Paused before the ad is asked for, so a failure reported at once resumes play.
+		if(pauseGame)
+		{
+			PauseGame();
+		}
+
 		switch (romState)
 		{
 		case ROMState.GAME_START:
@@ -67,11 +73,6 @@ public class AdsROMStateController : MonoBehaviour
 			break;
 		default:
 			break;
-		}
-		
-		if(pauseGame)
-		{
-			PauseGame();
 		}
 	}
 	

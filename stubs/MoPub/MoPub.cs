@@ -53,8 +53,8 @@ public static class MoPubManager
 
 public class MoPubAndroid : MoPubBase
 {
-    /// <summary>Game seconds a full-screen ad stays up before it is dismissed.</summary>
-    const float AdShowSeconds = 1f;
+    /// <summary>Game seconds a full-screen ad stays up before it is dismissed (setting "adShowSeconds", 1 by default).</summary>
+    static float AdShowSeconds { get { return Settings.GetInt("adShowSeconds", 1); } }
     const float BannerHeight = 50f;
     const string NoConnection = "NO_CONNECTION";
 

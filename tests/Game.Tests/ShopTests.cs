@@ -239,6 +239,19 @@ namespace Game.Tests
             Assert.Contains("== scene Game", run);
         }
 
+        /// <summary>An ad that had to be loaded behind the loading dialog and is watched longer than the load may take holds
+        /// the game until the player closes it.</summary>
+        [Fact]
+        public void O1_Checks_AnAdWatchedPastTheLoadTimeoutHoldsTheGameUntilClosed()
+        {
+            string run = HostRun.Play(new[] { "online=false", "adShowSeconds=15" }, "wait 3", "set online=true", "tap CoverGame 1", "wait 2",
+                "tap Start", "wait 11", "show", "wait 5");
+            string held = run.Split("> show")[1];
+            Assert.Contains("scene MainMenu", held.Split("> wait")[0]);
+            Assert.Contains("dialog DialogLoading", held.Split("> wait")[0]);
+            Assert.Contains("== scene Game", held);
+        }
+
         [Fact]
         public void O1_O5_Checks_NothingBeforeConsent_ChildAdsUnderAge()
         {
