@@ -381,9 +381,10 @@ public class AnalyticsManager : MonoBehaviour
 		// Add fcm token
 		FirebaseAnalytics.SetUserProperty(EProperty.fcm_token.ToString(), gameManager.FirebaseManager.Token);
 
+		// user_id is a reserved property name: the user id has a call of its own.
 		if (userID != null)
 		{
-			FirebaseAnalytics.SetUserProperty(EProperty.user_id.ToString(), userID);
+			FirebaseAnalytics.SetUserId(userID);
 		}
 
 		if (gender != null)
@@ -414,14 +415,14 @@ public class AnalyticsManager : MonoBehaviour
 		CacheCountAppOpen++;
 
 		// Event: game_update
-		if (!string.IsNullOrEmpty (CacheLastVersion) && CacheLastVersion != Application.identifier)
+		if (!string.IsNullOrEmpty (CacheLastVersion) && CacheLastVersion != Application.version)
 		{
 			Dictionary<string, string> dataUpdateGame = new Dictionary<string, string>();
-			dataUpdateGame.Add (EParam.app_version.ToString (), Application.identifier);
+			dataUpdateGame.Add (EParam.app_version.ToString (), Application.version);
 			_AddIntoFirebase (EEvent.game_update, dataUpdateGame);
 		}
 
-		CacheLastVersion = Application.identifier;
+		CacheLastVersion = Application.version;
 
 		UpdateUserProperties ();
 	}
@@ -827,8 +828,8 @@ public class AnalyticsManager : MonoBehaviour
 			mFlushTargetTime = MyClasses.MyTime.CurrentUnixTime + EVENT_FLUSH_TIME;
 		}
 
-		// Queuing an event counts as activity and moves the session end.
-		_CalculateSessionEndTime ();
+		// Queuing an event counts as activity and moves the session end, while a session runs.
+		OnPlayerAction ();
 	}
 
 	private void _FlushFirebaseEvents()
@@ -873,6 +874,8 @@ public class AnalyticsManager : MonoBehaviour
 		{
 			mSessionTargetEndTime = MyClasses.MyTime.CurrentUnixTime + remainingToday;
 		}
+		// Stored too, so the next launch measures the timeout from the last activity.
+		CacheSessionEndTime = mSessionTargetEndTime;
 	}
 
 	private void printDebugDictionary(Dictionary<string, string> dict)

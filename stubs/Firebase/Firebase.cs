@@ -1,4 +1,4 @@
-// Stand-in for the Firebase Unity SDK (Firebase, Firebase.Analytics, Firebase.Messaging): records what it is given; the push token is made for the local player.
+// Stand-in for the Firebase Unity SDK (Firebase, Firebase.Analytics, Firebase.Messaging): records what it is given (a reserved user property name is refused, as the SDK does); the push token is made for the local player.
 using System;
 using System.Threading.Tasks;
 using StandIn;
@@ -29,9 +29,19 @@ namespace Firebase.Analytics
             SdkRecorder.Line("analytics collection " + (enabled ? "enabled" : "disabled"));
         }
 
+        /// <summary>A reserved name (user_id, first_open_time, last_deep_link_referrer, or a firebase_, google_ or ga_ prefix) is
+        /// refused, as the SDK does.</summary>
         public static void SetUserProperty(string name, string property)
         {
-            if (collecting) SdkRecorder.Line("analytics user_property " + name + "=" + property);
+            if (!collecting) return;
+            bool reserved = name == "user_id" || name == "first_open_time" || name == "last_deep_link_referrer"
+                || name.StartsWith("firebase_") || name.StartsWith("google_") || name.StartsWith("ga_");
+            SdkRecorder.Line("analytics user_property " + name + (reserved ? " refused: reserved name" : "=" + property));
+        }
+
+        public static void SetUserId(string userId)
+        {
+            if (collecting) SdkRecorder.Line("analytics user_id " + userId);
         }
 
         public static void LogEvent(string name, string parameterName, string parameterValue)

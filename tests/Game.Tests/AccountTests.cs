@@ -35,7 +35,8 @@ namespace Game.Tests
         public void J16_SignInGetsAServerTokenAndSignOutClearsIt()
         {
             Server.Ensure();
-            string run = HostRun.Play(Player(HostRun.NewDataFolder()), "tap CoverGame 1", "tap Settings", "tap GooglePlus", "wait 1",
+            string data = HostRun.NewDataFolder();
+            string run = HostRun.Play(Player(data), "tap CoverGame 1", "tap Settings", "tap GooglePlus", "wait 1",
                 "pref hasSignedInOnce", "pref phoenix_access_token", "tap OK", "show", "tap GooglePlus", "wait 1", "show",
                 "pref hasSignedInOnce", "pref phoenix_access_token", "pref KEY_USER_AGE", "pref show_ads_on_startup");
             Assert.Contains("\"Sign In\" \"You are signed in.\"", run);
@@ -49,6 +50,10 @@ namespace Game.Tests
             Assert.Contains("phoenix_access_token is not set", tail);
             Assert.Contains("KEY_USER_AGE = -1", tail);
             Assert.Contains("show_ads_on_startup = 1", tail);
+            // The signed-in player's id reaches analytics as its user id.
+            string log = File.ReadAllText(Path.Combine(data, "standin-events.log"));
+            Assert.Matches("analytics user_id \\S+", log);
+            Assert.DoesNotContain("user_property user_id", log);
         }
 
         [Fact]

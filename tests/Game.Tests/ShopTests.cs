@@ -226,6 +226,8 @@ namespace Game.Tests
         public void O1_O5_O7_AdsAnalyticsAndTopicsForANonPayingPlayer()
         {
             string data = HostRun.NewDataFolder();
+            // Opened twice before, under an older version (a third open asks for no rating in the menu).
+            File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), "{\"AppOpen\": 2, \"LastVersion\": \"0.9\"}");
             string run = HostRun.Play(new[] { "dataFolder=" + data }, Menu("tap Start", "wait 2"));
             string log = Log(data);
             Assert.Contains("ads init ", log);
@@ -237,6 +239,7 @@ namespace Game.Tests
             Assert.Contains("push subscribe Non_Payers", log);
             Assert.Contains("push subscribe App_Version_Android_", log);
             Assert.Contains("== scene Game", run);
+            Assert.Contains("game_update {\"app_version\":\"1.0\"}", log);
         }
 
         /// <summary>An ad that had to be loaded behind the loading dialog and is watched longer than the load may take holds
