@@ -32,13 +32,14 @@ class PTXPCrossPromoDownloader : DownloadHandlerScript
 
     /// <summary>
     /// The file is opened on the first chunk rather than in the constructor, so a response with no
-    /// body never creates it. Returning true tells the request to keep receiving.
+    /// body never creates it; an older file at the path is emptied first. Returning true tells the
+    /// request to keep receiving.
     /// </summary>
     protected override bool ReceiveData(byte[] data, int dataLength)
     {
         if (m_fileStream == null)
         {
-            m_fileStream = File.OpenWrite(m_targetFilePath);
+            m_fileStream = File.Create(m_targetFilePath);
         }
 
         m_fileStream.Write(data, 0, dataLength);
@@ -52,5 +53,14 @@ class PTXPCrossPromoDownloader : DownloadHandlerScript
         {
 		    m_fileStream.Close();
         }
+    }
+
+    /// <summary>
+    /// A request that failed or was aborted never completes its content, so the file is closed here.
+    /// </summary>
+    public override void Dispose()
+    {
+        CompleteContent();
+        base.Dispose();
     }
 }

@@ -72,6 +72,7 @@ public class PTXPromoTexturePool
             foreach (var texture in textures.ToList())
             {
                 m_pool.Remove(texture.Key);
+                m_textureDict.Remove(texture.Value.PeekTexture());
             }
         }
     }

@@ -269,6 +269,15 @@ public class PTXPromoUI_FullScreenView : MonoBehaviour, UnityEngine.EventSystems
         if (temp > 0)
         {   //yes, we dragged, but not very far, so we will just snap into place as correctly ass possible.
             m_pageNumber = temp;
+            // Docked on an outer page: re-centre on its ad, as the end of a scroll does.
+            if (m_pageNumber == 1)
+            {
+                RefreshContent(PreviousAd);
+            }
+            else if (m_pageNumber == 3)
+            {
+                RefreshContent(NextAd);
+            }
         }
         else
         {

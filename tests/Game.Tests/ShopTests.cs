@@ -341,7 +341,8 @@ namespace Game.Tests
         public void J44_CrossPromoBrowsesServedGamesOpensTheirPageAndBlocksBack()
         {
             Server.Ensure();
-            string run = HostRun.Play(Menu("show", "tap XPromo", "show", "tap Right", "wait 1", "show", "tap PlayForFree 2", "tap Settings",
+            string run = HostRun.Play(Menu("show", "tap XPromo", "show", "tap Right", "wait 1", "show", "tap PlayForFree 2",
+                "drag m_FullScreenView 1920 0", "wait 1", "tap PlayForFree 2", "tap Settings",
                 "key Escape", "wait 1", "show", "key Escape", "wait 1"));
             string[] shows = run.Split("\nscene MainMenu at");
             Assert.Contains("[XPromo -> Launch]", shows[1]);
@@ -350,6 +351,8 @@ namespace Game.Tests
             Assert.Contains("PLAY FOR FREE", shows[2]);
             Assert.Contains("moonlit_orchard_1920x1080 brass_comet_1920x1080 tidepool_knights_1920x1080", shows[3]);
             Assert.Contains("opened url https://store.example/apps/brass-comet", shows[3]);
+            // A drag of one screen lands on the left page: its game is the one in the centre now.
+            Assert.Contains("opened url https://store.example/apps/moonlit-orchard", run.Split("> drag m_FullScreenView")[1]);
             Assert.DoesNotContain("+ DialogSettings", run);
             Assert.DoesNotContain("== scene ChooseGame", shows[3]);
             Assert.DoesNotContain("PLAY FOR FREE", shows[4].Split("> key Escape")[0]);
