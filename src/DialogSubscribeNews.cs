@@ -52,18 +52,18 @@ public class DialogSubscribeNews : BaseGameDialog
         doNotShowThisAgainCheck.SetActive(false);
 
         // The webview panel is looked up under the root Canvas only when none was assigned in the
-        // inspector.
+        // inspector; its parts are found in either case.
         if(mWebviewDorbetor == null)
         {
             mWebviewDorbetor = MyUtilities.FindChildObject(MyUtilities.FindRootObject("Canvas"), "WebviewDorbetor");
-            mWebviewRectTrans = MyUtilities.FindChildObject(mWebviewDorbetor, "NewsWebview").GetComponent<RectTransform>();
-            mIconLoading = MyUtilities.FindChildObject(mWebviewDorbetor, "IconLoading");
-            mTxtURL = MyUtilities.FindChildObject(mWebviewDorbetor, "URL").GetComponent<Text>();
+        }
+        mWebviewRectTrans = MyUtilities.FindChildObject(mWebviewDorbetor, "NewsWebview").GetComponent<RectTransform>();
+        mIconLoading = MyUtilities.FindChildObject(mWebviewDorbetor, "IconLoading");
+        mTxtURL = MyUtilities.FindChildObject(mWebviewDorbetor, "URL").GetComponent<Text>();
 
-            if(mIconLoading != null)
-            {
-                mIconLoading.SetActive(false);
-            }
+        if(mIconLoading != null)
+        {
+            mIconLoading.SetActive(false);
         }
 
         // An ASCII keyboard keeps non-ASCII characters out of the address on touch devices.

@@ -58,10 +58,10 @@ public class ProductItem : MonoBehaviour {
 		} else {
 			text_RomAlias.text =  MyClasses.MyLocalizationManager.LoadKey ("_REMOVE_ADS_ALL_GAMES");
 		}
-		// Overwrites the format string, so a second setData call on the same item keeps the first
-		// path. For example, index 0 gives "Cover/cover1".
-		coverPath = string.Format (coverPath, indexSKUItem+1);
-		imgCover.m_Path = coverPath;
+		// The format string is kept for a later setData call. For example, index 0 gives
+		// "Cover/cover1".
+		string cover = string.Format (coverPath, indexSKUItem+1);
+		imgCover.m_Path = cover;
 		imgCover.Refresh ();
 		imgCover.GetComponent<LayoutElement> ().preferredHeight = 240;
 		layout.preferredWidth = int.Parse (GameConfigs.coverRomWith [indexSKUItem]);

@@ -151,9 +151,11 @@ public class PushNotificationManager : MonoBehaviour
             Delay = scheduledTime.ToLocalTime() - System.DateTime.Now.ToLocalTime(),
             Title = title,
             Message = message,
-            Sound = true,
-            Vibrate = true,
-            Light = true,
+            // Sound, vibration and light follow the caller; the icons and colour stay fixed, as the
+            // dispatcher passes its texts where the icons go.
+            Sound = sound,
+            Vibrate = vibrate,
+            Light = lights,
             SmallIcon = NotificationIcon.Message,
             SmallIconColor = new Color(0, 0.5f, 0),
             LargeIcon = "app_icon"

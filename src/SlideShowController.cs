@@ -74,8 +74,16 @@ public class SlideShowController : MonoBehaviour
             videoController.onMoviePlayEnd -= onMoviePlayEnd;
         }
     }
+
+    void OnDestroy()
+    {
+        Destroy();
+    }
     void Update()
     {
+        // A firm press is followed in every frame, also while the slides are held.
+        updateDeepTouch(Time.deltaTime);
+
         // The page timer is held while disabled or while the video is playing, so slides only
         // count time when no video is running.
         if (!isEnable || (videoController != null && videoController.IsPlaying))
@@ -83,11 +91,12 @@ public class SlideShowController : MonoBehaviour
 
         currentTime += Time.deltaTime;
 
-        // One page lasts timePerPage plus fadeTime; with the defaults the timer wraps at 5.5
-        // seconds.
+        // One page lasts timePerPage plus fadeTime; with the defaults the next slide comes every
+        // 5.5 seconds.
         if (currentTime >= timePerPage + fadeTime)
         {
             currentTime = 0;
+            StartCoroutine(ShowNextSlide());
         }
     }
 

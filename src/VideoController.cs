@@ -50,10 +50,10 @@ public class VideoController : MonoBehaviour
         {
             onMoviePlay();
         }
-        // The video sound is kept only in slide-show mode with sound enabled; otherwise it is
-        // muted.
+        // The video sound is kept only in the full view with sound enabled, as ChangeMode sets it;
+        // otherwise it is muted.
         var gameManager = FindObjectOfType<GameManager>();
-        if (Mode == VideoMode.SlideShow && gameManager.SOUND_ENABLE)
+        if (Mode == VideoMode.Highlight && gameManager.SOUND_ENABLE)
         {
             mediaPlayer.SetVolume(1);
         }
@@ -65,6 +65,8 @@ public class VideoController : MonoBehaviour
     private void OnVideoEnd()
     {
         PhoenixDebug.Log("Video", "OnVideoEnd");
+        // Cleared before the listeners run, so one that plays the movie again sets it anew.
+        IsPlaying = false;
         if (onMoviePlayEnd != null)
             onMoviePlayEnd();
 

@@ -81,6 +81,12 @@ namespace MyClasses
 		
 		public void StopMusic()
 		{
+			// A switch still fading would otherwise start its new clip after the stop.
+			if(isTransition)
+			{
+				StopCoroutine("Coroutine_PlaySoundBackground");
+				isTransition = false;
+			}
 			if (audioSource != null)
 			{
 				if(audioSource.clip != null)
