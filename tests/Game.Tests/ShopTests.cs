@@ -226,6 +226,8 @@ namespace Game.Tests
         public void O1_O5_O7_AdsAnalyticsAndTopicsForANonPayingPlayer()
         {
             string data = HostRun.NewDataFolder();
+            // Opened twice before, under an older version (a third open asks for no rating in the menu).
+            File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), "{\"AppOpen\": 2, \"LastVersion\": \"0.9\"}");
             string run = HostRun.Play(new[] { "dataFolder=" + data }, Menu("tap Start", "wait 2"));
             string log = Log(data);
             Assert.Contains("ads init ", log);
@@ -237,6 +239,20 @@ namespace Game.Tests
             Assert.Contains("push subscribe Non_Payers", log);
             Assert.Contains("push subscribe App_Version_Android_", log);
             Assert.Contains("== scene Game", run);
+            Assert.Contains("game_update {\"app_version\":\"1.0\"}", log);
+        }
+
+        /// <summary>An ad that had to be loaded behind the loading dialog and is watched longer than the load may take holds
+        /// the game until the player closes it.</summary>
+        [Fact]
+        public void O1_Checks_AnAdWatchedPastTheLoadTimeoutHoldsTheGameUntilClosed()
+        {
+            string run = HostRun.Play(new[] { "online=false", "adShowSeconds=15" }, "wait 3", "set online=true", "tap CoverGame 1", "wait 2",
+                "tap Start", "wait 11", "show", "wait 5");
+            string held = run.Split("> show")[1];
+            Assert.Contains("scene MainMenu", held.Split("> wait")[0]);
+            Assert.Contains("dialog DialogLoading", held.Split("> wait")[0]);
+            Assert.Contains("== scene Game", held);
         }
 
         [Fact]
@@ -325,7 +341,8 @@ namespace Game.Tests
         public void J44_CrossPromoBrowsesServedGamesOpensTheirPageAndBlocksBack()
         {
             Server.Ensure();
-            string run = HostRun.Play(Menu("show", "tap XPromo", "show", "tap Right", "wait 1", "show", "tap PlayForFree 2", "tap Settings",
+            string run = HostRun.Play(Menu("show", "tap XPromo", "show", "tap Right", "wait 1", "show", "tap PlayForFree 2",
+                "drag m_FullScreenView 1920 0", "wait 1", "tap PlayForFree 2", "tap Settings",
                 "key Escape", "wait 1", "show", "key Escape", "wait 1"));
             string[] shows = run.Split("\nscene MainMenu at");
             Assert.Contains("[XPromo -> Launch]", shows[1]);
@@ -334,6 +351,8 @@ namespace Game.Tests
             Assert.Contains("PLAY FOR FREE", shows[2]);
             Assert.Contains("moonlit_orchard_1920x1080 brass_comet_1920x1080 tidepool_knights_1920x1080", shows[3]);
             Assert.Contains("opened url https://store.example/apps/brass-comet", shows[3]);
+            // A drag of one screen lands on the left page: its game is the one in the centre now.
+            Assert.Contains("opened url https://store.example/apps/moonlit-orchard", run.Split("> drag m_FullScreenView")[1]);
             Assert.DoesNotContain("+ DialogSettings", run);
             Assert.DoesNotContain("== scene ChooseGame", shows[3]);
             Assert.DoesNotContain("PLAY FOR FREE", shows[4].Split("> key Escape")[0]);
