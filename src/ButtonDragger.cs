@@ -199,11 +199,9 @@ public class ButtonDragger : MonoBehaviour
 	
 	bool IsOverlapWithOtherButton(Collision2D other)
 	{
-		// The first contacted button's radius is cached and reused for every later collision.
-		if (otherButtonRadius == 0)
-		{
-			otherButtonRadius = other.gameObject.GetComponent<ButtonDragger>().scaledRadius;
-		}
+		// The contacted button's radius is read on every collision, since it may be another button
+		// or have been resized since the last one.
+		otherButtonRadius = other.gameObject.GetComponent<ButtonDragger>().scaledRadius;
 
 		float gap = (scaledRadius + otherButtonRadius);
 		float distance = Vector3.Distance(transform.position , other.gameObject.transform.position);

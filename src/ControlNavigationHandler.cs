@@ -85,7 +85,11 @@ public class ControlNavigationHandler : MonoBehaviour
 			// The highlight is parked under this object so it is not destroyed along with a button
 			// or screen that goes away.
 			highLightObject.transform.SetParent(this.transform);
-			EventSystemV2.ESV2.SetSelectedGameObject(null);
+			// The event system may be gone already (this branch also runs without one).
+			if (EventSystemV2.ESV2 != null)
+			{
+				EventSystemV2.ESV2.SetSelectedGameObject(null);
+			}
 		}
 		else
 		{

@@ -138,6 +138,8 @@ public class ControllerConfig
 
 		bool foundConfigMapping = false;
 
+		// Empty or unreadable preset text leaves mControllerData null, and then no model matches.
+		if (mControllerData != null)
 		foreach(KeyValuePair<string, object> curPair in mControllerData)
 		{
 

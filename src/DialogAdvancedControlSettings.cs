@@ -195,7 +195,10 @@ public class DialogAdvancedControlSettings : BaseGameDialog
 		string no = MyLocalizationManager.LoadKey("_DIALOG_BUTTON_NO");
 		gameManager.CreateYesNoDialog("DoNotHideParent", title, message, yes, no, ResetAllButtonPositions, OnCancel);
 
-		overlay.SetActive(true);
+		if (overlay)
+		{
+			overlay.SetActive(true);
+		}
 	}
 
 	public void OnCloseButtonPressed()
@@ -249,7 +252,10 @@ public class DialogAdvancedControlSettings : BaseGameDialog
 
 	void OnCancel(string data)
 	{
-		overlay.SetActive(false);
+		if (overlay)
+		{
+			overlay.SetActive(false);
+		}
 		btnEditor.SetAllButtonsVisibility(true);
 		btnEditor.SetDraggableStatus(true);
 	}
@@ -349,7 +355,10 @@ public class DialogAdvancedControlSettings : BaseGameDialog
 		string no = MyLocalizationManager.LoadKey("_DIALOG_BUTTON_NO");
 		gameManager.CreateYesNoDialog("DoNotHideParent", title, message, yes, no, ResetOpacity, OnResetOpacityCancelled);
 
-		overlay.SetActive(true);
+		if (overlay)
+		{
+			overlay.SetActive(true);
+		}
 	}
 
 	public void ResetOpacity(string data)
@@ -360,7 +369,10 @@ public class DialogAdvancedControlSettings : BaseGameDialog
 		// 100 on the slider is full opacity (1.0). This previews it but does not save.
 		opacitySlider.value = 100;
 		OnOpacityValueChanged();
-		overlay.SetActive(false);
+		if (overlay)
+		{
+			overlay.SetActive(false);
+		}
 	}
 
 	public void OnResetOpacityCancelled(string data)
@@ -368,7 +380,10 @@ public class DialogAdvancedControlSettings : BaseGameDialog
 		btnEditor.SetAllButtonsVisibility(true);
 		btnEditor.SetDraggableStatus(true);
 
-		overlay.SetActive(false);
+		if (overlay)
+		{
+			overlay.SetActive(false);
+		}
 	}
 
 	public void SetButtonLayout(int layoutType)

@@ -45,7 +45,9 @@ public class DialogControllerMapping : BaseGameDialog
 			ActiveController.isInMappingMode = true;
 		}
 
-		// Revert changes if user close dialog without pressing confirm button
+		// Revert changes if user close dialog without pressing confirm button. Removed first, so
+		// a dialog hidden and shown again still reverts once.
+		closeAction -= RevertChanges;
 		closeAction += RevertChanges;
 
 		// Disable all buttons that don't include in-game functionality.

@@ -693,10 +693,11 @@ public class GameInputController : MonoBehaviour
                 PhoenixDebug.Log("CONTROL", "Map new button as " + btnName);
             }
         }
-        else if(actionID == (int)BUTTON.BTN_START) //Exit from force long push
+        else if(actionID == (int)BUTTON.BTN_START && device.GetControl(button).WasReleased) //Exit from force long push
         {
-            // This is the release frame. For example, a 0.3 s tap registers START once. A 0.7 s
-            // hold already opened settings and registers nothing.
+            // This is the release frame of this control, so another control mapped to START that
+            // is not pressed leaves the hold timer alone. For example, a 0.3 s tap registers START
+            // once. A 0.7 s hold already opened settings and registers nothing.
             if (mMenuPressTimes[playerIndex] > 0 &&
                 mMenuPressTimes[playerIndex] < BACK_MENU_PRESS_THRESHOLD)
             {
@@ -707,7 +708,7 @@ public class GameInputController : MonoBehaviour
 
             mMenuPressTimes[playerIndex] = 0;
         }
-        else if(actionID == (int)BUTTON.BTN_B) //Exit from force long push
+        else if(actionID == (int)BUTTON.BTN_B && device.GetControl(button).WasReleased) //Exit from force long push
         {
             if (mRewindPressTimes[playerIndex] > 0 &&
                 mRewindPressTimes[playerIndex] < BACK_MENU_PRESS_THRESHOLD)
@@ -828,7 +829,8 @@ public class GameInputController : MonoBehaviour
         
         // Direction sources in priority order: the touch stick, then the device direction (Y
         // optionally flipped per controller), then the bound Move action. With none active the
-        // method returns, so the non-iOS10 raw-analog pass below is also skipped.
+        // method returns, except for an unknown non-iOS10 device, whose stick may report only
+        // through the raw-analog pass below.
         float dpadX = 0;
         float dpadY = 0;
 
@@ -855,7 +857,7 @@ public class GameInputController : MonoBehaviour
                 dpadX = playerActions.Move.X;
                 dpadY = playerActions.Move.Y;
             }
-            else
+            else if (!(inputDevice.IsUnknown && inputDevice.IsIos10 == false))
             {
                 return;
             }
@@ -1062,9 +1064,8 @@ public class GameInputController : MonoBehaviour
         {
             if (mMenuPressTimeTV > 0 && mMenuPressTimeTV < BACK_MENU_PRESS_THRESHOLD)
             {
-                mIsPlayerAction = true;
-                keys[playerIndex][(int)BUTTON.BTN_START] = 1;
-                MyLogger.Log("Control", "Start pressed");
+                // Left to the block below, which sets START for this frame.
+                isMenuWasPressed = true;
             }
             mMenuPressTimeTV = 0;
         }

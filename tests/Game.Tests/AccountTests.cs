@@ -194,6 +194,17 @@ namespace Game.Tests
                 string unswapped = HostRun.Play(data, "tap CoverGame 1", "tap Start", "wait 1", "tap Overlay", "wait 1", "pad Action1 1", "show");
                 Assert.Matches("core: .*checksum [1-9]", unswapped);
             }
+            // An empty preset file from the server: each pad gets its default, and an Unknown Device's stick, which reports
+            // only through its raw analog controls, moves P1.
+            using (OwnServer s = new OwnServer())
+            {
+                File.WriteAllText(Path.Combine(s.Folder, "controller_mapping.json"), "\"\"");
+                string raw = HostRun.Play(s.Settings("gamepadName=Unknown Device"), "tap CoverGame 1", "tap Start", "wait 1", "tap Overlay", "wait 1", "show",
+                    "pad Analog0 1", "show");
+                Assert.DoesNotContain("Exception", raw);
+                var x = System.Text.RegularExpressions.Regex.Matches(raw, @"core: frame \d+, P1 at (\d+),").Select(m => int.Parse(m.Groups[1].Value)).ToList();
+                Assert.True(x[1] > x[0] + 10, "the raw stick moved P1 right: " + x[0] + " -> " + x[1]);
+            }
             // Without the preset (the shared server serves the bundled file) the model gets the default: Action2 is B.
             Server.Ensure();
             Assert.Matches("core: .*checksum [1-9]", HostRun.Play(new[] { "gamepadName=RetroPad" }, "tap CoverGame 1", "tap Start", "wait 1", "tap Overlay", "wait 1", "pad Action2 1", "show"));

@@ -46,15 +46,18 @@ namespace Game.Tests
         [Fact]
         public void J20_Check_OverlapDisablesConfirm_DragIsClamped_ResetAsks()
         {
-            string run = Play(ToEditor, "drag btnB -190 -68", "show", "drag btnB 0 200", "show", "drag btnC -3000 3000", "show",
-                "tap Reset", "tap Yes", "show", "tap confirm", "pref btn_c_offset_x");
+            string run = Play(ToEditor, "drag btnB -190 -68", "show", "drag btnB 0 200", "show", "tap btnA", "tap btnA", "drag btnB 0 -138", "show",
+                "drag btnC -3000 3000", "show", "tap Reset", "tap Yes", "show", "tap confirm", "pref btn_c_offset_x");
             string[] shows = run.Split("> show");
             Assert.Contains("[confirm (off)]", shows[1]);
             Assert.DoesNotContain("[confirm (off)]", shows[2]);
+            // btnA grown to 1.5 since btnB first touched it: 62 px apart, they overlap by btnA's new size.
+            Assert.Contains("btnA@(1459,108)x1.5 btnB@(1459,170)x1.0", shows[3]);
+            Assert.Contains("[confirm (off)]", shows[3]);
             // Past the top-left of the right-hand area: held at its edge, the radius inside.
-            Assert.Contains("btnC@(1088,634)", shows[3]);
+            Assert.Contains("btnC@(1088,634)", shows[4]);
             Assert.Contains("+ Dialog2Buttons\n    \"Reset Controls\"", run);
-            Assert.Contains("btnB@(1649,176)x1.0 btnC@(1839,244)", shows[4]);
+            Assert.Contains("btnB@(1649,176)x1.0 btnC@(1839,244)", shows[5]);
             Assert.Contains("btn_c_offset_x = 0.0423", run);
         }
 
@@ -74,13 +77,15 @@ namespace Game.Tests
         {
             // START's pad button (Y) is given to A, and the swap puts START on X; START's own row then takes B (C gets X),
             // and holding B opens the pause menu. The rows of X, Y and Z, which the games don't use, are hidden.
-            string run = Play(ToMenu, "pad Action1", "tap Social", "tap BTN_A-0", "wait 1", "pad Action4", "tap BTN_START-0", "wait 1", "pad Action2", "show", "tap Confirm",
+            string run = Play(ToMenu, "pad Action1", "tap Social", "tap BTN_A-0", "wait 1", "pad Action4", "tap BTN_START-0", "wait 1", "pad Action2",
+                "tap BTN_START-1", "wait 1", "pad LeftBumper", "show", "tap Confirm",
                 "pref KEY_CONTROLLER_MAPPING", "tap Start", "wait 2", "tap Overlay", "pad Action4 1", "wait 1", "show", "pad Action2 1", "wait 1");
             Assert.Contains("+ DialogControllerMapping\n    \"X\" \"NONE\" \"A\"", run);
             Assert.Contains("[BTN_C-1] [BTN_START-0] [BTN_START-1] [BTN_REWIND-0]", run);
             Assert.Contains("\"Y\" \"NONE\" \"A\" \"NONE\" \"X\" \"NONE\" \"B\"", run);
             Assert.Contains("\"BTN_A\":[\"Y\",\"NONE\"]", run);
-            Assert.Contains("\"BTN_START\":[\"B\",\"NONE\"]", run);
+            // START is on B and also on L1; holding B alone is the long press that pauses, the released L1 aside.
+            Assert.Contains("\"BTN_START\":[\"B\",\"L1\"]", run);
             string game = run.Substring(run.IndexOf("== scene Game"));
             Assert.DoesNotContain("DialogPause", game.Substring(0, game.IndexOf("> pad Action2")));
             Assert.Contains("+ DialogPause", game.Substring(game.IndexOf("> pad Action2")));
