@@ -136,11 +136,6 @@ public class DialogPause : BaseGameDialog
     {
         this._analyticsManager.PauseMenuOpen();
 
-        if (!AccountManager.Instance.IsNoAdsVersion(GameConfigs.indexGame))
-        {
-            StartCoroutine(this.CRRefreshNativeAds());
-        }
-
         foreach (Transform t in transform)
         {
             if (t.gameObject.name == "Buttons")
@@ -270,6 +265,11 @@ public class DialogPause : BaseGameDialog
     void OnEnable()
     {
         Invoke("ShowNativeBanner", 0.3f);
+        // Started on every enable: disabling the menu (a dialog opened over it) stops it.
+        if (!AccountManager.Instance.IsNoAdsVersion(GameConfigs.indexGame))
+        {
+            StartCoroutine(this.CRRefreshNativeAds());
+        }
         // Rewards starts hidden every time the menu is enabled, so the tutorial skips the rewards
         // step unless something reactivates it.
         btnRewards.SetActive(false);

@@ -76,8 +76,12 @@ public class DialogSelectGameVersion : BaseGameDialog
     
     public void OnConfirm(string data = "")
     {
-        GameManager.MainMenuScene.ChangeRomLanguage(GameConfigs.romLanguages[currentLanguageIndex]);
-        GameConfigs.ROMLanguageCode = GameConfigs.romLanguages[currentLanguageIndex].ToUpper();
+        // With no listed language picked (the saved code matches none), the version stays as it is.
+        if (currentLanguageIndex >= 0)
+        {
+            GameManager.MainMenuScene.ChangeRomLanguage(GameConfigs.romLanguages[currentLanguageIndex]);
+            GameConfigs.ROMLanguageCode = GameConfigs.romLanguages[currentLanguageIndex].ToUpper();
+        }
 
         if (confirmAction != null)
         {

@@ -296,7 +296,7 @@ public class DialogSettings : BaseGameDialog
         }
         else if (!NetworkManager.Instance.IsConnect)
         {
-            NetworkManager.Instance.onRetryCallback = OnClickSendMessage;
+            NetworkManager.Instance.onRetryCallback = isConnected => OnClickCloud();
             gameManager.CreateNoInternetSignInRequiredDialog(NetworkManager.Instance.OnConnectionRetry, null);
         }
         else

@@ -292,21 +292,21 @@ public class PlayGameScene : BaseGameScene
     {
 
         // The pause menu opens only if the game is not already paused and no tutorial step is
-        // running. TutorialFlow.Instance must be non-null here.
-        if (!phoenixManager.IsPauseGame() && TutorialFlow.Instance.CurTurorial == TUTORIALACTION.NONE)
+        // running. A scene without a TutorialFlow has no step running.
+        if (!phoenixManager.IsPauseGame() && (TutorialFlow.Instance == null || TutorialFlow.Instance.CurTurorial == TUTORIALACTION.NONE))
         {
             // The current touch control state is saved so that the resume timer can restore it
-            // later.
+            // later. It is read before the dialog opens, because opening switches the controls off.
             touchManagerEnabled = TouchManager.ControlsEnabled;
-            // Setting -1 cancels any pending touch restore so it cannot fire while the menu is
-            // open.
-            timeResumeTouchManager = -1;
-            btnPauseImage.gameObject.SetActive(false);
             dialogPause = (DialogPause)gameManager.DIALOG_OPENER.OpenDialog(prefabDialogPause);
             if (dialogPause != null)
             {
+                // Setting -1 cancels any pending touch restore so it cannot fire while the menu is
+                // open.
+                timeResumeTouchManager = -1;
+                btnPauseImage.gameObject.SetActive(false);
                 // Pausing and all callbacks are wired only when the dialog actually opened. If
-                // OpenDialog returned null, the game keeps running.
+                // OpenDialog returned null, the game keeps running with its pause button shown.
                 phoenixManager.PauseGame();
                 SetMusicVolume(0);
                 // The pause dialog cannot be dismissed indirectly, so the only ways out are the

@@ -111,7 +111,7 @@ public class TutorialFlow : MonoBehaviour {
         txtDisplay.gameObject.SetActive(false);
         btnOverlay.gameObject.SetActive(false);
         imgBackground.gameObject.SetActive(false);
-        Destroy(psComponent);
+        Destroy(psComponent.gameObject);
         Destroy(cvComponent);
         CurTurorial = TUTORIALACTION.NONE;
 
@@ -156,8 +156,8 @@ public class TutorialFlow : MonoBehaviour {
         imgBackground.gameObject.SetActive(true);
 
         // The particle highlight is placed as the first child. The added Canvas, with override
-        // sorting and order 5, lifts the target's drawing. EndAction destroys both; only the
-        // Canvas component is removed from objAction.
+        // sorting and order 5, lifts the target's drawing. EndAction destroys both: the particle
+        // object itself, and only the Canvas component of objAction.
         psComponent = Instantiate(ParticleSystemTutorial, objAction.transform);
         psComponent.transform.SetAsFirstSibling();
         cvComponent = objAction.AddComponent<Canvas>();

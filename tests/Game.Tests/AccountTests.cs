@@ -128,11 +128,15 @@ namespace Game.Tests
         {
             Server.Ensure();
             string offline = HostRun.Play(Player(HostRun.NewDataFolder()), "tap CoverGame 1", "tap Settings", "set online=false", "tap GooglePlus",
-                "wait 1", "show", "pref hasSignedInOnce");
+                "wait 1", "show", "pref hasSignedInOnce", "tap Cancel", "call DialogSettings.OnClickCloud", "set online=true", "tap Try Again", "wait 1");
             Assert.Contains("\"An internet connection and signing in are needed for this.\"", offline);
             Assert.Contains("[Yes: Try Again]", offline);
             Assert.Contains("hasSignedInOnce is not set", offline);
             Assert.DoesNotContain("play games: sign-in as", offline);
+            // Settings' cloud toggle offline, then Try Again once back online: the toggle is tried again and asks to sign in.
+            string retried = offline.Substring(offline.IndexOf("> tap Try Again"));
+            Assert.Contains("\"Sign In Required\"", retried);
+            Assert.DoesNotContain("webview shows", retried);
 
             string toggle = HostRun.Play(Player(HostRun.NewDataFolder()), Lines("tap CoverGame 1", ToSaveDialog, "tap CloudMode", "wait 1"));
             Assert.Contains("- DialogSaveLoad", toggle);

@@ -217,12 +217,20 @@ namespace Game.Tests
         [Fact]
         public void J27_RomLanguageIsStoredAndBooted()
         {
-            string run = HostRun.Play("tap CoverGame 1", "key Tab", "pref key_rom_language", "tap Settings", "call DialogSettings.OnGameVersionButtonSelected",
-                "tap ENGLISH 2", "tap Done", "tap Yes", "pref key_rom_language", "tap Close", "tap Start", "wait 1", "show");
+            // The saved version is one this build does not list: Done with no pick changes nothing and closes.
+            string data = HostRun.NewDataFolder();
+            File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), "{\"KEY_ROM_LANGUAGE_CODE\": \"JP\"}");
+            string run = HostRun.Play(new[] { "dataFolder=" + data }, "tap CoverGame 1", "tap Settings", "call DialogSettings.OnGameVersionButtonSelected",
+                "tap Done", "tap Yes", "pref KEY_ROM_LANGUAGE_CODE", "tap Close", "key Tab", "pref key_rom_language", "tap Settings",
+                "call DialogSettings.OnGameVersionButtonSelected", "tap ENGLISH 2", "tap Done", "tap Yes", "pref key_rom_language", "tap Close", "tap Start", "wait 1", "show");
+            string unlisted = run.Substring(run.IndexOf("> tap Done"), run.IndexOf("> pref KEY_ROM_LANGUAGE_CODE") - run.IndexOf("> tap Done"));
+            Assert.DoesNotContain("IndexOutOfRangeException", run);
+            Assert.Contains("- DialogSelectGameVersion", unlisted);
+            Assert.Contains("KEY_ROM_LANGUAGE_CODE = JP", run);
             Assert.Contains("key_rom_language = EN", run);
             // The version dialog lists the ROM languages (one per game in the config); a pick and Done store it.
             Assert.Contains("[template: 3 ENGLISH] [Done]", run);
-            Assert.Contains("key_rom_language = EN", run.Substring(run.IndexOf("> tap Yes")));
+            Assert.Contains("key_rom_language = EN", run.Substring(run.LastIndexOf("> tap Yes")));
             Assert.Contains("rom 4096 bytes crc " + Crc("ROMS/R_1EN.bytes"), run);
         }
 
