@@ -133,11 +133,15 @@ namespace Game.Tests
         {
             Server.Ensure();
             string offline = HostRun.Play(Player(HostRun.NewDataFolder()), "tap CoverGame 1", "tap Settings", "set online=false", "tap GooglePlus",
-                "wait 1", "show", "pref hasSignedInOnce");
+                "wait 1", "show", "pref hasSignedInOnce", "tap Cancel", "call DialogSettings.OnClickCloud", "set online=true", "tap Try Again", "wait 1");
             Assert.Contains("\"An internet connection and signing in are needed for this.\"", offline);
             Assert.Contains("[Yes: Try Again]", offline);
             Assert.Contains("hasSignedInOnce is not set", offline);
             Assert.DoesNotContain("play games: sign-in as", offline);
+            // Settings' cloud toggle offline, then Try Again once back online: the toggle is tried again and asks to sign in.
+            string retried = offline.Substring(offline.IndexOf("> tap Try Again"));
+            Assert.Contains("\"Sign In Required\"", retried);
+            Assert.DoesNotContain("webview shows", retried);
 
             string toggle = HostRun.Play(Player(HostRun.NewDataFolder()), Lines("tap CoverGame 1", ToSaveDialog, "tap CloudMode", "wait 1"));
             Assert.Contains("- DialogSaveLoad", toggle);
@@ -198,6 +202,17 @@ namespace Game.Tests
                 Assert.Contains("Remote Title", swapped);
                 string unswapped = HostRun.Play(data, "tap CoverGame 1", "tap Start", "wait 1", "tap Overlay", "wait 1", "pad Action1 1", "show");
                 Assert.Matches("core: .*checksum [1-9]", unswapped);
+            }
+            // An empty preset file from the server: each pad gets its default, and an Unknown Device's stick, which reports
+            // only through its raw analog controls, moves P1.
+            using (OwnServer s = new OwnServer())
+            {
+                File.WriteAllText(Path.Combine(s.Folder, "controller_mapping.json"), "\"\"");
+                string raw = HostRun.Play(s.Settings("gamepadName=Unknown Device"), "tap CoverGame 1", "tap Start", "wait 1", "tap Overlay", "wait 1", "show",
+                    "pad Analog0 1", "show");
+                Assert.DoesNotContain("Exception", raw);
+                var x = System.Text.RegularExpressions.Regex.Matches(raw, @"core: frame \d+, P1 at (\d+),").Select(m => int.Parse(m.Groups[1].Value)).ToList();
+                Assert.True(x[1] > x[0] + 10, "the raw stick moved P1 right: " + x[0] + " -> " + x[1]);
             }
             // Without the preset (the shared server serves the bundled file) the model gets the default: Action2 is B.
             Server.Ensure();
