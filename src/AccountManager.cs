@@ -719,6 +719,7 @@ public class AccountManager : MonoBehaviour
             if (forceStopRestoringPurchase)
             {
                 forceStopRestoringPurchase = false;
+                yield break;
             }
             else
             {
@@ -793,6 +794,9 @@ public class AccountManager : MonoBehaviour
 
         if (msg.Contains("ERROR:"))
         {
+            mTimerRestorePurchase = null;
+            restorePurchaseVerifyServer = false;
+            forceStopRestoringPurchase = true;
             if (GameManager.mLoadingDialog != null) {
                 GameManager.mLoadingDialog.FinishedLoading(string.Empty);
                 GameManager.mLoadingDialog = null;
@@ -1080,6 +1084,7 @@ public class AccountManager : MonoBehaviour
     {
         PhoenixDebug.Log("SAVELOAD", "[" + typeof(AccountManager).Name + "] UploadLocalSave() - slotIndex=" + slotIndex);
         mOnUploadLocalSaveCompleted = onUploadGameSaveCompletedCallback;
+        retries = 3;
         _UploadFileSave(-1, slotIndex, 0, GameSaveManager.GetSlotModifyTime(-1), GameSaveManager.GetSlotLanguage(-1), GameSaveManager.GetSlotCheatStatus(mSaveSlotIndex));
     }
 
@@ -1208,6 +1213,10 @@ public class AccountManager : MonoBehaviour
     {
         int slotIndex = int.Parse(customData);
         mIsDownloadingSaves[slotIndex] = false;
+        if (file == null)
+        {
+            _SetSaveSyncingError(ESaveSyncingError.FAILED);
+        }
 
         if (!IsSaveSyncing)
         {
@@ -1396,6 +1405,11 @@ public class AccountManager : MonoBehaviour
                     {
                         _UploadFileSave(localIndex, cloudIndex, playtime, dateUpdate, language, cheat);
                     }
+                    else if (localIndex == -1 && mOnUploadLocalSaveCompleted != null)
+                    {
+                        mOnUploadLocalSaveCompleted(false);
+                        mOnUploadLocalSaveCompleted = null;
+                    }
                     else if (mOnSaveCompleted != null)
                     {
                         mOnSaveCompleted(false);
@@ -1409,7 +1423,7 @@ public class AccountManager : MonoBehaviour
                     " - lang=" + cloudSaveUploadResult.lang +
                     " - cheat=" + cloudSaveUploadResult.cheat +
                     " - cat=" + cloudSaveUploadResult.category +
-                    " - mListCell =" + mListCell.Count
+                    " - mListCell =" + (mListCell != null ? mListCell.Count : 0)
                     );
                 if (mListCell == null) {
                     mListCell = new List<GameCellDownloadDTO>();
@@ -1543,11 +1557,14 @@ public class AccountManager : MonoBehaviour
 
         WWW www = new WWW(url);
         yield return www;
-        File.WriteAllBytes(path, www.bytes);
+        if (string.IsNullOrEmpty(www.error))
+        {
+            File.WriteAllBytes(path, www.bytes);
+        }
 
         if (callback != null)
         {
-            callback(_LoadFile(path), customData);
+            callback(string.IsNullOrEmpty(www.error) ? _LoadFile(path) : null, customData);
         }
     }
     #endregion

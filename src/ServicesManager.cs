@@ -257,11 +257,11 @@ public class ServicesManager : MonoBehaviour{
 		GameManager.mLoadingDialog = _gameManager.CreateLoadingDialog(string.Empty, MyLocalizationManager.LoadKey("_DIALOG_TITLE_SIGN_IN_GAME_SERVER"), null);
 		GameManager.mLoadingDialog.SetActiveButton(false);
 		// Asks for a new server auth code. OnAuthCodeReturned passes it to
-		// AccountManager.LoginGooglePlay.
+		// AccountManager.LoginGooglePlay, or reports a failure when none came back.
 		PlayGamesPlatform.Instance.GetAnotherServerAuthCode(true, OnAuthCodeReturned ) ;
 	}
 	void OnAuthCodeReturned(string authCode){
-		PlayServerAuthenicateCallBack(CommonStatusCodes.Success, authCode);
+		PlayServerAuthenicateCallBack(string.IsNullOrEmpty(authCode) ? CommonStatusCodes.InternalError : CommonStatusCodes.Success, authCode);
 	}
 	private void PlatformSigninCallback(bool success){
 		PhoenixDebug.Log("ACCOUNT", "PlatformSigninCallback: " + success);
