@@ -34,13 +34,13 @@ public class CloudSaveManager : MonoBehaviour
     public const string cloud_save_upload_date = "cloud_save_upload_date";
     /// <summary>
     /// Per-slot date string of the copy last synced, in "dd/MM/yyyy HH:mm:ss"; empty means this
-    /// device never synced that slot, so the cloud copy wins.
+    /// device never synced that slot, or its last download failed, so the cloud copy wins.
     /// </summary>
     private string[] slotToUpdateDate;
     #endregion
     /// <summary>
-    /// Filled by SyncSaves; OnLocalSaveCompleteCallBack reads the cell id from here, so a slot must
-    /// have been synced before it is uploaded by slot.
+    /// Filled by SyncSaves, SaveToCloud's cell list and each upload; OnLocalSaveCompleteCallBack
+    /// reads the cell id from here, and a slot with no cell yet uploads to a new one.
     /// </summary>
     private CloudCellUploadResult[] slotToCellUploadResult;
     private const int MAX_WAIT_SECOND = 5;     // THIS IS MAXIMUM WAITING TIME BEFORE GIVE UP SYNC SAVES, OR PROBLEM WITH SLOWLY DOWNLOAD OR UPLOAD  
@@ -128,21 +128,29 @@ public class CloudSaveManager : MonoBehaviour
 
 
     /// <summary>
-    /// Writes whatever bytes came back to path, then marks slot i done; decompression, when on,
-    /// runs on a separate thread after the flag is already set.
+    /// Writes the bytes that came back to path, then marks slot i done; decompression, when on,
+    /// finishes in the same frame, before WaitForDownload sees the flag. A failed download writes
+    /// nothing, clears the slot's sync date and leaves the slot not done, so the wait reports a
+    /// failure and the next sync fetches the cloud copy again.
     /// </summary>
     IEnumerator DownloadFile(string path, CloudCellDataResult cellData, int i)
     {
         PhoenixDebug.Log("[GameSave] URL: " + cellData.fileUrl);
         WWW www = new WWW(cellData.fileUrl);
         yield return www;
+        if (!string.IsNullOrEmpty(www.error))
+        {
+            slotToUpdateDate[i] = string.Empty;
+            SaveUploadDateToPlayerPref();
+            yield break;
+        }
         File.WriteAllBytes(path, www.bytes);
         PhoenixDebug.Log("[GameSave] Download done");
         PhoenixDebug.Log("[GameSave] Downloaded Path : " + path);
         isDownloaded[i] = true;
         if (GameManager.usingCompression)
         {
-            DecompressThreadSpawn(path);
+            Compressor.Decompress(path);
         }
     }
 
@@ -321,8 +329,8 @@ public class CloudSaveManager : MonoBehaviour
                                   {
                                       StartCoroutine(DownloadFile(saveManager.SlotFilePaths[i], cellData, i));
                                   }
-                                  // The sync date is recorded before the download finishes, so a
-                                  // failed download still counts the slot as synced.
+                                  // The sync date is recorded before the download finishes; a
+                                  // failed download clears it again (DownloadFile).
                                   slotToUpdateDate[i] = cellData.datePlayUpdate;
                                   SaveUploadDateToPlayerPref();
                               }
@@ -421,14 +429,16 @@ public class CloudSaveManager : MonoBehaviour
         PhoenixDebug.Log(file_Path);
         PhoenixDebug.Log("[GameSave] Current slot " + currentSlot);
         PhoenixDebug.Log("[GameSave] slot to cell upload result " + slotToCellUploadResult);
-        // Needs slotToCellUploadResult filled for this slot by an earlier SyncSaves; otherwise the
-        // entry is null.
-        cellId = slotToCellUploadResult[currentSlot].id;
+        // Filled for this slot by SyncSaves or SaveToCloud's cell list; a slot with no cloud cell
+        // keeps the empty id, so the upload makes a new cell.
+        if (slotToCellUploadResult[currentSlot] != null)
+            cellId = slotToCellUploadResult[currentSlot].id;
         PhoenixDebug.Log("[GameSave] Cell id" + cellId);
         if (GameManager.usingCompression)
         {
             file_Path += ".gz";
         }
+        int uploadSlot = currentSlot;
         Sdk.UploadSave(
             file_Path,
             cellId,
@@ -437,6 +447,9 @@ public class CloudSaveManager : MonoBehaviour
             (CloudCellUploadResult data) =>
             {
                 PhoenixDebug.Log("[GameSave] Upload successfully");
+                slotToCellUploadResult[uploadSlot] = data;
+                slotToUpdateDate[uploadSlot] = data.datePlayUpdate;
+                SaveUploadDateToPlayerPref();
                 saveManager.SaveFilePathToPref();
                 if (currentOnSuccess != null)
                 {
@@ -462,13 +475,15 @@ public class CloudSaveManager : MonoBehaviour
             if(onErrorDisplayMessage != null)
                 onErrorDisplayMessage.Invoke(CloudSaveError.SDK_NOT_AUTHENTICATED);
             PhoenixDebug.Log("[GameSave] SDK not authenticated");
+            return;
         }
-        // Runs even when not authenticated, after the error callback above has already fired.
         Sdk.GetGameCellList((IList<CloudCellDataResult> cellList) =>
         {
             PhoenixDebug.Log("[GameSave] Get save list successfully");
             currentSlot = slot;
             currentOnSuccess = onSuccess;
+            if (slot < cellList.Count)
+                slotToCellUploadResult[slot] = ConvertUploadResultToCellDataResult(cellList[slot]);
             // The save callback may come from another thread, so it only sets saveStatus and
             // Update does the upload on the main thread.
             saveManager.SaveSlot(slot,
@@ -476,7 +491,9 @@ public class CloudSaveManager : MonoBehaviour
                 {
                     if (GameManager.usingCompression)
                     {
-                        Compressor.Compress(saveManager.SlotFilePaths[slot]);
+                        // SaveSlot records the slot's path only after this callback, so the path
+                        // is built here the way SaveSlot builds it.
+                        Compressor.Compress(SaveGameUtils.GetFullFilePath(slot.ToString(), SaveGameUtils.RomIndex.Shinobi, slot));
                     }
 
                     // A false status is never acted on: Update only reacts to true, so a failed
