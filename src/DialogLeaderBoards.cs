@@ -330,7 +330,7 @@ public class DialogLeaderBoards : BaseGameDialog {
 
 	private void OnLoadPlayerScoreDataCallback(LeaderboardScoreData a_ScoreData)
     {
-		PhoenixDebug.Log("OnLoadPlayerScoreDataCallback-> length:" + a_ScoreData.Scores.Length);
+		PhoenixDebug.Log("OnLoadPlayerScoreDataCallback-> length:" + (a_ScoreData != null ? a_ScoreData.Scores.Length : 0));
 
 		mUserScoreData = a_ScoreData;
 		// Without a score, the row shows the local user's name with "-----".
@@ -374,7 +374,7 @@ public class DialogLeaderBoards : BaseGameDialog {
     }
 
 	private void LoadScoresCallback(LeaderboardScoreData a_ScoreData) {
-		PhoenixDebug.Log("LoadScoresCallback-> length:" + a_ScoreData.Scores.Length);
+		PhoenixDebug.Log("LoadScoresCallback-> length:" + (a_ScoreData != null ? a_ScoreData.Scores.Length : 0));
 
 		mCurrentScoreData = a_ScoreData;
 		if (mCurrentScoreData != null && mCurrentScoreData.Scores.Length > 0) {
@@ -387,7 +387,9 @@ public class DialogLeaderBoards : BaseGameDialog {
 			// Names arrive later via ShowContents; the loaded flag stays false until then.
 			ServicesManager.Instance.LoadUsersFromIDs (userIds, ShowContents);
 
-			PhoenixDebug.Log("LoadScoresCallback-> dkm:" + mUserScoreData.PlayerScore.userID + "  --- " + mUserScoreData.PlayerScore.value);
+			// The own-rank request runs in parallel and the player may have no score, so its data may be missing here.
+			if (mUserScoreData != null && mUserScoreData.PlayerScore != null)
+				PhoenixDebug.Log("LoadScoresCallback-> dkm:" + mUserScoreData.PlayerScore.userID + "  --- " + mUserScoreData.PlayerScore.value);
 		}
 		else {
 			isLeaderBoardLoaded = true;

@@ -73,8 +73,7 @@ public class DialogSocial : BaseGameDialog
 
 	private void LoadScoresCallback(LeaderboardScoreData scoreDatas)
 	{
-		// Reads the score count before the null check below, so a null result throws here.
-		PhoenixDebug.Log("Dialog Social / LoadScoresCallback-> length:" + scoreDatas.Scores.Length);
+		PhoenixDebug.Log("Dialog Social / LoadScoresCallback-> length:" + (scoreDatas != null ? scoreDatas.Scores.Length : 0));
 		mCurrentScoreData = scoreDatas;
 		if (mCurrentScoreData != null && mCurrentScoreData.Scores.Length > 0)
 		{
