@@ -51,19 +51,36 @@ namespace Game.Tests
             Assert.Contains("show_ads_on_startup = 1", tail);
         }
 
+        /// <summary>Its own server, whose stored files the test removes to make the third device's downloads fail.
+        /// Nothing calls CloudSaveManager (the other cloud-save path), so the test calls it as a binding would.</summary>
         [Fact]
         public void J17_SaveGoesToTheCloudAndASecondDeviceGetsItBack()
         {
-            Server.Ensure();
-            string phone = HostRun.NewDataFolder(), tablet = HostRun.NewDataFolder();
-            string[] me = Player(phone);
-            string run = HostRun.Play(me, Lines(SignIn, ToSaveDialog, "tap Slot0", "wait 1", "tap Yes", "wait 3"));
-            Assert.Contains("\"Game saved.\"", run);
-            string second = HostRun.Play(new[] { me[0], "dataFolder=" + tablet }, Lines(SignIn, "wait 2", "pref Save_Savetime_0"));
-            Assert.Contains("Save_Savetime_0 = ", second);
-            string mine = Path.Combine(phone, "Save", "0.sav"), got = Path.Combine(tablet, "Save", "0.sav");
-            Assert.True(File.Exists(got), second);
-            Assert.Equal(File.ReadAllBytes(mine), File.ReadAllBytes(got));
+            using (OwnServer s = new OwnServer())
+            {
+                string phone = HostRun.NewDataFolder(), tablet = HostRun.NewDataFolder(), third = HostRun.NewDataFolder();
+                string[] me = s.Settings(Player(phone));
+                string run = HostRun.Play(me, Lines(SignIn, ToSaveDialog, "tap Slot0", "wait 1", "tap Yes", "wait 3",
+                    "call CloudSaveManager.SaveToCloud 0", "wait 2", "pref cloud_save_upload_date"));
+                Assert.Contains("\"Game saved.\"", run);
+                // A slot that no sync has matched to a cell yet still uploads, and its sync date is kept.
+                Assert.DoesNotContain("NullReferenceException", run);
+                Assert.Matches("cloud_save_upload_date = \\d\\d/\\d\\d/\\d{4}", run);
+                string second = HostRun.Play(s.Settings(me[2], "dataFolder=" + tablet), Lines(SignIn, "wait 2", "pref Save_Savetime_0",
+                    "tap Start", "wait 1", "tap Load", "wait 1", "set online=false", "tap Slot0", "wait 2"));
+                Assert.Contains("Save_Savetime_0 = ", second);
+                string mine = Path.Combine(phone, "Save", "0.sav"), got = Path.Combine(tablet, "Save", "0.sav");
+                Assert.True(File.Exists(got), second);
+                Assert.Equal(File.ReadAllBytes(mine), File.ReadAllBytes(got));
+                // Loading offline: the silent sign-in gets no server code, so the sign-in error shows instead of an endless wait.
+                Assert.Contains("\"Sign In Error\" \"The game server could not sign you in. Please try again later.\"", second);
+
+                // The server has lost the files: a download that fails writes no save on the third device.
+                foreach (string f in Directory.GetFiles(Path.Combine(s.Folder, "files"))) File.Delete(f);
+                HostRun.Play(s.Settings(me[2], "dataFolder=" + third), Lines(SignIn, "call CloudSaveManager.SyncSaves", "wait 2"));
+                Assert.False(File.Exists(Path.Combine(third, "Save", "0.sav")));
+                Assert.False(File.Exists(Path.Combine(third, "save", "shinobi", "0", "0.sav.gz")));
+            }
         }
 
         /// <summary>The device holds what an offline save leaves (the slot -1 file and its flag; nothing in the code writes
@@ -151,11 +168,16 @@ namespace Game.Tests
                 foreach (var row in new[] { ("a" + tag, "Ann" + tag, 500), (id, "Zed", 400), ("b" + tag, "Bob" + tag, 300) })
                     http.PostAsync("http://127.0.0.1:" + Server.Port + "/leaderboard/score", new System.Net.Http.StringContent(
                         "{\"leaderboardId\":\"YOUR_LEADERBOARD_ID\",\"playerId\":\"" + row.Item1 + "\",\"playerName\":\"" + row.Item2 + "\",\"score\":" + row.Item3 + "}")).Result.EnsureSuccessStatusCode();
-            string run = HostRun.Play(me, "tap CoverGame 1", "call DialogOpener.OpenDialog DialogLeaderBoards", "wait 1", "show",
-                "tap Settings", "tap GooglePlus", "wait 1", "tap OK", "tap Close", "call DialogOpener.OpenDialog DialogLeaderBoards", "wait 2", "show",
+            // First as a player with no score, then as the player.
+            string run = HostRun.Play(me, "tap CoverGame 1", "call DialogOpener.OpenDialog DialogLeaderBoards", "wait 1", "show", "set playerId=n" + tag,
+                "tap Settings", "tap GooglePlus", "wait 1", "tap OK", "tap Close", "call DialogOpener.OpenDialog DialogLeaderBoards", "wait 2", "show", "tap Done",
+                "tap Settings", "tap GooglePlus", "wait 1", "set playerId=" + id, "tap GooglePlus", "wait 1", "tap OK", "tap Close",
+                "call DialogOpener.OpenDialog DialogLeaderBoards", "wait 2", "show",
                 "tap Done", "call DialogOpener.OpenDialog DialogSocial", "wait 2", "show");
             string before = run.Substring(0, run.IndexOf("> tap Settings", StringComparison.Ordinal));
             Assert.DoesNotContain("dialog DialogLeaderBoards", before);
+            // Without a score the own row is blank and the others' rows still list.
+            Assert.Matches("dialog DialogLeaderBoards:\\s+\"---\" \"Zed\" \"-----\" .*\"Ann" + tag + "\" \"500\"", run);
             // The player's own rank on top, then the rows best first.
             Assert.Matches("dialog DialogLeaderBoards:\\s+\"(\\d+)\" \"Zed\" \"400\" .*\"Ann" + tag + "\" \"500\" \"\\1\" \"Zed\" \"400\" .*\"Bob" + tag + "\" \"300\"", run);
             // The social dialog lists the same board under its tabs.
