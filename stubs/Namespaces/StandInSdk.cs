@@ -39,13 +39,19 @@ namespace StandIn
         static readonly List<KeyValuePair<float, Action>> timed = new List<KeyValuePair<float, Action>>();
         static float clock;
         static SdkFrames runner;
+        static readonly object gate = new object();
 
+        /// <summary>Makes the one runner; a game's task continuation may call this from a worker thread while the main
+        /// thread does, and a second runner would run the clock twice as fast.</summary>
         public static void Prepare()
         {
-            if (runner != null) return;
-            GameObject go = new GameObject("StandIn SDK callbacks");
-            UnityEngine.Object.DontDestroyOnLoad(go);
-            runner = go.AddComponent<SdkFrames>();
+            lock (gate)
+            {
+                if (runner != null) return;
+                GameObject go = new GameObject("StandIn SDK callbacks");
+                UnityEngine.Object.DontDestroyOnLoad(go);
+                runner = go.AddComponent<SdkFrames>();
+            }
         }
 
         /// <summary>From any thread: runs on the main thread in the next frame.</summary>
