@@ -192,7 +192,7 @@ public class AdsManager : MonoBehaviour
 	/// Loading only starts once the SDK reports ready: the main-menu banner and a silent
 	/// interstitial preload with no dialog and no timeout.
 	/// </summary>
-	private void OnSdkInitalizedEvent(string obj)
+	private void OnSdkInitalizedEvent(string adUnitID)
 	{
 		if (AccountManager.Instance.IsUnderAge)
 		{
@@ -202,7 +202,7 @@ public class AdsManager : MonoBehaviour
 		{
 			MoPubAndroid.PartnerApi.GrantConsent();
 		}
-		PhoenixDebug.Log("ADS | OnSdkInitalizedEvent: " + obj);
+		PhoenixDebug.Log("ADS | OnSdkInitalizedEvent: " + adUnitID);
 		this.LoadBanner(NATIVE_ADS_MAIN_MENU_INDEX);
 		this.LoadInterstitial(false, false);
 	}

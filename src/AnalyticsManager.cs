@@ -207,7 +207,7 @@ public class AnalyticsManager : MonoBehaviour
 	/// </summary>
 	public void InitFirebaseApps()
 	{
-		string MSENDERID = "YOUR_FIREBASE_API_KEY";
+		string APIKEY = "YOUR_FIREBASE_API_KEY";
 	
 		string SENDERID = "YOUR_GCM_SENDER_ID";
 		string PROJECTID = "YOUR_FIREBASE_PROJECT_ID";
@@ -224,7 +224,7 @@ public class AnalyticsManager : MonoBehaviour
 		 "com.google.firebase.FirebaseOptions$Builder"
 		 )
 		 .Call<AndroidJavaObject>("setApplicationId", APPID)
-		 .Call<AndroidJavaObject>("setApiKey", MSENDERID)
+		 .Call<AndroidJavaObject>("setApiKey", APIKEY)
 		 .Call<AndroidJavaObject>("setGcmSenderId", SENDERID)
 		 .Call<AndroidJavaObject>("setProjectId", PROJECTID);
 
@@ -501,17 +501,17 @@ public class AnalyticsManager : MonoBehaviour
 		PhoenixDebug.Log("[" + typeof(AnalyticsManager).Name + "] Connect Status Change to " + isConnect);
 		
 		// event for appsflyer
-		Dictionary<string, string> data3 = new Dictionary<string, string>();
+		Dictionary<string, string> data = new Dictionary<string, string>();
 		// The deferred report captures this dictionary, so it carries the session ID current at
 		// disconnect.
-		_AddSessionID (ref data3);
+		_AddSessionID (ref data);
 
 		if (!isConnect)
 		{
 			// A repeated disconnect replaces the earlier pending report, so only the latest is
 			// sent.
 			trackdisconnect = () => {
-				_SendToAppsFlyer (EEvent.session_without_connectivity.ToString (), data3);
+				_SendToAppsFlyer (EEvent.session_without_connectivity.ToString (), data);
 			};
 		}
 		else
@@ -524,7 +524,7 @@ public class AnalyticsManager : MonoBehaviour
 				trackdisconnect = null;
 			}
 
-			_SendToAppsFlyer (EEvent.session_with_connectivity.ToString (), data3);
+			_SendToAppsFlyer (EEvent.session_with_connectivity.ToString (), data);
 		}
 	}
 	
