@@ -43,9 +43,9 @@ public class NotificationDispatcher
 
             int channelId = 1;
 
-            string title = "app_icon";
+            string largeIcon = "app_icon";
 
-            string contentText = "app_icon";
+            string smallIcon = "app_icon";
 
 			switch (testMode)
 			{
@@ -86,8 +86,8 @@ public class NotificationDispatcher
 					GameConfigs.localNotificationData[id].content,
 					scheduledTime, 
 					(PushNotificationManager.NotificationType)channelId++,
-					title,
-					contentText, 
+					largeIcon,
+					smallIcon, 
 					true,
 					true,
 					true,
@@ -114,9 +114,8 @@ public class NotificationDispatcher
 		// Calibrate again
 		if (testMode == NOTIFICATION_MODE.RELEASE && seconds > HOUR) 
 		{
-			var calibratedTime = new System.DateTime(rightTimeToPush.Year, rightTimeToPush.Month,
+			return new System.DateTime(rightTimeToPush.Year, rightTimeToPush.Month,
 				rightTimeToPush.Day, hour, minute, second, System.DateTimeKind.Local);
-			return calibratedTime;
 		}
 
 		return rightTimeToPush;

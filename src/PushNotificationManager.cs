@@ -151,8 +151,8 @@ public class PushNotificationManager : MonoBehaviour
             Delay = scheduledTime.ToLocalTime() - System.DateTime.Now.ToLocalTime(),
             Title = title,
             Message = message,
-            // Sound, vibration and light follow the caller; the icons and colour stay fixed, as the
-            // dispatcher passes its texts where the icons go.
+            // Sound, vibration and light follow the caller; the icons and colour stay fixed, and the
+            // icon names passed in are not used.
             Sound = sound,
             Vibrate = vibrate,
             Light = lights,
