@@ -274,9 +274,9 @@ public static class PTXPromoDataParser
         float lastClosestHeight = 0.0f;
         float lastClosestAspect = 0.0f;
 
-        foreach (object obj in mainImages)
+        foreach (object imageData in mainImages)
         {
-            PTXPromoTexture testTex = ParseTexture(obj as Dictionary<string, object>);
+            PTXPromoTexture testTex = ParseTexture(imageData as Dictionary<string, object>);
             if (testTex == null)
             {
                 continue;
@@ -291,10 +291,10 @@ public static class PTXPromoDataParser
                 return testTex;
             }
 
-            bool isWidthCloser = Mathf.Abs(deviceAspect - testAspect) < Mathf.Abs(deviceAspect - lastClosestAspect);
+            bool isAspectCloser = Mathf.Abs(deviceAspect - testAspect) < Mathf.Abs(deviceAspect - lastClosestAspect);
             bool isHeightCloser = Mathf.Abs(deviceHeight - testHeight) < Mathf.Abs(deviceHeight - lastClosestHeight);
 
-            bool thisImageIsBetterMatch = lastUsedClosestMatch == null || isWidthCloser || testAspect == lastClosestAspect && isHeightCloser;
+            bool thisImageIsBetterMatch = lastUsedClosestMatch == null || isAspectCloser || testAspect == lastClosestAspect && isHeightCloser;
             if (thisImageIsBetterMatch)
             {
                 lastClosestHeight = testHeight;

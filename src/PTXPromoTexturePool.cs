@@ -102,9 +102,9 @@ public class PTXPromoTexturePool
         {
             // The sprite is read before removal so its reverse entry can be dropped too. The slot
             // is freed whatever its reference count.
-            Sprite t = m_pool[name].PeekTexture();
+            Sprite sprite = m_pool[name].PeekTexture();
             m_pool.Remove(name);
-            m_textureDict.Remove(t);
+            m_textureDict.Remove(sprite);
             return true;
         }
 

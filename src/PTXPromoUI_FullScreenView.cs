@@ -99,7 +99,7 @@ public class PTXPromoUI_FullScreenView : MonoBehaviour, UnityEngine.EventSystems
     /// Three pages sit at normalized positions 0, 0.5 and 1, so m_paginator is 2 and m_spacing is
     /// 0.5.
     /// </summary>
-    private const float m_paginator = (float)(m_pageCount - 1);
+    private const float m_paginator = m_pageCount - 1;
     private const float m_spacing = 1 / (float)(m_pageCount - 1);
 
     /// <summary>
@@ -175,7 +175,7 @@ public class PTXPromoUI_FullScreenView : MonoBehaviour, UnityEngine.EventSystems
         // Sprites are cleared from the images before release; a slot that never had an image
         // passes null.
         Image[] images = new Image[] { m_ImagePrev, m_Image, m_ImageNext };
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < m_pageCount; i++)
         {
             Sprite sprite = images[i].sprite;
             images[i].sprite = null;
@@ -207,10 +207,10 @@ public class PTXPromoUI_FullScreenView : MonoBehaviour, UnityEngine.EventSystems
             m_pips[i].sprite = m_emptyPip;
         }
 
-        float magicNumber = m_pipHorizontalGroup.GetComponent<HorizontalLayoutGroup>().spacing;
+        float pipSpacing = m_pipHorizontalGroup.GetComponent<HorizontalLayoutGroup>().spacing;
         // Width is pip texture width times count plus spacing between them: 20 px pips, spacing 10
         // and 4 ads give 110.
-        m_pipHorizontalGroup.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, (m_emptyPip.texture.width * pipCount) + (magicNumber * (pipCount - 1)));
+        m_pipHorizontalGroup.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, (m_emptyPip.texture.width * pipCount) + (pipSpacing * (pipCount - 1)));
     }
 
     private void RefreshContent(int indexOfAdToShow)
@@ -226,7 +226,7 @@ public class PTXPromoUI_FullScreenView : MonoBehaviour, UnityEngine.EventSystems
         Image[] images = new Image[] { m_ImagePrev, m_Image, m_ImageNext };
         // Each slot releases its old sprite before requesting the new one so pool counts stay
         // matched. With one ad the same image is requested three times.
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < m_pageCount; i++)
         {
             Sprite sprite = images[i].sprite;
             images[i].sprite = null;
@@ -265,10 +265,10 @@ public class PTXPromoUI_FullScreenView : MonoBehaviour, UnityEngine.EventSystems
     {
         // Returns 1 to 3 when already within 0.0001 of a page, snapping exactly onto it, otherwise
         // 0.
-        int temp = DockedToPageNumber(); //are we close enough to the intended panel?
-        if (temp > 0)
+        int dockedPage = DockedToPageNumber(); //are we close enough to the intended panel?
+        if (dockedPage > 0)
         {   //yes, we dragged, but not very far, so we will just snap into place as correctly ass possible.
-            m_pageNumber = temp;
+            m_pageNumber = dockedPage;
             // Docked on an outer page: re-centre on its ad, as the end of a scroll does.
             if (m_pageNumber == 1)
             {
@@ -311,7 +311,7 @@ public class PTXPromoUI_FullScreenView : MonoBehaviour, UnityEngine.EventSystems
                 // previous end position is kept.
                 for (int pageNumber = 0; pageNumber < m_pageCount; pageNumber++)
                 {
-                    float center = (float)pageNumber / m_paginator;
+                    float center = pageNumber / m_paginator;
                     if (direction > 0)
                     {   //Dragged right - Snap Left
                         if (newPosition >= (center - m_spacing + m_snapDistance) && newPosition <= (center + m_snapDistance))
