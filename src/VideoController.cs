@@ -91,8 +91,7 @@ public class VideoController : MonoBehaviour
     private void loadVideoName()
     {
         // The file name uses a 1-based index, e.g. indexGame 0 loads StartMenuVideo1.mp4.
-        var str3 = string.Format("Video/StartMenuVideo{0}.mp4", GameConfigs.indexGame + 1);
-        movieName = str3;
+        movieName = string.Format("Video/StartMenuVideo{0}.mp4", GameConfigs.indexGame + 1);
     }
     // Use this for initialization
     void Start()
