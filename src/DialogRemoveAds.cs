@@ -93,13 +93,13 @@ public class DialogRemoveAds : BaseGameDialog
     private void initItemInBundle(int gameIndex)
     {
         productItem = UnityEngine.Object.Instantiate(prefabRemoveAdsItem);
-        ProductItem componentInChildren = productItem.GetComponent<ProductItem>();
-        componentInChildren.setData(content, gameIndex);
+        ProductItem item = productItem.GetComponent<ProductItem>();
+        item.setData(content, gameIndex);
         if (RemoveAdsThisGame != null)
         {
-            componentInChildren.setRemoveAdsAction(RemoveAdsThisGame);
+            item.setRemoveAdsAction(RemoveAdsThisGame);
         }
-        listProductItem.Add(componentInChildren);
+        listProductItem.Add(item);
     }
 
     private void InitItems()

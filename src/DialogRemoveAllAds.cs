@@ -65,23 +65,23 @@ public class DialogRemoveAllAds : BaseGameDialog
 
     private void InitItems()
     {
-        int num = 0;
+        int itemsWidth = 0;
         for (int i = 0; i < IAPManager.SKU_REMOVEADS_ITEM.Length; i++)
         {
-            ProductItem component = UnityEngine.Object.Instantiate(prefabRemoveAdsItem).GetComponent<ProductItem>();
-            component.setData(content, i, isShowRomAlias: true);
+            ProductItem item = UnityEngine.Object.Instantiate(prefabRemoveAdsItem).GetComponent<ProductItem>();
+            item.setData(content, i, isShowRomAlias: true);
             // coverRomWith[i] must parse as an int, and must have at least as many entries as
             // SKU_REMOVEADS_ITEM, or int.Parse or the index throws.
-            num += int.Parse(GameConfigs.coverRomWith[i]);
+            itemsWidth += int.Parse(GameConfigs.coverRomWith[i]);
             if (RemoveAdsSkuItem != null)
             {
-                component.setRemoveAdsAction(RemoveAdsSkuItem);
+                item.setRemoveAdsAction(RemoveAdsSkuItem);
             }
-            listProductItem.Add(component);
+            listProductItem.Add(item);
         }
         // Divides the space the items leave in a 794-wide row among the gaps, with integer
         // division; with 3 items totalling 500 it is (794-500)/2 = 147. A single SKU divides by
         // zero.
-        layout.spacing = (794 - num) / (IAPManager.SKU_REMOVEADS_ITEM.Length - 1);
+        layout.spacing = (794 - itemsWidth) / (IAPManager.SKU_REMOVEADS_ITEM.Length - 1);
     }
 }
