@@ -13,16 +13,16 @@ public static class PTXPromoDataParser
 
 	private static object FindProperty(Dictionary<string, object> dic, string propertyName)
 	{
-		string platformSuffix = propertyName;
+		string platformPropertyName = propertyName;
 
 #if UNITY_ANDROID
-		platformSuffix += "-android";
+		platformPropertyName += "-android";
 #elif UNITY_IPHONE
-		platformSuffix += "-iphone";
+		platformPropertyName += "-iphone";
 #endif
 
 		object ptyVal = null;
-		dic.TryGetValue(platformSuffix, out ptyVal);
+		dic.TryGetValue(platformPropertyName, out ptyVal);
 
 		if (ptyVal == null)
 		{
