@@ -227,7 +227,7 @@ public abstract class BaseGameScene : MonoBehaviour {
             // logWidth is the aspect ratio. Example: a 1920x1080 screen gives 1.778. With a
             // reference of 1280x720 and match 0.5, width-match gives (1280, 720) and height-match
             // gives (1280, 720), so the lerp is (1280, 720).
-            float logWidth = Screen.width * 1.0f / (float)Screen.height;
+            float logWidth = Screen.width * 1.0f / Screen.height;
             float refX = scaler.referenceResolution.x;
             float refY = scaler.referenceResolution.y;
             float match = scaler.matchWidthOrHeight;

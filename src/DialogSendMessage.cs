@@ -45,13 +45,13 @@ public class DialogSendMessage : BaseGameDialog
         {
             if (!isEmailValid || !isMessageValid)
             {
-                ((Graphic)btnSendImg).material = MyAssetManager.Get2DGrayScale();
-                (btnSend as Selectable).interactable = false;
+                btnSendImg.material = MyAssetManager.Get2DGrayScale();
+                btnSend.interactable = false;
             }
             else
             {
-                ((Graphic)btnSendImg).material = null;
-                (btnSend as Selectable).interactable = true;
+                btnSendImg.material = null;
+                btnSend.interactable = true;
             }
         }
     }
@@ -68,7 +68,7 @@ public class DialogSendMessage : BaseGameDialog
 
     public void OnEmailFieldChange(string value)
     {
-        if ((bool)inputEmail)
+        if (inputEmail)
         {
             // An email counts as valid when it is non-empty and contains an "@"; "a@" passes,
             // "abc" fails.
@@ -86,7 +86,7 @@ public class DialogSendMessage : BaseGameDialog
 
     public void OnMessageFieldChange(string value)
     {
-        if ((bool)inputMessage)
+        if (inputMessage)
         {
             // Any non-empty message counts as valid, including whitespace only.
             if (inputMessage.text.Equals(string.Empty) || inputMessage.text.Equals(string.Empty))

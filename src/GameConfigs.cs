@@ -756,7 +756,7 @@ public static class GameConfigs {
         // Screen size is the diagonal in inches. Example: 1080x1920 at 420 dpi gives a diagonal of
         // about 2203 pixels, or 5.24 inches, so the device counts as a phone. A dpi of 0 falls
         // back to 96.
-        return Mathf.Sqrt((float)(Screen.width * Screen.width + Screen.height * Screen.height)) / dpi;
+        return Mathf.Sqrt(Screen.width * Screen.width + Screen.height * Screen.height) / dpi;
     }
 
     /// <summary>

@@ -37,7 +37,7 @@ public class WifiSignalUIController : MonoBehaviour {
 
 			// A start time of 0 makes the elapsed time huge, so the first tick already shows the
 			// dimmed icon.
-			startTime = (long)0;
+			startTime = 0;
 		}
 	}
 

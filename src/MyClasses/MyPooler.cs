@@ -105,7 +105,7 @@ namespace MyClasses
 				}
 			}
 
-			GameObject obj = GameObject.Instantiate(mTemplate) as GameObject;
+			GameObject obj = GameObject.Instantiate(mTemplate);
 			obj.SetActive(false);
 			obj.name = mName;
 			obj.transform.SetParent(mRootOccupied.transform, false);
