@@ -70,8 +70,8 @@ public class DelegateHandler : MonoBehaviour
                 // wait until the whole queue has run.
                 while (m_acctionNeedRun.Count > 0)
                 {
-                    Action p = m_acctionNeedRun.Dequeue();
-                    p();
+                    Action action = m_acctionNeedRun.Dequeue();
+                    action();
                 }
             }
         }

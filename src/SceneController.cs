@@ -81,11 +81,11 @@ public class SceneController : MonoBehaviour, ISceneController {
         SceneManager.sceneLoaded -= OnLevelFinishedLoading;
     }
 
-	private void OnLevelFinishedLoading(Scene arg0, LoadSceneMode arg1) {
+	private void OnLevelFinishedLoading(Scene scene, LoadSceneMode mode) {
         sceneLoadedHandled = true;
         try
         {
-            StartCoroutine(OnNewSceneLoaded(arg0.buildIndex));
+            StartCoroutine(OnNewSceneLoaded(scene.buildIndex));
         }
         catch (Exception e) {
             PhoenixDebug.LogError(e.ToString());
@@ -100,16 +100,16 @@ public class SceneController : MonoBehaviour, ISceneController {
         // Event system checking
         EventSystem evt = FindObjectOfType<EventSystem>();
         InControlInputModule input = FindObjectOfType<InControlInputModule>();
-        GameObject obj = null;
+        GameObject eventSystemObject = null;
         if (evt == null) {
-            obj = new GameObject("EventSystem");
-            evt = obj.AddComponent<EventSystem>();
+            eventSystemObject = new GameObject("EventSystem");
+            evt = eventSystemObject.AddComponent<EventSystem>();
         }
         else {
-            obj = evt.gameObject;
+            eventSystemObject = evt.gameObject;
         }
         if (input == null) {
-            input = obj.AddComponent<InControlInputModule>();
+            input = eventSystemObject.AddComponent<InControlInputModule>();
             input.forceModuleActive = true;
         }
         // Input stays off for one second after the load, so clicks made during the transition do

@@ -480,8 +480,8 @@ namespace MyClasses
 
 			GameObject canvas = new GameObject(name);
 			canvas.AddComponent<RectTransform>();
-			UnityEngine.Canvas component = canvas.AddComponent<UnityEngine.Canvas>();
-			component.sortingOrder = sortingOrder;
+			UnityEngine.Canvas canvasComponent = canvas.AddComponent<UnityEngine.Canvas>();
+			canvasComponent.sortingOrder = sortingOrder;
 			canvas.transform.SetParent(transform, false);
 			return canvas;
 		}
