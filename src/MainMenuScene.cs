@@ -798,9 +798,9 @@ public class MainMenuScene : BaseGameScene
         }
         else
         {
-            _servicesManager.isAccessTokenValid(delegate (bool b)
+            _servicesManager.isAccessTokenValid(delegate (bool isValid)
             {
-                if (b)
+                if (isValid)
                 {
                     _servicesManager.SignIn(_servicesManager.SelfSignInCallBack, true);
                 }
@@ -922,16 +922,16 @@ public class MainMenuScene : BaseGameScene
             PhoenixDebug.Log("Ads", "Show banner ads at mainmenu true");
             ShowNativeBanner();
         }
-        Button[] comp = this.GetComponentsInChildren<Button>(true);
-        foreach (var c in comp)
+        Button[] buttons = this.GetComponentsInChildren<Button>(true);
+        foreach (var button in buttons)
         {
-            c.enabled = true;
+            button.enabled = true;
         }
 
-        Selectable[] comp2 = this.GetComponentsInChildren<Selectable>();
-        foreach (var c2 in comp2)
+        Selectable[] selectables = this.GetComponentsInChildren<Selectable>();
+        foreach (var selectable in selectables)
         {
-            c2.enabled = true;
+            selectable.enabled = true;
         }
     }
 
@@ -940,15 +940,15 @@ public class MainMenuScene : BaseGameScene
         base.OnBecomeBackground();
         
         HideNativeBanner();
-        Button[] comp = this.GetComponentsInChildren<Button>();
-        foreach (var c in comp)
+        Button[] buttons = this.GetComponentsInChildren<Button>();
+        foreach (var button in buttons)
         {
-            c.enabled = false;
+            button.enabled = false;
         }
-        Selectable[] comp2 = this.GetComponentsInChildren<Selectable>();
-        foreach (var c2 in comp2)
+        Selectable[] selectables = this.GetComponentsInChildren<Selectable>();
+        foreach (var selectable in selectables)
         {
-            c2.enabled = false;
+            selectable.enabled = false;
         }
     }
 
