@@ -476,15 +476,15 @@ public static class GameConfigs {
             countryRegulation = dictJson.text;
         }
 
-        Dictionary<string, object> dict2 = Json.Deserialize(countryRegulation) as Dictionary<string, object>;
+        Dictionary<string, object> regulation = Json.Deserialize(countryRegulation) as Dictionary<string, object>;
 
-        List<object> list1 = dict2["countries"] as List<object>;
+        List<object> countries = regulation["countries"] as List<object>;
 
         countryCode = CountryDetectorAndroid.GetCountryCode().ToLower();
         // This is reset before the scan, so a country missing from the list is outside the region
         // even after an earlier call said otherwise.
         IsInGDPRRegion = false;
-        foreach (object element in list1) {
+        foreach (object element in countries) {
             Dictionary<string, object> countryPair = element as Dictionary<string, object>;
             if (countryPair["id"].ToString().ToLower().Equals(CountryCode.ToLower())) {
                 USER_AGE_GATE = int.Parse(countryPair["age"].ToString());
@@ -720,15 +720,15 @@ public static class GameConfigs {
             Dictionary<string, string> dic = new Dictionary<string, string>();
             dic.Clear();
             for (int j = 0; j < localNotificationData[i].content.Length; j++) {
-                int idex = localNotificationData[i].content[j];
-                if (idex < 50000)
+                int charCode = localNotificationData[i].content[j];
+                if (charCode < 50000)
                     continue;
 
                 if (!dic.ContainsKey(localNotificationData[i].content[j].ToString())) {
-                    if (idex < 65000)
-                        dic.Add(localNotificationData[i].content[j].ToString(), "U+1" + idex.ToString("X"));
+                    if (charCode < 65000)
+                        dic.Add(localNotificationData[i].content[j].ToString(), "U+1" + charCode.ToString("X"));
                     else
-                        dic.Add(localNotificationData[i].content[j].ToString(), "U+" + idex.ToString("X"));
+                        dic.Add(localNotificationData[i].content[j].ToString(), "U+" + charCode.ToString("X"));
                 }
             }
             // Characters found by the scan above are stripped only while removeEmoji is true.
