@@ -46,8 +46,8 @@ public class Dialog2Buttons : BaseGameDialog
 						UpdateBackground(bgPositiveButton, colorPos);
 					}
 					if (dict.Contains("negativeColor")) {
-						var colorPos = (BackgroundColor)System.Enum.Parse(typeof(BackgroundColor), (string)dict["negativeColor"]);
-						UpdateBackground(bgNegativeButton, colorPos);
+						var colorNeg = (BackgroundColor)System.Enum.Parse(typeof(BackgroundColor), (string)dict["negativeColor"]);
+						UpdateBackground(bgNegativeButton, colorNeg);
 					}
 				}
 			}

@@ -89,8 +89,8 @@ public class DialogGDPRLegalPrompt : BaseGameDialog
 			_webviewManager.onEnableIconLoading = this.OnEnableIconLoading;
 		}
 
-		string str_ = "Country Code = " + GameConfigs.CountryCode.ToLower() + " | User Age = "+AccountManager.Instance.UserAge + " | Restricted Age = "+AgeGatePolicy.RESTRICTED_AGE+" | Is Under Age = "+AccountManager.Instance.IsUnderAge+"\n\n";
-		Debug.LogError(str_);
+		string ageInfo = "Country Code = " + GameConfigs.CountryCode.ToLower() + " | User Age = "+AccountManager.Instance.UserAge + " | Restricted Age = "+AgeGatePolicy.RESTRICTED_AGE+" | Is Under Age = "+AccountManager.Instance.IsUnderAge+"\n\n";
+		Debug.LogError(ageInfo);
 
 		int langIndex = MyLocalizationManager.LanguageIndex;
 
