@@ -692,10 +692,8 @@ public class GameManager : MonoBehaviour
     {
         if (v != string.Empty)
         {
-            string v1 = string.Join(string.Empty, v.Split('.'));
-            int value = int.Parse(v1);
-
-            return value;
+            string digits = string.Join(string.Empty, v.Split('.'));
+            return int.Parse(digits);
         }
         else
         {
