@@ -64,7 +64,7 @@ public class GameSettings
     public static void ClearSaveFiles()
     {
         // Local
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < GameSave.MAX_SLOT; i++)
         {
             if (File.Exists(Application.persistentDataPath + "/Save/" + i + ".sav"))
             {
