@@ -45,9 +45,9 @@ namespace MyClasses
 			Root = MyUtilities.FindChildObject (groupPanels, PrefabName);
 			if (Root == null)
 			{
-				GameObject prefab = UnityEngine.Object.Instantiate (Resources.Load ("Prefabs/UGUI/Panels/" + PrefabName), Vector3.zero, Quaternion.identity) as GameObject;
-				prefab.name = PrefabName;
-				prefab.transform.SetParent (groupPanels.transform, false);
+				GameObject panel = UnityEngine.Object.Instantiate (Resources.Load ("Prefabs/UGUI/Panels/" + PrefabName), Vector3.zero, Quaternion.identity) as GameObject;
+				panel.name = PrefabName;
+				panel.transform.SetParent (groupPanels.transform, false);
 				Root = MyUtilities.FindChildObject (groupPanels, PrefabName);
 			}
 			// Whether loaded or reused, the panel always ends init hidden.
