@@ -53,7 +53,7 @@ public class AgeGateScene : BaseGameScene {
         }
 
         dialogAgeGate = (DialogAgeGate)gameManager.DIALOG_OPENER.OpenDialog(prefabDialogAgeGate);
-        dialogAgeGate.closeAction = new Action<string>(OnAgeGateSubmit);
+        dialogAgeGate.closeAction = OnAgeGateSubmit;
         // The gate cannot be dismissed by back button or indirectly; leaving it only goes through
         // submit.
         dialogAgeGate.CanBeClosedByPhysicalBackBtn = false;
