@@ -98,8 +98,8 @@ public class DialogGDPRLegalPrompt : BaseGameDialog
 		// by blank lines.
 		if (AccountManager.Instance.IsUnderAge)
 		{
-			string mTxtLegalPrompt = MyLocalizationManager.LoadKey ("_GDPR_CONSENT_UNDERAGE");
-			content.text = mTxtLegalPrompt;
+			string legalPrompt = MyLocalizationManager.LoadKey ("_GDPR_CONSENT_UNDERAGE");
+			content.text = legalPrompt;
 
 
 			if(!buttonPositionLoaded)
@@ -124,11 +124,11 @@ public class DialogGDPRLegalPrompt : BaseGameDialog
 		}
 		else
 		{
-			string mTxtLegalPrompt1 = MyLocalizationManager.LoadKey ("_GDPR_CONSENT_OVERAGE_1_OF_3");
-			string mTxtLegalPrompt2 = MyLocalizationManager.LoadKey ("_GDPR_CONSENT_OVERAGE_2_OF_3");
-			string mTxtLegalPrompt3 = MyLocalizationManager.LoadKey ("_GDPR_CONSENT_OVERAGE_3_OF_3");
+			string legalPrompt1 = MyLocalizationManager.LoadKey ("_GDPR_CONSENT_OVERAGE_1_OF_3");
+			string legalPrompt2 = MyLocalizationManager.LoadKey ("_GDPR_CONSENT_OVERAGE_2_OF_3");
+			string legalPrompt3 = MyLocalizationManager.LoadKey ("_GDPR_CONSENT_OVERAGE_3_OF_3");
 
-			content.text = mTxtLegalPrompt1 + "\n\n" + mTxtLegalPrompt2 + "\n\n" + mTxtLegalPrompt3;
+			content.text = legalPrompt1 + "\n\n" + legalPrompt2 + "\n\n" + legalPrompt3;
 
 
 			if(!buttonPositionLoaded)
@@ -197,10 +197,10 @@ public class DialogGDPRLegalPrompt : BaseGameDialog
 
 	public void OnButtonMoreInfoPressed()
 	{
-		DialogGDPRMoreInfo mDialogGDPRMoreInfo = (DialogGDPRMoreInfo)gameManager.DIALOG_OPENER.OpenDialog(prefabDialogGDPRMoreInfo);
+		DialogGDPRMoreInfo dialogGDPRMoreInfo = (DialogGDPRMoreInfo)gameManager.DIALOG_OPENER.OpenDialog(prefabDialogGDPRMoreInfo);
 		// The more-info dialog can only be left through its own OK button.
-		mDialogGDPRMoreInfo.CanBeClosedByPhysicalBackBtn = false;
-		mDialogGDPRMoreInfo.CanBeClosedIndirectly = false;
+		dialogGDPRMoreInfo.CanBeClosedByPhysicalBackBtn = false;
+		dialogGDPRMoreInfo.CanBeClosedIndirectly = false;
 
 		if (gameManager.SOUND_ENABLE)
 		{

@@ -72,11 +72,11 @@ public class DialogGDPRMoreInfo : BaseGameDialog
 			_webviewManager.onEnableIconLoading = this.OnEnableIconLoading;
 		}
 
-		string mTxtLegalPrompt = MyLocalizationManager.LoadKey ("_GDPR_CONSENT_MORE_INFO_ANDROID");
-		string mTxtLegalPrompt2 = MyLocalizationManager.LoadKey ("_GDPR_CONSENT_MORE_INFO_REMOVE");
+		string moreInfo = MyLocalizationManager.LoadKey ("_GDPR_CONSENT_MORE_INFO_ANDROID");
+		string moreInfoRemove = MyLocalizationManager.LoadKey ("_GDPR_CONSENT_MORE_INFO_REMOVE");
 
 		// The body text uses the Android key on every platform.
-		content.text = mTxtLegalPrompt + "\n\n" + mTxtLegalPrompt2;
+		content.text = moreInfo + "\n\n" + moreInfoRemove;
 	}
 
 
