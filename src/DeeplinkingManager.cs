@@ -36,7 +36,7 @@ public class DeeplinkingManager : MonoBehaviour
     /// The room id taken from the last link that named one. It is not cleared, but a later link
     /// without a room id starts no join.
     /// </summary>
-    string value = string.Empty;
+    string roomId = string.Empty;
 
     private void Awake()
     {
@@ -86,17 +86,17 @@ public class DeeplinkingManager : MonoBehaviour
             
                 if (subMessage.StartsWith("room="))
                 {
-                    // "room=42&x=1" gives the value "42".
+                    // "room=42&x=1" gives the room id "42".
                     subMessage = subMessage.Substring("room=".Length, subMessage.Length - "room=".Length);
                 
                     index = subMessage.IndexOf("&");
                     if (index > 0)
                     {
-                        value = subMessage.Substring(0, index);
+                        roomId = subMessage.Substring(0, index);
                     }
                     else
                     {
-                        value = subMessage;
+                        roomId = subMessage;
                     }
                 }
                 else
@@ -159,11 +159,11 @@ public class DeeplinkingManager : MonoBehaviour
                         index = subMessage.IndexOf("&");
                         if (index > 0)
                         {
-                            value = subMessage.Substring(0, index);
+                            roomId = subMessage.Substring(0, index);
                         }
                         else
                         {
-                            value = subMessage;
+                            roomId = subMessage;
                         }
                     }
                     else
@@ -215,7 +215,7 @@ public class DeeplinkingManager : MonoBehaviour
         if (gameManager.MainMenuScene == null) return;
         // This asks the SDK for a machine with the stored room id. On success it listens for
         // connection events, and on failure it shows a localized error.
-        Sdk.FindMachineRequest(GameConfigs.GameCode, GameConfigs.GameClientVersion.ToString(), value,
+        Sdk.FindMachineRequest(GameConfigs.GameCode, GameConfigs.GameClientVersion.ToString(), roomId,
             result =>
             {
                 MultiplayerManager.Instance.addListeners(OnMultiEvent, MultiEvent.CONNECTING,
@@ -224,12 +224,12 @@ public class DeeplinkingManager : MonoBehaviour
                 MultiplayerManager.Instance.onLoobyResult(result);
             },
             (code , errmsg)=> {
-                string _errmsg = "_MESSAGE_MULTI_SERVER_ERROR";
+                string msgKey = "_MESSAGE_MULTI_SERVER_ERROR";
                 // A server message replaces the default key and is itself passed through
                 // localization.
                 if(errmsg != null)
-                    _errmsg = errmsg;
-                gameManager.CreateConfirmationDialog(string.Empty, "Connection", MyLocalizationManager.LoadKey(_errmsg));
+                    msgKey = errmsg;
+                gameManager.CreateConfirmationDialog(string.Empty, "Connection", MyLocalizationManager.LoadKey(msgKey));
             });
         
         // This removes the deferred listener so a later event cannot start a second join.
