@@ -202,11 +202,11 @@ public class DiaLogCreateJoinHost : BaseGameDialog
 		string reversed = new string(charArray);
 		uint result = 0;
 		int pos = 0;
-		uint baseHelper = 0;
+		uint digitValue = 0;
 		foreach (char c in reversed)
 		{
-			baseHelper = (uint)(CharList.IndexOf(c) * System.Math.Pow(36, pos));
-			result += baseHelper;
+			digitValue = (uint)(CharList.IndexOf(c) * System.Math.Pow(36, pos));
+			result += digitValue;
 			pos++;
 		}
 		return result;

@@ -114,8 +114,8 @@ public class DialogMultiplayer : BaseGameDialog {
                 if (go)
                 {
                     go.GetComponent<Image>().sprite = buttonList[i].Background;
-                    GameObject abc = go.transform.Find("Image").gameObject;
-                    abc.GetComponent<Image>().sprite = buttonList[i].Image;
+                    GameObject goImage = go.transform.Find("Image").gameObject;
+                    goImage.GetComponent<Image>().sprite = buttonList[i].Image;
 
                     GameObject GoLabel = go.transform.Find("Label").gameObject;
                     GoLabel.GetComponent<Text>().text = MyLocalizationManager.LoadKey(buttonList[i].Textid);

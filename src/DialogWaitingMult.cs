@@ -345,9 +345,9 @@ public class DialogWaitingMult : BaseGameDialog
             value = value / targetBase;
         }
         while (value > 0);
-        char[] @return = new char[size - i];
-        Array.Copy(buffer, i, @return, 0, size - i);
+        char[] result = new char[size - i];
+        Array.Copy(buffer, i, result, 0, size - i);
 
-        return new string(@return);
+        return new string(result);
     }
 }
