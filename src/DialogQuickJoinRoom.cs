@@ -97,7 +97,7 @@ public class DialogQuickJoinRoom : BaseGameDialog
         {
             // DateTime ticks are 100 ns, so dividing by 10,000,000 gives whole seconds elapsed,
             // truncated; after 12.7 s the display shows 30 - 12 = 18.
-            timeSpent = (DateTime.Now.Ticks - startTime) / 10000000;
+            timeSpent = (DateTime.Now.Ticks - startTime) / TimeSpan.TicksPerSecond;
             if (timeSpent < MaxTimeWaiting)
             {
                 txtContent.text = string.Format(formatWaitingClient, (MaxTimeWaiting - timeSpent).ToString());
@@ -143,12 +143,12 @@ public class DialogQuickJoinRoom : BaseGameDialog
             MultiplayerManager.Instance.onLoobyResult(result);
         }, delegate (int code, string errmsg)
         {
-            string data = "_MESSAGE_MULTI_SERVER_ERROR";
+            string msgKey = "_MESSAGE_MULTI_SERVER_ERROR";
             if (errmsg != null)
             {
-                data = errmsg;
+                msgKey = errmsg;
             }
-            gameManager.CreateConfirmationDialog(string.Empty, "Connection", MyClasses.MyLocalizationManager.LoadKey(data));
+            gameManager.CreateConfirmationDialog(string.Empty, "Connection", MyClasses.MyLocalizationManager.LoadKey(msgKey));
             ObLoading.SetActive(value: false);
         });
     }
@@ -189,14 +189,14 @@ public class DialogQuickJoinRoom : BaseGameDialog
             case MultiEvent.LOGIN_FAILED:
                 {
                     ObLoading.SetActive(value: false);
-                    string data2 = "_MESSAGE_MULTI_SERVER_ERROR";
+                    string msgKey = "_MESSAGE_MULTI_SERVER_ERROR";
                     if (data != null)
                     {
-                        data2 = data.ToString();
+                        msgKey = data.ToString();
                     }
                     state = DIALOGSTATE.RETRY;
                     MultiplayerManager.Instance.removeListener(OnMultiEvent);
-                    OnLoaded(data2);
+                    OnLoaded(msgKey);
                     break;
                 }
             case MultiEvent.STATUS_CHANGED:
