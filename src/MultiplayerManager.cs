@@ -288,16 +288,15 @@ public class MultiplayerManager : MonoBehaviour {
 	/// <summary>
 	/// Network message handler switch by the flag
 	/// </summary>
-	/// <param name="groudId"></param>
+	/// <param name="groupId"></param>
 	/// <param name="command"></param>
 	/// <param name="buffer"></param>
 	private void onNetworkReceive(int groupId, int command, byte[] buffer) {
-		// These numbers mirror MessageGroup.SYSTEM (1) and MessageGroup.INGAME (0).
 		switch (groupId) {
-		case 1:// SYSEM
+		case MessageGroup.SYSTEM:
 			systemHandler.procMessage (command, buffer);
 			break;
-		case 0:// INGAME
+		case MessageGroup.INGAME:
 			ingameHandler.procMessage (command, buffer);
 			break;
 		default:
