@@ -196,10 +196,10 @@ public class PhoenixMultiEventHandle
         }
     }
 
-    public void SendRequest(MenuEvent even)
+    public void SendRequest(MenuEvent menuEvent)
     {
-        PhoenixDebug.Log(LOG_TAG, "SendRequest:" + even);
-        switch (even)
+        PhoenixDebug.Log(LOG_TAG, "SendRequest:" + menuEvent);
+        switch (menuEvent)
         {
             case MenuEvent.ON_ENTER_PAUSE_MENU:
                 // Avoids sending a second pause while already in the pause menu.

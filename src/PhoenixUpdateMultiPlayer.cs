@@ -84,8 +84,8 @@ public class PhoenixUpdateMultiPlayer : PhoenixManager.PhoenixUpdater
                 }
 
                 //No playing -> sleep 1/60s
-                PhoenixManager.ConsoleState state2 = phoenixManager.State;
-                if (!(state2 == PhoenixManager.ConsoleState.Playing))
+                PhoenixManager.ConsoleState consoleState = phoenixManager.State;
+                if (!(consoleState == PhoenixManager.ConsoleState.Playing))
                 {
                     // 16667 / 1000 = 16 ms, by integer division.
                     Thread.Sleep(DELTA_MICRO / 1000);
