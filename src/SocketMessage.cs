@@ -109,7 +109,7 @@ public class SocketMessage{
 		// Writes seven bits per byte, lowest first, with the high bit set on every byte but the
 		// last. Example: 300 is written as 0xAC 0x02.
 		while (true) {
-            if ((value & (int)~0x7F) == 0)
+            if ((value & ~0x7F) == 0)
             {
                 stream.WriteByte((byte)value);
                 return;
