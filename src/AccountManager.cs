@@ -1021,7 +1021,7 @@ public class AccountManager : MonoBehaviour
 
                 for (int j = 0; j < gameCellsDownload.Count; j++)
                 {
-                    int slot = i * 3 + j;
+                    int slot = i * GameSave.MAX_SLOT + j;
                     if (GameSaveManager.GetSlotChecksum(slot) != gameCellsDownload[j].checksum)
                     {
                         PhoenixDebug.Log("SAVELOAD", "DOWNLOAD SAVE AT SLOT " + (slot) + " & " + gameCellsDownload[j].category);
@@ -1030,8 +1030,8 @@ public class AccountManager : MonoBehaviour
                     }
                 }
 
-                for (int k = gameCellsDownload.Count; k < 3; k++) {
-                    GameSaveManager.Delete(k + i * 3);
+                for (int k = gameCellsDownload.Count; k < GameSave.MAX_SLOT; k++) {
+                    GameSaveManager.Delete(k + i * GameSave.MAX_SLOT);
                 }
             }
             for (int i = 0; i < mIsDownloadingSaves.Length; i++) {
@@ -1052,8 +1052,8 @@ public class AccountManager : MonoBehaviour
 
     public void SaveGame(int slotIndex, Action<bool> onSaveCompletedCallback)
     {
-        int start = GameConfigs.indexGame*3;
-        int end = start + 3;
+        int start = GameConfigs.indexGame*GameSave.MAX_SLOT;
+        int end = start + GameSave.MAX_SLOT;
         for (int i = start; i < end; i++) {
             if(i < slotIndex) {
                 if (!GameSaveManager.IsExist(i)) {
@@ -1235,7 +1235,7 @@ public class AccountManager : MonoBehaviour
                         {
                             List<GameCellDownloadDTO> gameCellsDownload = filterCell(i);
                             for (int j = 0; j < gameCellsDownload.Count; ++j) {
-                                int slot = i * 3 + j;
+                                int slot = i * GameSave.MAX_SLOT + j;
                                 if (GameSaveManager.IsExist(slot))
                                 {
                                     DateTime dt = DateTime.ParseExact(gameCellsDownload[j].dateUpdate, "dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
@@ -1582,7 +1582,7 @@ public class AccountManager : MonoBehaviour
 
     string _GetCellID(int index)
     {
-        int localIndex = index % 3;
+        int localIndex = index % GameSave.MAX_SLOT;
         List<GameCellDownloadDTO> listCell = filterCell(GameConfigs.indexGame);
         if (listCell != null && localIndex < listCell.Count)
         {

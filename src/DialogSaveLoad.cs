@@ -148,7 +148,7 @@ public class DialogSaveLoad : BaseGameDialog
 	{
         // Each game owns three consecutive global slots. For example, indexGame 2 maps local slots
         // 0 to 2 to global slots 6 to 8.
-        int defOffsetSlotIndex = GameConfigs.indexGame * 3;
+        int defOffsetSlotIndex = GameConfigs.indexGame * GameSave.MAX_SLOT;
         for (int i = 0; i < mListButton.Count; ++i)
 		{
 			if (mListButton[i] != null)
@@ -158,7 +158,7 @@ public class DialogSaveLoad : BaseGameDialog
 
     private void UpdateButtonStatus(int slotIndex)
     {
-        int defOffsetSlotIndex = GameConfigs.indexGame * 3;
+        int defOffsetSlotIndex = GameConfigs.indexGame * GameSave.MAX_SLOT;
         bool slotExsited = GameSave.Instance.IsExist(slotIndex + defOffsetSlotIndex);
         mListButton[slotIndex].transform.SetParent(mGroupSave, false);
         mListButton[slotIndex].SetData(slotIndex, GameSave.Instance.GetSlotModifyTime(slotIndex + defOffsetSlotIndex), GameSave.Instance.GetSlotLanguage(slotIndex + defOffsetSlotIndex), GameSave.Instance.GetSlotCheatStatus(slotIndex + defOffsetSlotIndex));

@@ -123,8 +123,8 @@ public class LoadDataGameFlow : DataGameFlow
     private void ContinueSavedGame(string data = null)
     {
         // Uses the same three-slots-per-game offset as the dialog.
-        GameSave.Instance.CurFilePath = GameSave.Instance.GetSlotPath(mCurSlotIndex + GameConfigs.indexGame * 3);
-        GameSave.Instance.CheatEnabled = GameSave.Instance.GetSlotCheatStatus(mCurSlotIndex + GameConfigs.indexGame * 3);
+        GameSave.Instance.CurFilePath = GameSave.Instance.GetSlotPath(mCurSlotIndex + GameConfigs.indexGame * GameSave.MAX_SLOT);
+        GameSave.Instance.CheatEnabled = GameSave.Instance.GetSlotCheatStatus(mCurSlotIndex + GameConfigs.indexGame * GameSave.MAX_SLOT);
         gameManager.ModePlay = GameManager.PlayingMode.Single;
         gameManager.MainMenuScene.StartPhoenix();
     }

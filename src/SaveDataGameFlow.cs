@@ -126,7 +126,7 @@ public class SaveDataGameFlow : DataGameFlow
     {
         // Storage index: slot 1 of game 2 is 1 + 2 * 3 = 7. Overwriting an existing save asks
         // first, and only when online.
-        if (NetworkManager.Instance.IsConnect && GameSave.Instance.IsExist((mCurSlotIndex + (int)GameConfigs.indexGame * 3)))
+        if (NetworkManager.Instance.IsConnect && GameSave.Instance.IsExist((mCurSlotIndex + GameConfigs.indexGame * GameSave.MAX_SLOT)))
         {
             string jdata = "{\"slot\":\"" + mCurSlotIndex.ToString() + "\"}";
             string headerText = MyLocalizationManager.LoadKey("_DIALOG_TITLE_SAVE_CONFIRMATION");
@@ -209,7 +209,7 @@ public class SaveDataGameFlow : DataGameFlow
         dialogLoading.SetActiveButton(false);
 
         // Uses the same storage index as the overwrite check in AskForSaveConfirmation.
-        AccountManager.Instance.SaveGame(mCurSlotIndex + (int)GameConfigs.indexGame * 3, _OnSaveCompleted);
+        AccountManager.Instance.SaveGame(mCurSlotIndex + GameConfigs.indexGame * GameSave.MAX_SLOT, _OnSaveCompleted);
     }
 
     private void _OnSaveCompleted(bool status)

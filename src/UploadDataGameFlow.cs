@@ -45,7 +45,7 @@ public class UploadDataGameFlow : DataGameFlow
     private void _UploadStep1(string data = null)
     {
         // The dialog's slot is one of this game's three; its global slot is offset by indexGame * 3.
-        if (GameSave.Instance.IsExist(this.mCurSlotIndex + GameConfigs.indexGame * 3))
+        if (GameSave.Instance.IsExist(this.mCurSlotIndex + GameConfigs.indexGame * GameSave.MAX_SLOT))
         {
             string jdata = "{\"slot\":\"" + mCurSlotIndex.ToString() + "\"}";
             string headerText = MyLocalizationManager.LoadKey("_DIALOG_TITLE_SAVE_CONFIRMATION");
@@ -77,7 +77,7 @@ public class UploadDataGameFlow : DataGameFlow
         GameManager.mLoadingDialog.SetActiveButton(false);
 
         PhoenixDebug.Log("SAVELOAD", "ACCOUNT MANAGER IS UPLOADING LOCAL SAVE");
-        AccountManager.Instance.UploadLocalSave(mCurSlotIndex + GameConfigs.indexGame * 3, (bool s) =>
+        AccountManager.Instance.UploadLocalSave(mCurSlotIndex + GameConfigs.indexGame * GameSave.MAX_SLOT, (bool s) =>
         {
             PhoenixDebug.Log("SAVELOAD", "UPLOAD SAVE COMPLETED");
             // Cleared whatever the result, before the status is passed on.
