@@ -101,7 +101,7 @@ public class CloudSaveManager : MonoBehaviour
     #endregion
 
     #region Scripts
-    public CloudCellUploadResult ConvertUploadResultToCellDataResult(CloudCellDataResult data) // THIS FUNCTION CONVERTS DOWNLOADED SAVE TO UPLOADED SAVE
+    public CloudCellUploadResult ConvertCellDataResultToUploadResult(CloudCellDataResult data) // THIS FUNCTION CONVERTS DOWNLOADED SAVE TO UPLOADED SAVE
     {
         return new CloudCellUploadResult
         {
@@ -238,7 +238,7 @@ public class CloudSaveManager : MonoBehaviour
                         {
                             PhoenixDebug.Log("[GameSave] Iterate cell [" + i + " ]");
                             CloudCellDataResult cellData = cellList[i];
-                            slotToCellUploadResult[i] = ConvertUploadResultToCellDataResult(cellList[i]);
+                            slotToCellUploadResult[i] = ConvertCellDataResultToUploadResult(cellList[i]);
                             // An empty local slot takes the cloud copy and records the cloud date
                             // as this slot's sync date.
                             if (saveManager.SlotFilePaths[i].Equals(string.Empty))
@@ -483,7 +483,7 @@ public class CloudSaveManager : MonoBehaviour
             currentSlot = slot;
             currentOnSuccess = onSuccess;
             if (slot < cellList.Count)
-                slotToCellUploadResult[slot] = ConvertUploadResultToCellDataResult(cellList[slot]);
+                slotToCellUploadResult[slot] = ConvertCellDataResultToUploadResult(cellList[slot]);
             // The save callback may come from another thread, so it only sets saveStatus and
             // Update does the upload on the main thread.
             saveManager.SaveSlot(slot,
