@@ -77,13 +77,13 @@ public class DialogSocial : BaseGameDialog
 		mCurrentScoreData = scoreDatas;
 		if (mCurrentScoreData != null && mCurrentScoreData.Scores.Length > 0)
 		{
-			string[] array = new string[mCurrentScoreData.Scores.Length];
+			string[] userIds = new string[mCurrentScoreData.Scores.Length];
 			for (int i = 0; i < mCurrentScoreData.Scores.Length; i++)
 			{
-				array[i] = mCurrentScoreData.Scores[i].userID;
+				userIds[i] = mCurrentScoreData.Scores[i].userID;
 			}
 			// Profiles are requested for every score's user ID so the rows can show names.
-			servicesManager.LoadUsersFromIDs(array, ShowContents);
+			servicesManager.LoadUsersFromIDs(userIds, ShowContents);
 		}
 	}
 
@@ -101,15 +101,15 @@ public class DialogSocial : BaseGameDialog
 			IScore score = FindUserScore(profile.id);
 			if (score != null)
 			{
-				GameObject gameObject = Object.Instantiate(LeaderboardTemplate);
-				gameObject.transform.SetParent(mLeaderBoardContentTf);
-				gameObject.transform.localScale = Vector3.one;
-				gameObject.SetActive(true);
-				LeaderboardUserController component = gameObject.GetComponent<LeaderboardUserController>();
-				if ((bool)component)
+				GameObject row = Object.Instantiate(LeaderboardTemplate);
+				row.transform.SetParent(mLeaderBoardContentTf);
+				row.transform.localScale = Vector3.one;
+				row.SetActive(true);
+				LeaderboardUserController userController = row.GetComponent<LeaderboardUserController>();
+				if (userController)
 				{
 					// The last flag marks the row that belongs to the signed-in player.
-					component.Init(score.rank, profile.userName, score.value, (((IUserProfile)PlayGamesPlatform.Instance.localUser).id == profile.id) ? true : false);
+					userController.Init(score.rank, profile.userName, score.value, (PlayGamesPlatform.Instance.localUser.id == profile.id) ? true : false);
 				}
 			}
 		}
