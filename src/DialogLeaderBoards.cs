@@ -228,23 +228,23 @@ public class DialogLeaderBoards : BaseGameDialog {
 
             // Unselected time tabs are drawn at 90% size with a blue label; the selected one is
             // full size and white.
-            Vector3 scale1 = new Vector3(0.9f,0.9f, 1);
-            Color color1 = new Color(23f/255, 86f/255, 1);
+            Vector3 unselectedScale = new Vector3(0.9f,0.9f, 1);
+            Color unselectedColor = new Color(23f/255, 86f/255, 1);
 
 
 			switch (a_timeSpanType) {
 			case 0:
 			
 					btnThisWeek.transform.SetAsFirstSibling ();
-					btnThisWeek.transform.localScale = scale1;
-					btnThisWeek.GetComponentInChildren<Text>().transform.localScale = scale1;
-					btnThisWeek.GetComponentInChildren<Text>().color = color1;
+					btnThisWeek.transform.localScale = unselectedScale;
+					btnThisWeek.GetComponentInChildren<Text>().transform.localScale = unselectedScale;
+					btnThisWeek.GetComponentInChildren<Text>().color = unselectedColor;
 					
 					
 					btnAllTIme.transform.SetAsFirstSibling ();
-					btnAllTIme.transform.localScale = scale1;
-					btnAllTIme.GetComponentInChildren<Text>().transform.localScale = scale1;
-					btnAllTIme.GetComponentInChildren<Text>().color = color1;
+					btnAllTIme.transform.localScale = unselectedScale;
+					btnAllTIme.GetComponentInChildren<Text>().transform.localScale = unselectedScale;
+					btnAllTIme.GetComponentInChildren<Text>().color = unselectedColor;
 					
 
 					btnToday.transform.SetAsLastSibling ();
@@ -254,14 +254,14 @@ public class DialogLeaderBoards : BaseGameDialog {
 				break;
 			case 1:
 					btnToday.transform.SetAsFirstSibling ();
-					btnToday.transform.localScale = scale1;
-					btnToday.GetComponentInChildren<Text>().transform.localScale = scale1;
-					btnToday.GetComponentInChildren<Text>().color = color1;
+					btnToday.transform.localScale = unselectedScale;
+					btnToday.GetComponentInChildren<Text>().transform.localScale = unselectedScale;
+					btnToday.GetComponentInChildren<Text>().color = unselectedColor;
 
 					btnAllTIme.transform.SetAsFirstSibling ();
-					btnAllTIme.transform.localScale = scale1;
-					btnAllTIme.GetComponentInChildren<Text>().transform.localScale = scale1;
-					btnAllTIme.GetComponentInChildren<Text>().color = color1;
+					btnAllTIme.transform.localScale = unselectedScale;
+					btnAllTIme.GetComponentInChildren<Text>().transform.localScale = unselectedScale;
+					btnAllTIme.GetComponentInChildren<Text>().color = unselectedColor;
 					
 					btnThisWeek.transform.SetAsLastSibling ();
 					btnThisWeek.GetComponentInChildren<Text>().color =  Color.white;
@@ -271,14 +271,14 @@ public class DialogLeaderBoards : BaseGameDialog {
 			
 			case 2:
 					btnToday.transform.SetAsFirstSibling ();
-					btnToday.transform.localScale = scale1;
-					btnToday.GetComponentInChildren<Text>().transform.localScale = scale1;
-					btnToday.GetComponentInChildren<Text>().color = color1;
+					btnToday.transform.localScale = unselectedScale;
+					btnToday.GetComponentInChildren<Text>().transform.localScale = unselectedScale;
+					btnToday.GetComponentInChildren<Text>().color = unselectedColor;
 
 					btnThisWeek.transform.SetAsFirstSibling ();
-					btnThisWeek.transform.localScale = scale1;
-					btnThisWeek.GetComponentInChildren<Text>().transform.localScale = scale1;
-					btnThisWeek.GetComponentInChildren<Text>().color = color1;
+					btnThisWeek.transform.localScale = unselectedScale;
+					btnThisWeek.GetComponentInChildren<Text>().transform.localScale = unselectedScale;
+					btnThisWeek.GetComponentInChildren<Text>().color = unselectedColor;
 					
 					btnAllTIme.transform.SetAsLastSibling ();
 					btnAllTIme.GetComponentInChildren<Text>().color = Color.white;
@@ -313,19 +313,19 @@ public class DialogLeaderBoards : BaseGameDialog {
         myInfo.SetActive(false);
 
         // 0 means Daily, 1 Weekly; any other value falls back to AllTime.
-        LeaderboardTimeSpan timeSpanTypeTemp = LeaderboardTimeSpan.AllTime;
+        LeaderboardTimeSpan leaderboardTimeSpan = LeaderboardTimeSpan.AllTime;
         switch (timeSpanType) {
         	case 0:
-				timeSpanTypeTemp = LeaderboardTimeSpan.Daily;
+				leaderboardTimeSpan = LeaderboardTimeSpan.Daily;
             	break;
         	case 1:
-				timeSpanTypeTemp = LeaderboardTimeSpan.Weekly;
+				leaderboardTimeSpan = LeaderboardTimeSpan.Weekly;
             	break;
 		}
 
 		// Two requests run in parallel; each sets its own loaded flag when done.
-		ServicesManager.Instance.LoadUserLeaderBoardData (isGlobal, timeSpanTypeTemp, OnLoadPlayerScoreDataCallback); 
-		ServicesManager.Instance.LoadLeaderBoardData (isGlobal, timeSpanTypeTemp, LoadScoresCallback);
+		ServicesManager.Instance.LoadUserLeaderBoardData (isGlobal, leaderboardTimeSpan, OnLoadPlayerScoreDataCallback); 
+		ServicesManager.Instance.LoadLeaderBoardData (isGlobal, leaderboardTimeSpan, LoadScoresCallback);
     }
 
 	private void OnLoadPlayerScoreDataCallback(LeaderboardScoreData a_ScoreData)
@@ -359,8 +359,8 @@ public class DialogLeaderBoards : BaseGameDialog {
             {
 				int rank = mUserScoreData.PlayerScore.rank;
 				string name = profiles [0].userName;
-                string score1 = mUserScoreData.PlayerScore.value.ToString();
-				SetUserInfo (rank, name, score1);
+                string scoreValue = mUserScoreData.PlayerScore.value.ToString();
+				SetUserInfo (rank, name, scoreValue);
 				break;
             }
         }
@@ -440,10 +440,10 @@ public class DialogLeaderBoards : BaseGameDialog {
 	}
 
     private void AddPlayerToLeaderBoard(int a_rank, string a_name, string a_score, bool ismine = false) {
-		GameObject  _go  = Instantiate (prefabPlayer, obList.transform) as GameObject;
-		_go.transform.localScale = Vector3.one;
-		_go.transform.localPosition = Vector3.zero;
-		_go.GetComponent<PlayerLeaderboards> ().SetInfo (a_rank, a_name, a_score, ismine);
+		GameObject  row  = Instantiate (prefabPlayer, obList.transform);
+		row.transform.localScale = Vector3.one;
+		row.transform.localPosition = Vector3.zero;
+		row.GetComponent<PlayerLeaderboards> ().SetInfo (a_rank, a_name, a_score, ismine);
     }
 
     void ClearLeaderboardContents() {
