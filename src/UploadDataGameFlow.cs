@@ -26,23 +26,23 @@ public class UploadDataGameFlow : DataGameFlow
     public override void UpdateFlow()
     {
         // Read and clear, as in the save flow, so each step runs once.
-        var consFlow = uploadGameFlow;
+        var currentFlow = uploadGameFlow;
         uploadGameFlow = UploadGameFlow.NONE;
-        switch (consFlow)
+        switch (currentFlow)
         {
             case UploadGameFlow.START_UPLOAD:
             case UploadGameFlow.CHECKING_FILE_EXIST:
-                _UploadStep1();
+                _ConfirmOverwrite();
                 break;
             case UploadGameFlow.UPLOAD:
-                _UploadStep2();
+                _UploadLocalSave();
                 break;
         }
     }
 
 
 
-    private void _UploadStep1(string data = null)
+    private void _ConfirmOverwrite(string data = null)
     {
         // The dialog's slot is one of this game's three; its global slot is offset by indexGame * 3.
         if (GameSave.Instance.IsExist(this.mCurSlotIndex + GameConfigs.indexGame * GameSave.MAX_SLOT))
@@ -64,7 +64,7 @@ public class UploadDataGameFlow : DataGameFlow
 
     }
 
-    private void _UploadStep2(string data = null)
+    private void _UploadLocalSave(string data = null)
     {
         // Only one shared loading dialog is kept; an old one is finished before a new one replaces
         // it.
@@ -77,7 +77,7 @@ public class UploadDataGameFlow : DataGameFlow
         GameManager.mLoadingDialog.SetActiveButton(false);
 
         PhoenixDebug.Log("SAVELOAD", "ACCOUNT MANAGER IS UPLOADING LOCAL SAVE");
-        AccountManager.Instance.UploadLocalSave(mCurSlotIndex + GameConfigs.indexGame * GameSave.MAX_SLOT, (bool s) =>
+        AccountManager.Instance.UploadLocalSave(mCurSlotIndex + GameConfigs.indexGame * GameSave.MAX_SLOT, (bool status) =>
         {
             PhoenixDebug.Log("SAVELOAD", "UPLOAD SAVE COMPLETED");
             // Cleared whatever the result, before the status is passed on.
@@ -88,7 +88,7 @@ public class UploadDataGameFlow : DataGameFlow
                 GameManager.mLoadingDialog = null;
             }
 
-            this.OnCompleteFlow(s);
+            this.OnCompleteFlow(status);
         });
     }
 }
