@@ -67,9 +67,9 @@ public class LoadDataGameFlow : DataGameFlow
             ServicesManager.Instance.ShowRequiredSignIn();
         }
 
-        ServicesManager.Instance.isAccessTokenValid((b) =>
+        ServicesManager.Instance.isAccessTokenValid((isValid) =>
         {
-            if (!b)
+            if (!isValid)
             {
                 // With an invalid token no next state is queued, so the flow stops until the slot
                 // is pressed again.

@@ -108,9 +108,9 @@ public class SaveDataGameFlow : DataGameFlow
         {
             // The token check is async; the flow only moves on when the callback reports a valid
             // token, otherwise sign-in is started and this flow stays idle.
-            ServicesManager.Instance.isAccessTokenValid((b) =>
+            ServicesManager.Instance.isAccessTokenValid((isValid) =>
             {
-                if (!b)
+                if (!isValid)
                 {
                     ServicesManager.Instance.SignIn(ServicesManager.Instance.SelfSignInCallBack);
                 }
@@ -225,7 +225,7 @@ public class SaveDataGameFlow : DataGameFlow
         this.OnCompleteFlow(status);
     }
 
-    private void SaveGameAfterWatchingRewardVideo(string obj)
+    private void SaveGameAfterWatchingRewardVideo(string data)
     {
         // Both handlers are cleared so a later rewarded video does not start another save.
         this.mAdsManager.onActionRewardedVideoReceivedRewardEvent = null;
