@@ -169,10 +169,10 @@ public class GameSave
 	{
 		// Expects exactly dd/MM/yyyy HH:mm:ss in the invariant culture. Any other text throws
 		// FormatException.
-		DateTime temp = DateTime.ParseExact(dateTime, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-		PhoenixDebug.LogFormat("SAVELOAD","SetSlotModifyTime {0} at {1} to {2}", slotIndex, dateTime, temp.ToString());
+		DateTime parsedTime = DateTime.ParseExact(dateTime, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+		PhoenixDebug.LogFormat("SAVELOAD","SetSlotModifyTime {0} at {1} to {2}", slotIndex, dateTime, parsedTime.ToString());
 
-		SetSlotModifyTime(slotIndex, MyTime.ConvertDateTimeToUnixTime(temp));
+		SetSlotModifyTime(slotIndex, MyTime.ConvertDateTimeToUnixTime(parsedTime));
 	}
 
 	public void SetSlotModifyTime(int slotIndex, long unixTime)

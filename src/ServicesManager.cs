@@ -388,14 +388,14 @@ public class ServicesManager : MonoBehaviour{
         // Polls the ping once per frame for up to 2 seconds. A ping that has not finished, or a
         // negative time, both count as no connection.
         float timeoutDuration = 2f;
-        Ping ping1 = new Ping("google.com");
+        Ping ping = new Ping("google.com");
         float timeout = Time.time + timeoutDuration;
 
-        while (!ping1.isDone && timeout > Time.time) {
+        while (!ping.isDone && timeout > Time.time) {
             yield return null;
         }
 
-        if (!ping1.isDone || ping1.time < 0) {
+        if (!ping.isDone || ping.time < 0) {
             action(false);
         }
         else {
