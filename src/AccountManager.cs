@@ -1633,9 +1633,7 @@ public class AccountManager : MonoBehaviour
 
     public string GetDeviceCountry()
     {
-        string country = string.Empty;
-        country = CountryDetectorAndroid.GetCountryCode();
-        return country;
+        return CountryDetectorAndroid.GetCountryCode();
     }
 
     #endregion
