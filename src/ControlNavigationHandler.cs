@@ -132,21 +132,21 @@ public class ControlNavigationHandler : MonoBehaviour
 
 	private void CheckAndScrollFocus(GameObject a_object)
 	{
-		ScrollRect sm = null;
+		ScrollRect scrollRect = null;
 		// Expects the button's parent to be a ScrollRect content object, so the ScrollRect is
 		// looked up on the grandparent.
 		if (a_object.transform.parent.parent == null)
 		{
 			return;
 		}
-		sm = a_object.transform.parent.parent.GetComponent<ScrollRect>();
-		if (sm != null)
+		scrollRect = a_object.transform.parent.parent.GetComponent<ScrollRect>();
+		if (scrollRect != null)
 		{
 			// The button list is cached for each ScrollRect; items added to the same list later
 			// are not picked up until another ScrollRect is focused.
-			if (sr != sm)
+			if (sr != scrollRect)
 			{
-				sr = sm;
+				sr = scrollRect;
 				buttons = a_object.transform.parent.GetComponentsInChildren<Button>();
 			}
 		}
@@ -158,11 +158,11 @@ public class ControlNavigationHandler : MonoBehaviour
 		{
 			return;
 		}
-		float nx = System.Array.IndexOf(buttons, a_object.GetComponent<Button>());
+		float buttonIndex = System.Array.IndexOf(buttons, a_object.GetComponent<Button>());
 		// Maps the button index to the scroll position, with the top at 1. For example, with 5
 		// buttons, index 2 gives 1 - 2/4 = 0.5. A button not found gives -1, which yields a value
 		// above 1.
-		sr.verticalNormalizedPosition = 1 - nx / (buttons.Length - 1);
+		sr.verticalNormalizedPosition = 1 - buttonIndex / (buttons.Length - 1);
 	}
 	private void OnChangeCamera(Scene scene, LoadSceneMode loadscenemode)
 	{
@@ -193,17 +193,17 @@ public class ControlNavigationHandler : MonoBehaviour
 
 	bool LoadBaseData()
 	{
-		var content_s = Resources.Load(controlnavigationfile) as TextAsset;
+		var config = Resources.Load(controlnavigationfile) as TextAsset;
 
 		// An empty config turns navigation off for the whole session. A missing resource would
-		// make content_s null and throw here.
-		if (content_s.text == string.Empty)
+		// make config null and throw here.
+		if (config.text == string.Empty)
 		{
 			this.gameObject.SetActive(false);
 			return false;
 		}
 
-		listBtnInStateDefault = Json.Deserialize(content_s.text as string) as Dictionary<string, object>;
+		listBtnInStateDefault = Json.Deserialize(config.text) as Dictionary<string, object>;
 		if (listBtnInStateDefault == null)
 		{
 			return false;
