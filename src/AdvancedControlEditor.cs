@@ -86,14 +86,14 @@ public class AdvancedControlEditor : MonoBehaviour
 		btnZ.SetOrigin(Camera.main.ScreenToWorldPoint(btn_z_offset));
 
 
-		Vector3 btn_x1_offset = new Vector3(Screen.width * (1f - controlLayoutManager.BTNC1_DEF.x), Screen.height * controlLayoutManager.BTNC1_DEF.y ,0);
-		btnC1.SetOrigin(Camera.main.ScreenToWorldPoint(btn_x1_offset));
+		Vector3 btn_c1_offset = new Vector3(Screen.width * (1f - controlLayoutManager.BTNC1_DEF.x), Screen.height * controlLayoutManager.BTNC1_DEF.y ,0);
+		btnC1.SetOrigin(Camera.main.ScreenToWorldPoint(btn_c1_offset));
 		
-		Vector3 btn_y1_offset = new Vector3(Screen.width * (1f - controlLayoutManager.BTNC2_DEF.x), Screen.height * controlLayoutManager.BTNC2_DEF.y ,0);
-		btnC2.SetOrigin(Camera.main.ScreenToWorldPoint(btn_y1_offset));
+		Vector3 btn_c2_offset = new Vector3(Screen.width * (1f - controlLayoutManager.BTNC2_DEF.x), Screen.height * controlLayoutManager.BTNC2_DEF.y ,0);
+		btnC2.SetOrigin(Camera.main.ScreenToWorldPoint(btn_c2_offset));
 		
-		Vector3 btn_z1_offset = new Vector3(Screen.width * (1f - controlLayoutManager.BTNC3_DEF.x), Screen.height * controlLayoutManager.BTNC3_DEF.y ,0);
-		btnC3.SetOrigin(Camera.main.ScreenToWorldPoint(btn_z1_offset));
+		Vector3 btn_c3_offset = new Vector3(Screen.width * (1f - controlLayoutManager.BTNC3_DEF.x), Screen.height * controlLayoutManager.BTNC3_DEF.y ,0);
+		btnC3.SetOrigin(Camera.main.ScreenToWorldPoint(btn_c3_offset));
 
 		// Origins must be set first so ResetPosition has a target even if saved positions are
 		// restored here.
