@@ -203,9 +203,9 @@ public class ButtonDragger : MonoBehaviour
 		// or have been resized since the last one.
 		otherButtonRadius = other.gameObject.GetComponent<ButtonDragger>().scaledRadius;
 
-		float gap = (scaledRadius + otherButtonRadius);
+		float touchDistance = (scaledRadius + otherButtonRadius);
 		float distance = Vector3.Distance(transform.position , other.gameObject.transform.position);
-		if (distance < gap * OVERLAP_LIMIT)
+		if (distance < touchDistance * OVERLAP_LIMIT)
 		{
 			return true;
 		}
