@@ -95,8 +95,7 @@ public class CustomControlItem : MonoBehaviour, IDragHandler
 
         float clampedY = Mathf.Clamp(rawPointerPosition.y, canvasCorners[0].y, canvasCorners[2].y);
 
-        Vector2 newPointerPosition = new Vector2(clampedX, clampedY);
-        return newPointerPosition;
+        return new Vector2(clampedX, clampedY);
     }
 
     /// <summary>
@@ -105,19 +104,19 @@ public class CustomControlItem : MonoBehaviour, IDragHandler
     /// </summary>
     public Vector2 CalculateRatio()
     {
-        var rt = ((panelRectTransform.localPosition.y + canvasRectTransform.rect.height / 2));
-        var ratioY = rt / canvasRectTransform.rect.height;
+        var fromBottom = ((panelRectTransform.localPosition.y + canvasRectTransform.rect.height / 2));
+        var ratioY = fromBottom / canvasRectTransform.rect.height;
 
         float ratioX = 0;
         if (anchored == ItemAnchor.BottomLeft)
         {
-            var ly = (panelRectTransform.localPosition.x + canvasRectTransform.rect.width / 2);
-            ratioX = ly / canvasRectTransform.rect.width;
+            var fromLeft = (panelRectTransform.localPosition.x + canvasRectTransform.rect.width / 2);
+            ratioX = fromLeft / canvasRectTransform.rect.width;
         }
         else
         {
-            var lx = canvasRectTransform.rect.width / 2 - panelRectTransform.localPosition.x;
-            ratioX = lx / canvasRectTransform.rect.width;
+            var fromRight = canvasRectTransform.rect.width / 2 - panelRectTransform.localPosition.x;
+            ratioX = fromRight / canvasRectTransform.rect.width;
         }
 
         return new Vector2(ratioX, ratioY);
