@@ -143,11 +143,11 @@ public class ControllerConfig
 		foreach(KeyValuePair<string, object> curPair in mControllerData)
 		{
 
-			Dictionary<string, object> tmp = (Dictionary<string,object>)curPair.Value;
+			Dictionary<string, object> preset = (Dictionary<string,object>)curPair.Value;
 
 		    // "_model" may list several model names separated by '|'. Each is trimmed and compared
 		    // exactly, so "A | B" matches a device named "B".
-		    string[] mapModels = tmp["_model"].ToString().Split('|');
+		    string[] mapModels = preset["_model"].ToString().Split('|');
 		    for (int i = 0; i < mapModels.Length; i++)
 		    {
 		        if (mapModels[i].Trim().Equals(deviceName))
@@ -155,13 +155,13 @@ public class ControllerConfig
 		             PhoenixDebug.LogErrorFormat("CONTROL", "Found mapping preset for \"{0}\".", deviceName); 
 		            foundConfigMapping = true;
 
-		            mapping = (Dictionary<string, object>)tmp;
+		            mapping = preset;
 		            
 		            // buttonData is cleared and given its Name first because LoadJSON then adds
 		            // one entry per button.
 		            ActiveController.buttonData.Clear();
 		            ActiveController.buttonData.Add("Name", deviceName);
-		            newController.LoadJSON((Dictionary<string, object>)tmp);
+		            newController.LoadJSON(preset);
 		            ActiveController.PrintControllerMapping();
 		        }
 		    }
