@@ -65,10 +65,10 @@ public class DialogControllerMapping : BaseGameDialog
 	void ActiveButton(bool isactive)
 	{
 		// Override active button function, since the normal code will lock every buttons through the button sprite
-		Button[] arrBut = GetComponentsInChildren<Button>();
-		foreach (Button b in arrBut)
+		Button[] buttons = GetComponentsInChildren<Button>();
+		foreach (Button button in buttons)
 		{
-			b.interactable = isactive;
+			button.interactable = isactive;
 		}
 	}
 
@@ -116,21 +116,21 @@ public class DialogControllerMapping : BaseGameDialog
 	{
 		// Expects "CODE-slot", e.g. "BTN_A-1" gives action "BTN_A" and slot 1. int.Parse throws if
 		// the slot part is missing or not a number.
-		string splicedString = buttonCode.Split('-')[0];
+		string actionCode = buttonCode.Split('-')[0];
 		int mapIndex = int.Parse(buttonCode.Split('-')[1]);
 
 		// Set active button
-		activeButtonCode = splicedString;
+		activeButtonCode = actionCode;
 		activeButtonMappingIndex = mapIndex;
 
 		EnableMappingMode();
 
 		// Uses the text after the first underscore, e.g. "BTN_A" gives "_CONTROLS_FUNCTION_A". The
 		// code must contain an underscore.
-		string name = activeButtonCode.Split('_')[1];
-		name = name == "REWIND" ? "_REWIND_HEADER" : "_CONTROLS_FUNCTION_" + name;
+		string labelKey = activeButtonCode.Split('_')[1];
+		labelKey = labelKey == "REWIND" ? "_REWIND_HEADER" : "_CONTROLS_FUNCTION_" + labelKey;
 		dialogBtnRecognition = (DialogButtonRecognition)GameManager.DIALOG_OPENER.OpenDialog(prefabDialogBtnReconition, "showbuttondelay=10");
-		dialogBtnRecognition.txtTitle.text = string.Format(MyLocalizationManager.LoadKey("_CONTROL_REMAP_BIND_KEY"), "\n<color=yellow>\"" + MyLocalizationManager.LoadKey(name) + "\"</color>");
+		dialogBtnRecognition.txtTitle.text = string.Format(MyLocalizationManager.LoadKey("_CONTROL_REMAP_BIND_KEY"), "\n<color=yellow>\"" + MyLocalizationManager.LoadKey(labelKey) + "\"</color>");
 		// Closing the recognition dialog or pressing its cancel button without a press turns key
 		// binding off.
 		dialogBtnRecognition.closeAction = DisableMappingMode;
