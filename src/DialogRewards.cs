@@ -28,17 +28,17 @@ public class DialogRewards : BaseGameDialog
         UnityEngine.Debug.LogError(data);
         // The config is a JSON object whose keys must be "0", "1", and so on without gaps; each
         // value is "localizationKey,resourceSpritePath". A missing key throws in the loop.
-        Dictionary<string, object> dictionary = Json.Deserialize(inGameAdsFeature.GetConfigButtons()) as Dictionary<string, object>;
-        for (int i = 0; i < dictionary.Count; i++)
+        Dictionary<string, object> config = Json.Deserialize(inGameAdsFeature.GetConfigButtons()) as Dictionary<string, object>;
+        for (int i = 0; i < config.Count; i++)
         {
-            GameObject obj = UnityEngine.Object.Instantiate(prefabButton, listButtons.transform);
-            string[] array = (dictionary[i.ToString()] as string).Split(',');
-            obj.GetComponentInChildren<Text>().text = MyLocalizationManager.LoadKey(array[0]);
-            obj.transform.GetComponentInChildren<Button>().transform.Find("Image").GetComponent<Image>().sprite = UnityEngine.Resources.Load<Sprite>(array[1]);
+            GameObject button = UnityEngine.Object.Instantiate(prefabButton, listButtons.transform);
+            string[] entry = (config[i.ToString()] as string).Split(',');
+            button.GetComponentInChildren<Text>().text = MyLocalizationManager.LoadKey(entry[0]);
+            button.transform.GetComponentInChildren<Button>().transform.Find("Image").GetComponent<Image>().sprite = UnityEngine.Resources.Load<Sprite>(entry[1]);
             // The index is copied to a local so each listener keeps its own value and not the
             // final loop value.
             int pos = i;
-            obj.GetComponentInChildren<Button>().onClick.AddListener(delegate
+            button.GetComponentInChildren<Button>().onClick.AddListener(delegate
             {
                 OnButtonClick(pos);
             });
