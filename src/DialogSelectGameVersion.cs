@@ -53,11 +53,11 @@ public class DialogSelectGameVersion : BaseGameDialog
     {
         if (previousLanguageIndex != currentLanguageIndex)
         {
-            string header = MyClasses.MyLocalizationManager.LoadKey("_DIALOG_BUTTON_YES");
-            string content = MyClasses.MyLocalizationManager.LoadKey("_DIALOG_BUTTON_NO");
-            string state = MyClasses.MyLocalizationManager.LoadKey("_MULTI_GAME_VERSION_NOTICE");
-            string content2 = MyClasses.MyLocalizationManager.LoadKey("_MULTI_GAME_VERSION_CONTENT");
-            GameManager.CreateYesNoDialog(string.Empty, state, content2, header, content, new Action<string>(this.OnConfirm), new Action<string>(this.OnReject), true, true);
+            string yesLabel = MyClasses.MyLocalizationManager.LoadKey("_DIALOG_BUTTON_YES");
+            string noLabel = MyClasses.MyLocalizationManager.LoadKey("_DIALOG_BUTTON_NO");
+            string title = MyClasses.MyLocalizationManager.LoadKey("_MULTI_GAME_VERSION_NOTICE");
+            string content = MyClasses.MyLocalizationManager.LoadKey("_MULTI_GAME_VERSION_CONTENT");
+            GameManager.CreateYesNoDialog(string.Empty, title, content, yesLabel, noLabel, new Action<string>(this.OnConfirm), new Action<string>(this.OnReject), true, true);
         }
         else
         {
