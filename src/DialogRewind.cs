@@ -77,27 +77,27 @@ public class DialogRewind : BaseGameDialog
 			m_TimeCooldown -= Time.deltaTime;
 		}
 
-		int seconds = (int)(m_TimeCooldown) / 60;
-		int minutes = (int)(m_TimeCooldown) % 60;
+		int minutes = (int)(m_TimeCooldown) / 60;
+		int seconds = (int)(m_TimeCooldown) % 60;
 
-		string strSeconds = seconds.ToString();
 		string strMinutes = minutes.ToString();
-
-		if (seconds < 10)
-		{
-			strSeconds = "0" + strSeconds;
-		}
+		string strSeconds = seconds.ToString();
 
 		if (minutes < 10)
 		{
 			strMinutes = "0" + strMinutes;
 		}
 
-		float value = m_TimeCooldown / m_TimeCooldownMax * 100 * 3.6f;
+		if (seconds < 10)
+		{
+			strSeconds = "0" + strSeconds;
+		}
 
-		MakeCircle((int)value);
+		float angle = m_TimeCooldown / m_TimeCooldownMax * 100 * 3.6f;
 
-		m_TextCooldown.text = strSeconds + ":" + strMinutes + "s";
+		MakeCircle((int)angle);
+
+		m_TextCooldown.text = strMinutes + ":" + strSeconds + "s";
 		if (m_TimeCooldown <= 0)
 		{
 			m_CanRewind = true;
@@ -173,9 +173,9 @@ public class DialogRewind : BaseGameDialog
 		}
 	}
 
-	public void MakeCircle(int num)
+	public void MakeCircle(int angle)
 	{
-		if (num < 3)
+		if (angle < 3)
 		{
 			m_CooldownObject.SetActive(false);
 			return;
@@ -183,7 +183,7 @@ public class DialogRewind : BaseGameDialog
 
 		m_CooldownObject.SetActive(true);
 		mesh.Clear(); 
-		for (int i = 0; i < num - 1; i++)
+		for (int i = 0; i < angle - 1; i++)
 		{
 			triangleList.Add(0);
 			triangleList.Add(vertexList.Count - 1);
