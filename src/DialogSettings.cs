@@ -217,13 +217,13 @@ public class DialogSettings : BaseGameDialog
         {
             // Relies on each SettingsType value matching the child index of its button under
             // mGroupButton; reordering either breaks the mapping.
-            GameObject gameObject = mGroupButton.GetChild((int)value).gameObject;
-            if (gameObject != null)
+            GameObject button = mGroupButton.GetChild((int)value).gameObject;
+            if (button != null)
             {
-                gameObject.SetActive(settingsTypeActiveList == null || settingsTypeActiveList.Contains(value));
+                button.SetActive(settingsTypeActiveList == null || settingsTypeActiveList.Contains(value));
                 if (value == SettingsType.CloudSave)
                 {
-                    gameObject.SetActive(false);
+                    button.SetActive(false);
                 }
             }
         }
