@@ -122,7 +122,7 @@ public class DialogPause : BaseGameDialog
         {
             // DateTime ticks are 100 ns, so 10,000,000 ticks make one second; for example
             // 45,000,000 ticks give 4 s.
-            timeSpent = (System.DateTime.Now.Ticks - startTime) / 10000000;  //tick to s
+            timeSpent = (System.DateTime.Now.Ticks - startTime) / System.TimeSpan.TicksPerSecond;  //tick to s
             // Once the limit is reached the text keeps its last value (1s) rather than showing
             // zero or a negative count.
             if (timeSpent < MaxTimeWaiting)
@@ -154,24 +154,24 @@ public class DialogPause : BaseGameDialog
             pos.z = 0;
             m_Buttons.transform.localPosition = pos;
 
-            List<GameObject> outLines = new List<GameObject>();
+            List<GameObject> labels = new List<GameObject>();
             foreach (Transform t in m_Buttons.transform)
             {
                 foreach (Transform item in t.transform)
                 {
                     if (item.GetComponent<Text>())
                     {
-                        outLines.Add(item.gameObject);
+                        labels.Add(item.gameObject);
                     }
                 }
             }
 
-            for (int i = 0; i < outLines.Count; i++)
+            for (int i = 0; i < labels.Count; i++)
             {
-                GameObject btn = outLines[i];
-                Vector3 pos1 = btn.transform.localPosition;
-                pos1.y += 20;
-                btn.transform.localPosition = pos1;
+                GameObject label = labels[i];
+                Vector3 labelPos = label.transform.localPosition;
+                labelPos.y += 20;
+                label.transform.localPosition = labelPos;
             }
         }
 
@@ -488,21 +488,21 @@ public class DialogPause : BaseGameDialog
         this.dialogLoading = null;
 
         string strTryAgain = MyClasses.MyLocalizationManager.LoadKey("_DIALOG_BUTTON_TRY_AGAIN");
-        string strCancel = MyClasses.MyLocalizationManager.LoadKey("_DIALOG_BUTTON_CONTINUE");
+        string strContinue = MyClasses.MyLocalizationManager.LoadKey("_DIALOG_BUTTON_CONTINUE");
 
         if (error == AccountManager.ESaveSyncingError.TIMEOUT)
         {
             string strTitle = MyClasses.MyLocalizationManager.LoadKey("_DIALOG_TITLE_SAVE_SYNCING_TIMEOUT");
             string strMessage = MyClasses.MyLocalizationManager.LoadKey("_DIALOG_CONTENT_SAVE_SYNCING_TIMEOUT");
 
-            this.gameManager.CreateYesNoDialog(string.Empty, strTitle, strMessage, strTryAgain, strCancel, this._OnClickTryAgainSync, this._ShowDialogSave);
+            this.gameManager.CreateYesNoDialog(string.Empty, strTitle, strMessage, strTryAgain, strContinue, this._OnClickTryAgainSync, this._ShowDialogSave);
         }
         else
         {
             string strTitle = MyClasses.MyLocalizationManager.LoadKey("_DIALOG_TITLE_SAVE_SYNCING_ERROR");
             string strMessage = MyClasses.MyLocalizationManager.LoadKey("_DIALOG_CONTENT_SAVE_SYNCING_ERROR");
 
-            this.gameManager.CreateYesNoDialog(string.Empty, strTitle, strMessage, strTryAgain, strCancel, this._OnClickTryAgainSync, this._ShowDialogSave);
+            this.gameManager.CreateYesNoDialog(string.Empty, strTitle, strMessage, strTryAgain, strContinue, this._OnClickTryAgainSync, this._ShowDialogSave);
         }
     }
 }
