@@ -88,19 +88,19 @@ public class DialogStartGame : BaseGameDialog {
             // goes out of range.
             for (int i = 1; i < btns.Length - 1; i++)
             {
-                var Explore = btns[i].navigation;
-                Explore.selectOnRight = btns[i + 1];
-                Explore.selectOnLeft = btns[i - 1];
-                btns[i].navigation = Explore;
+                var navigation = btns[i].navigation;
+                navigation.selectOnRight = btns[i + 1];
+                navigation.selectOnLeft = btns[i - 1];
+                btns[i].navigation = navigation;
             }
-            var ExploreFirst = btns[0].navigation;
-            ExploreFirst.selectOnLeft = btns[btns.Length - 1];
-            ExploreFirst.selectOnRight = btns[1];
-            btns[0].navigation = ExploreFirst;
-            var ExploreLast = btns[btns.Length - 1].navigation;
-            ExploreLast.selectOnLeft = btns[btns.Length - 2];
-            ExploreLast.selectOnRight = btns[0];
-            btns[btns.Length - 1].navigation = ExploreLast;
+            var firstNavigation = btns[0].navigation;
+            firstNavigation.selectOnLeft = btns[btns.Length - 1];
+            firstNavigation.selectOnRight = btns[1];
+            btns[0].navigation = firstNavigation;
+            var lastNavigation = btns[btns.Length - 1].navigation;
+            lastNavigation.selectOnLeft = btns[btns.Length - 2];
+            lastNavigation.selectOnRight = btns[0];
+            btns[btns.Length - 1].navigation = lastNavigation;
             EventSystemV2.ESV2.SetSelectedGameObject(btns[0].gameObject);
         }
     }
