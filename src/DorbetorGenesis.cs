@@ -225,13 +225,13 @@ public class DorbetorGenesis : Emulator, ISixButtonControll, IReWindFeature
             // Compressed output is capped at the raw size. If LZ4 cannot fit it, the size is not
             // positive and null is returned, so callers must handle null.
             byte[] compbuffer = new byte[JENESIS_STATE_SIZE];
-            int _CompSize = LZ4Compress(tempState, compbuffer, JENESIS_STATE_SIZE, JENESIS_STATE_SIZE);
-            if (_CompSize > 0)
+            int compSize = LZ4Compress(tempState, compbuffer, JENESIS_STATE_SIZE, JENESIS_STATE_SIZE);
+            if (compSize > 0)
             {
                 // Trimmed to the exact compressed length, because SetGameState passes state.Length
                 // as the compressed size.
-                byte[] returnBuffer = new byte[_CompSize];
-                System.Buffer.BlockCopy(compbuffer, 0, returnBuffer, 0, _CompSize);
+                byte[] returnBuffer = new byte[compSize];
+                System.Buffer.BlockCopy(compbuffer, 0, returnBuffer, 0, compSize);
                 return returnBuffer;
             }
             else
