@@ -138,7 +138,7 @@ public class GameInputController : MonoBehaviour
     /// The long-press actions need the scene's PlayGameScene. If the new scene has no "Canvas"
     /// object it stays null, and long holds then do nothing.
     /// </summary>
-    private void OnNewSceneLoaded(Scene arg0, LoadSceneMode arg1)
+    private void OnNewSceneLoaded(Scene scene, LoadSceneMode mode)
     {
         mPlayGameScene = null;
         GameObject canvas = GameObject.Find("Canvas");
@@ -387,9 +387,9 @@ public class GameInputController : MonoBehaviour
     InputDevice getFirstDevices(List<InputDevice> devices)
     {
         if (devices == null || devices.Count == 0) return null;
-        for (var list = 0; list < devices.Count; ++list)
+        for (var i = 0; i < devices.Count; ++i)
         {
-            if (devices[list] != TouchManager.Device) return devices[list];
+            if (devices[i] != TouchManager.Device) return devices[i];
         }
         return null;
     }
