@@ -119,12 +119,12 @@ public class PhoenixManager : MonoBehaviour
     void Start()
     {
         PhoenixDebug.LogError("PHX", "LOAD ROM: " + GameConfigs.selectedRomName);
-        TextAsset theSecondTextAsset = Resources.Load<TextAsset>( GameConfigs.selectedRomName );
-        byte[] theRomData = theSecondTextAsset.bytes;
+        TextAsset romAsset = Resources.Load<TextAsset>( GameConfigs.selectedRomName );
+        byte[] romData = romAsset.bytes;
 
-		PhoenixDebug.Log ("PHX", "Data: " + theRomData.Length);
+		PhoenixDebug.Log ("PHX", "Data: " + romData.Length);
         
-		emulator.StartGame(theRomData, theRomData.Length);
+		emulator.StartGame(romData, romData.Length);
         
 		PhoenixDebug.Log ("PHX", "Sound enabled: " + gameManager.SOUND_ENABLE);
 		emulator.EnableSound(gameManager.SOUND_ENABLE);
@@ -265,9 +265,9 @@ public class PhoenixManager : MonoBehaviour
 
     public void LoadGame(string filePath)
     {
-        int tmp_slot_id = 0;
+        int crc = 0;
         Debug.LogError ("load game" + filePath);
-		emulator.LoadGame(filePath, tmp_slot_id);
+		emulator.LoadGame(filePath, crc);
     }
 		
     public void PauseGame()
