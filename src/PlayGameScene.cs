@@ -490,11 +490,11 @@ public class PlayGameScene : BaseGameScene
             var btn_yes = MyLocalizationManager.LoadKey("_DIALOG_BUTTON_SAVE_GAME");
             var btn_no = MyLocalizationManager.LoadKey("_DIALOG_BUTTON_QUIT");
 
-            gameManager.CreateYesNoDialog(string.Empty, title, contents, btn_yes, btn_no, _OnClickSave, _OnClickCancel, true, true, null);
+            gameManager.CreateYesNoDialog(string.Empty, title, contents, btn_yes, btn_no, _OnClickSave, _OnClickQuit, true, true, null);
         }
     }
 
-    private void _OnClickCancel(string msg)
+    private void _OnClickQuit(string msg)
     {
         if(dialogPause != null)
         {
@@ -947,9 +947,9 @@ public class PlayGameScene : BaseGameScene
             phoenixMultiEventHandle = null;
         }
     }
-    void SendMultiplayerOnlineEventInternal(MenuEvent even)
+    void SendMultiplayerOnlineEventInternal(MenuEvent menuEvent)
     {
         if (phoenixMultiEventHandle != null)
-            phoenixMultiEventHandle.SendRequest(even);
+            phoenixMultiEventHandle.SendRequest(menuEvent);
     }
 }
