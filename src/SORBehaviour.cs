@@ -123,11 +123,11 @@ public class SORBehaviour : InGameAdsBehaviour
     {
         // The value read here is stored and later written as stored plus num. Any change to that
         // address while the ad plays is therefore overwritten.
-        int i = _PhoenixManager.GetValueAtAddress(addressLife, true, false);
-        if (i < caplife)
+        int currentLife = _PhoenixManager.GetValueAtAddress(addressLife, true, false);
+        if (currentLife < caplife)
         {
             this._addressLife = addressLife;
-            this._currentLife = i;
+            this._currentLife = currentLife;
             this._numLife = numlife;
             AskForAdWatchConfirmation("Life");
         }
@@ -137,14 +137,14 @@ public class SORBehaviour : InGameAdsBehaviour
         }
     }
 
-    public void ShowRewardVideotoGetMoreContinue(uint addressLife, int numlife, int caplife)
+    public void ShowRewardVideotoGetMoreContinue(uint addressContinue, int numContinue, int capContinue)
     {
-        int i = _PhoenixManager.GetValueAtAddress(addressLife, true, false);
-        if (i < caplife)
+        int currentContinue = _PhoenixManager.GetValueAtAddress(addressContinue, true, false);
+        if (currentContinue < capContinue)
         {
-            this._addressC = addressLife;
-            this._currentC = i;
-            this._numC = numlife;
+            this._addressC = addressContinue;
+            this._currentC = currentContinue;
+            this._numC = numContinue;
             AskForAdWatchConfirmation("Continues");
         }
         else
@@ -164,11 +164,11 @@ public class SORBehaviour : InGameAdsBehaviour
         {
             // Special attacks are read as a single byte, and AddSpecialAttack writes a byte to
             // match. Continues use the value read and write.
-            int i = _PhoenixManager.GetByteAtAddress(addressSA);
-            if (i < capsa)
+            int currentSA = _PhoenixManager.GetByteAtAddress(addressSA);
+            if (currentSA < capsa)
             {
                 this._addressSA = addressSA;
-                this._currentSA = i;
+                this._currentSA = currentSA;
                 this._numSA = numsa;
                 AskForAdWatchConfirmation("Special Attack");
             }
