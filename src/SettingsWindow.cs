@@ -19,8 +19,8 @@ public class SettingsWindow : MonoBehaviour
 
     public void OnClickControlSetting()
     {
-        var obj = Instantiate(_PrefabControlSettings);
+        var controlSettings = Instantiate(_PrefabControlSettings);
         // false keeps the prefab's local layout instead of its world position.
-        obj.transform.SetParent(this.transform, false);
+        controlSettings.transform.SetParent(this.transform, false);
     }
 }
