@@ -40,7 +40,7 @@ public class TutorialFlow : MonoBehaviour {
 
     private static TutorialFlow instance;
     int[] listAction;
-    Action cdWhenDone;
+    Action cbWhenDone;
 
     public static TutorialFlow Instance {
         get { return instance; }
@@ -141,13 +141,13 @@ public class TutorialFlow : MonoBehaviour {
         }
 
         // Runs the callback stored by the latest Action, after cleanup has finished.
-        if (cdWhenDone != null) {
-            cdWhenDone();
+        if (cbWhenDone != null) {
+            cbWhenDone();
         }
     }
 
     IEnumerator Action(TUTORIALACTION action, GameObject objAction, Action cb = null) {
-        cdWhenDone = cb;
+        cbWhenDone = cb;
         btnOverlay.onClick.RemoveAllListeners();
         PhoenixDebug.Log("Tutorial Action Start " + action.ToString());
 
@@ -218,13 +218,13 @@ public class TutorialFlow : MonoBehaviour {
     }
 
     void CallAfterFrame(Action cb) {
-        StartCoroutine(Pausegame(cb));
+        StartCoroutine(RunAtEndOfFrame(cb));
     }
 
     /// <summary>
     /// Runs cb once the current frame has finished rendering.
     /// </summary>
-    IEnumerator Pausegame(Action cb) {
+    IEnumerator RunAtEndOfFrame(Action cb) {
         yield return new WaitForEndOfFrame();
         cb();
     }
