@@ -113,10 +113,10 @@ public class HapticTouch : MonoBehaviour
 		mode = tempMode;
 	}
 
-	public static void SaveVibrationSetting(int _mode)
+	public static void SaveVibrationSetting(int vibrationMode)
 	{
-		mode = _mode;
-		PlayerPrefs.SetInt("KEY_VIBRATION_MODE", _mode);
+		mode = vibrationMode;
+		PlayerPrefs.SetInt("KEY_VIBRATION_MODE", vibrationMode);
 	}
 	
 	public static void SwitchMode()
