@@ -145,9 +145,9 @@ public class ControlLayoutManager : MonoBehaviour
 		// The touch camera is replaced only inside a game scene that also has an object named
 		// "UICamera"; otherwise the Inspector value stays.
 		if (FindObjectOfType<PlayGameScene> ()) {
-			GameObject objUI = GameObject.Find ("UICamera");
-			if (objUI != null) {
-				touchCamera = objUI.GetComponent<Camera> ();
+			GameObject uiCamera = GameObject.Find ("UICamera");
+			if (uiCamera != null) {
+				touchCamera = uiCamera.GetComponent<Camera> ();
 			}
 		}
 	}
