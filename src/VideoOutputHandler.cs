@@ -76,16 +76,16 @@ public class VideoOutputHandler : IVideoOutputHandler
     public void UpdateTexture (Texture2D curTexture)
     {
 
-        int X = curTexture.width;
-        int Y = curTexture.height;
-        // Rows go at the bottom of the texture. For example, Y=256 and HEIGHT=240 start at row 16.
-        int bottomPixel = Y-HEIGHT;;
+        int textureWidth = curTexture.width;
+        int textureHeight = curTexture.height;
+        // Rows go at the bottom of the texture. For example, textureHeight=256 and HEIGHT=240 start at row 16.
+        int bottomPixel = textureHeight-HEIGHT;
 
         for (int i = 0; i < HEIGHT;++i)
         {
             // BlockCopy offsets are in bytes, and each int pixel is 4 bytes, so WIDTH*4 bytes is
             // one row.
-            System.Buffer.BlockCopy(_IMG, i*WIDTH*TEXTURE_PIXEL_SIZE, _BUFFER, (bottomPixel+i)*X*TEXTURE_PIXEL_SIZE, WIDTH*TEXTURE_PIXEL_SIZE);
+            System.Buffer.BlockCopy(_IMG, i*WIDTH*TEXTURE_PIXEL_SIZE, _BUFFER, (bottomPixel+i)*textureWidth*TEXTURE_PIXEL_SIZE, WIDTH*TEXTURE_PIXEL_SIZE);
         }
 
         curTexture.LoadRawTextureData(_BUFFER);
