@@ -9,7 +9,7 @@ public class PhoenixUpdateSingle : PhoenixManager.PhoenixUpdater
     private PhoenixManager phoenixManager;
     private Emulator emulator;
 
-    private bool isFirstSleep;
+    private bool startDelayDone;
     private long startTime;
     private float timecount = 0f;
 
@@ -30,12 +30,12 @@ public class PhoenixUpdateSingle : PhoenixManager.PhoenixUpdater
             {
                 // The first emulator update waits until 0.25 s after the loop starts, and time
                 // spent not playing counts toward it.
-                if (!isFirstSleep)
+                if (!startDelayDone)
                 {
                     TimeSpan timeSpan = new TimeSpan(DateTime.UtcNow.Ticks - startTime);
                     if (timeSpan.TotalSeconds > 0.25)
                     {
-                        isFirstSleep = true;
+                        startDelayDone = true;
                     }
                 }
                 else
