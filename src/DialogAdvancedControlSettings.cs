@@ -46,14 +46,14 @@ public class DialogAdvancedControlSettings : BaseGameDialog
 
 		if (btnEditor == null)
 		{
-			GameObject btnEditorGO = Instantiate(prefabAdvancedControlSettings, new Vector3(0f, 0f, 100f), Quaternion.identity) as GameObject;
+			GameObject btnEditorGO = Instantiate(prefabAdvancedControlSettings, new Vector3(0f, 0f, 100f), Quaternion.identity);
 			btnEditor = btnEditorGO.GetComponent<AdvancedControlEditor>();
 			btnEditor.controlLayoutManager = FindObjectOfType<ControlLayoutManager>();
 			btnEditor.panel.SetActive(false);
 		}
 		if (uiOverlay == null)
 		{
-			GameObject uiOverlayGO = Instantiate(prefabAdvancedControlOverlay, new Vector3(0f, 0f, 100f), Quaternion.identity) as GameObject;
+			GameObject uiOverlayGO = Instantiate(prefabAdvancedControlOverlay, new Vector3(0f, 0f, 100f), Quaternion.identity);
 			uiOverlay = uiOverlayGO.GetComponent<AdvancedControlOverlay>();
 			Canvas canvas = uiOverlayGO.GetComponent<Canvas>();
 			// The overlay canvas renders through the main camera, so it must exist before this
@@ -390,9 +390,9 @@ public class DialogAdvancedControlSettings : BaseGameDialog
 	{
 		btnEditor.ShowLayout(layoutType);
 
-		bool _6button = layoutType == 6;
-		buttonLayout_6_bg.gameObject.SetActive(_6button);
-		buttonLayout_3_bg.gameObject.SetActive(!_6button);
+		bool isSixButtons = layoutType == 6;
+		buttonLayout_6_bg.gameObject.SetActive(isSixButtons);
+		buttonLayout_3_bg.gameObject.SetActive(!isSixButtons);
 
 		// Avoid play sound on startup
 		if (gameManager != null && gameManager.SOUND_ENABLE && initialised)
