@@ -26,10 +26,10 @@ public class DialogSelectGameVersion : BaseGameDialog
                 btn.transform.localScale = Vector3.one;
                 btn.transform.localPosition = Vector3.zero;
                 btn.GetComponentInChildren<Text>().text = GameConfigs.GetLanguage(GameConfigs.romLanguages[i], true);
-                LanguageButton comp = btn.GetComponent<LanguageButton>();
-                comp.index = i;
-                comp.languageCode = GameConfigs.romLanguages[i];
-                comp.languageName = GameConfigs.GetLanguage(GameConfigs.romLanguages[i],false);
+                LanguageButton languageButton = btn.GetComponent<LanguageButton>();
+                languageButton.index = i;
+                languageButton.languageCode = GameConfigs.romLanguages[i];
+                languageButton.languageName = GameConfigs.GetLanguage(GameConfigs.romLanguages[i],false);
                 bool valid = GameConfigs.ROMLanguageCode.ToLower().Equals(GameConfigs.romLanguages[i].ToLower());
                 if (valid)
                 {
@@ -37,9 +37,9 @@ public class DialogSelectGameVersion : BaseGameDialog
                 }
                 PhoenixDebug.LogErrorFormat("ROM", "previousLanguageIndex = {0} currentLanguageIndex = {1} savedLanguageCode = {2}",
                     previousLanguageIndex, currentLanguageIndex, GameConfigs.ROMLanguageCode);
-                comp.tick.SetActive(GameConfigs.ROMLanguageCode.ToLower().Equals(GameConfigs.romLanguages[i].ToLower()));
+                languageButton.tick.SetActive(GameConfigs.ROMLanguageCode.ToLower().Equals(GameConfigs.romLanguages[i].ToLower()));
 
-                buttonList.Add(comp);
+                buttonList.Add(languageButton);
             }
 
             templateBtn.SetActive(false);
