@@ -26,10 +26,10 @@ public class DialogSelectGameVersion : BaseGameDialog
                 btn.transform.localScale = Vector3.one;
                 btn.transform.localPosition = Vector3.zero;
                 btn.GetComponentInChildren<Text>().text = GameConfigs.GetLanguage(GameConfigs.romLanguages[i], true);
-                LanguageButton comp = btn.GetComponent<LanguageButton>();
-                comp.index = i;
-                comp.languageCode = GameConfigs.romLanguages[i];
-                comp.languageName = GameConfigs.GetLanguage(GameConfigs.romLanguages[i],false);
+                LanguageButton languageButton = btn.GetComponent<LanguageButton>();
+                languageButton.index = i;
+                languageButton.languageCode = GameConfigs.romLanguages[i];
+                languageButton.languageName = GameConfigs.GetLanguage(GameConfigs.romLanguages[i],false);
                 bool valid = GameConfigs.ROMLanguageCode.ToLower().Equals(GameConfigs.romLanguages[i].ToLower());
                 if (valid)
                 {
@@ -37,9 +37,9 @@ public class DialogSelectGameVersion : BaseGameDialog
                 }
                 PhoenixDebug.LogErrorFormat("ROM", "previousLanguageIndex = {0} currentLanguageIndex = {1} savedLanguageCode = {2}",
                     previousLanguageIndex, currentLanguageIndex, GameConfigs.ROMLanguageCode);
-                comp.tick.SetActive(GameConfigs.ROMLanguageCode.ToLower().Equals(GameConfigs.romLanguages[i].ToLower()));
+                languageButton.tick.SetActive(GameConfigs.ROMLanguageCode.ToLower().Equals(GameConfigs.romLanguages[i].ToLower()));
 
-                buttonList.Add(comp);
+                buttonList.Add(languageButton);
             }
 
             templateBtn.SetActive(false);
@@ -53,11 +53,11 @@ public class DialogSelectGameVersion : BaseGameDialog
     {
         if (previousLanguageIndex != currentLanguageIndex)
         {
-            string header = MyClasses.MyLocalizationManager.LoadKey("_DIALOG_BUTTON_YES");
-            string content = MyClasses.MyLocalizationManager.LoadKey("_DIALOG_BUTTON_NO");
-            string state = MyClasses.MyLocalizationManager.LoadKey("_MULTI_GAME_VERSION_NOTICE");
-            string content2 = MyClasses.MyLocalizationManager.LoadKey("_MULTI_GAME_VERSION_CONTENT");
-            GameManager.CreateYesNoDialog(string.Empty, state, content2, header, content, new Action<string>(this.OnConfirm), new Action<string>(this.OnReject), true, true);
+            string yesLabel = MyClasses.MyLocalizationManager.LoadKey("_DIALOG_BUTTON_YES");
+            string noLabel = MyClasses.MyLocalizationManager.LoadKey("_DIALOG_BUTTON_NO");
+            string title = MyClasses.MyLocalizationManager.LoadKey("_MULTI_GAME_VERSION_NOTICE");
+            string content = MyClasses.MyLocalizationManager.LoadKey("_MULTI_GAME_VERSION_CONTENT");
+            GameManager.CreateYesNoDialog(string.Empty, title, content, yesLabel, noLabel, new Action<string>(this.OnConfirm), new Action<string>(this.OnReject), true, true);
         }
         else
         {
